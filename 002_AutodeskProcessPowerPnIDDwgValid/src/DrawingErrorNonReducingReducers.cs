@@ -1,0 +1,8 @@
+using System.Resources;
+using Autodesk.ProcessPower.Validation;
+using Autodesk.ProcessPower.DataLinks;
+using Autodesk.ProcessPower.PnIDProject;
+
+namespace Autodesk.ProcessPower.PnIDDwgValidation
+{
+}

@@ -1,0 +1,106 @@
+using System;
+using Autodesk.ProcessPower.DataObjects;
+using Autodesk.ProcessPower.DataObjects.Synchronization;
+using Autodesk.ProcessPower.DataLinks;
+using Autodesk.AutoCAD.DatabaseServices;
+
+
+namespace ManagedHelpers
+{
+    partial class AcPpEventAcceptor : IDisposable
+    {
+        protected unsafe AcPpDataLinksManagerImp* m_lman;
+        protected int m_supressedDepth;
+        protected int m_cachingSupressedDepth;
+        protected int m_surpressDeleting;
+        /// <summary>
+        /// Notifications are forwarded only when both general and caching suppression are at depth
+        /// 0.
+        /// </summary>
+        unsafe public void RowCacheStatusChanged(object sender, PnPRowCacheStatusChangedEventArgs e)
+        {
+            if (m_supressedDepth == 0 && m_cachingSupressedDepth == 0)
+            {
+               DataLinksNative.NotifyRowCacheStatusChanged(m_lman, e); 
+            }
+        }
+        unsafe public void DataLinkRowCacheStatusChanged(object sender, PnPRowCacheStatusChangedEventArgs e)
+        {
+            if (m_supressedDepth == 0 && m_cachingSupressedDepth == 0)
+            {
+               DataLinksNative.NotifyDataLinkRowCacheStatusChanged(m_lman, e); 
+            } 
+        }
+        /// <summary>
+        /// Operation events ignore every suppression counter.
+        /// </summary>
+        unsafe public void OperationOccurred(object sender, PnPOperationOccurredEventArgs e)
+        {
+           DataLinksNative.NotifyOperationOccurred(m_lman, e); 
+        }
+        /// <summary>
+        /// These counters nest. Each Stop must be paired with one Start, and a Start at depth 0 is
+        /// ignored, so the depth never goes below zero.
+        /// </summary>
+        public void StopHandlingEvents()
+        {
+            ++m_supressedDepth;
+        }
+        public void StartHandlingEvents()
+        {
+            int val = m_supressedDepth;
+            if (val > 0)
+            {
+                -- m_supressedDepth;
+            }
+        }
+        /// <summary>
+        /// True only while general suppression is active. Caching and row-deleting suppression are
+        /// not considered.
+        /// </summary>
+        public bool HandlingSupressed()
+        {
+            if (m_supressedDepth <= 0)
+            {
+                return false;
+            }
+            return true;
+        }
+        public void StopHandlingRowDeletingEvents()
+        {
+            ++m_surpressDeleting;
+        }
+        public void StartHandlingRowDeletingEvents()
+        {
+            int val = m_surpressDeleting;
+            if (val > 0)
+            {
+                -- m_surpressDeleting;
+            }
+        }
+        public void StopHandlingCachingEvents()
+        {
+            ++m_cachingSupressedDepth;
+        }
+        public void StartHandlingCachingEvents()
+        {
+            int val = m_cachingSupressedDepth;
+            if (val > 0)
+            {
+                -- m_cachingSupressedDepth;
+            }
+        }
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                ReleaseNative();
+            }
+        }
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}
