@@ -108,6 +108,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public string FingerprintGuid { get; set; }
+        /// <summary>The drawing's title (its summary information).</summary>
+        public string Title { get; set; } = "";
         public string Filename { get; private set; } = "";
         public TransactionManager TransactionManager { get; }
 
@@ -166,6 +168,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 throw new Exception(ErrorStatus.FileNotFound, fileName);
             XElement root = XDocument.Load(fileName).Root;
             FingerprintGuid = (string)root.Attribute("FingerprintGuid") ?? FingerprintGuid;
+            Title = (string)root.Attribute("Title") ?? "";
             Filename = Path.GetFullPath(fileName);
             foreach (XElement e in root.Elements())
             {
@@ -183,7 +186,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Writes the drawing file in the format ReadDwgFile reads.</summary>
         public void SaveAs(string fileName, DwgVersion version)
         {
-            XElement root = new XElement("Drawing", new XAttribute("FingerprintGuid", FingerprintGuid));
+            XElement root = new XElement("Drawing", new XAttribute("FingerprintGuid", FingerprintGuid), new XAttribute("Title", Title));
             foreach (DBObject o in Objects)
             {
                 XElement e = new XElement(o.GetType().Name, new XAttribute("Handle", o.Handle.ToString()));

@@ -182,7 +182,7 @@ namespace Autodesk.ProcessPower.DataObjects
 
         public object GetOriginalValue(string column)
         {
-            return DataRow.HasVersion(DataRowVersion.Original) ? DataRow[column, DataRowVersion.Original] : DataRow[column];
+            return DataRow.HasVersion(DataRowVersion.Original) ? DataRow[column, DataRowVersion.Original] : DBNull.Value;
         }
 
         public void Delete() { Table.Database.DeleteRow(this); }

@@ -133,8 +133,9 @@ namespace Autodesk.ProcessPower.DataObjects
             RaiseRowCacheStatusChanged(row, PnPRowCacheStatus.Deleting);
             foreach (PnPRelationship rel in GetRelationships(null, id).ToList())
                 DeleteRelationship(rel.RelationshipId);
+            PnPRowCacheStatusChangedEventArgs deleted = new PnPRowCacheStatusChangedEventArgs(row, PnPRowCacheStatus.Deleted);
             row.DataRow.Delete();
-            RowCacheStatusChanged?.Invoke(this, new PnPRowCacheStatusChangedEventArgs(row, PnPRowCacheStatus.Deleted));
+            RowCacheStatusChanged?.Invoke(this, deleted);
         }
 
         public PnPRelationship Relate(string type, string role1, int rowId1, string role2, int rowId2)

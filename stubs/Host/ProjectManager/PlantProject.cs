@@ -146,7 +146,7 @@ namespace Autodesk.ProcessPower.ProjectManager
         internal void Unload()
         {
             if (m_dlm != null)
-                m_dlm.Close();
+                m_dlm.Dispose();
             m_dlm = null;
         }
     }

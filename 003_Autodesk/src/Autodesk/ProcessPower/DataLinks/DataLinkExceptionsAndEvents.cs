@@ -35,6 +35,7 @@ namespace Autodesk.ProcessPower.DataLinks
         public DLException()
             : base()
         {
+            m_error = DLStatus.Failed;
         }
         private void ReleaseManagedResources () 
         {
