@@ -20,6 +20,8 @@ static class Program
         Project part = project.ProjectParts.First(p => p.DataLinksManager != null && p.Drawings.Count > 0);
         DataLinksManager dlm = part.DataLinksManager;
         dlm.DataLinkOperationOccurred += (s, e) => Console.WriteLine("event: {0} {1} row {2}", e.Action, e.ObjectId, e.RowId);
+        dlm.TagRegistryEventOccurred += (s, e) => Console.WriteLine("event: tag {0} assigned in registry {1} to row {2}", e.TagValue, e.TagRegistryName, e.RowId);
+        dlm.ErrorOccurred += (s, e) => Console.WriteLine("event: error {0}: {1}", e.ErrorCode, e.ErrorMessage);
 
         PnPProjectDrawing dwg = part.Drawings[0];
         Database db = new Database(false, true);

@@ -184,7 +184,7 @@ internal static unsafe partial class DataLinksNative
             if (blob == null)
                 db.AddDBObject(blob = new PnPDataLinksBlob());
             blob.SaveStamp = Guid.NewGuid();
-            blob.Rows = SelectAcPpRowIds(imp, dwgId, "").Select(id => RowToXml(s.Db.GetRow(id))).ToList();
+            blob.Rows = LinkMap(s, dwgId).Values.Distinct().Select(id => s.Db.GetRow(id)).Where(r => r != null).Select(RowToXml).ToList();
             dwgRow["SaveStamp"] = blob.SaveStamp.ToString("B");
             rows.Add(dwgRow.DataRow);
             s_forceSaveComplete = (AcDbDatabase*)db.UnmanagedObject.ToPointer();
@@ -353,9 +353,9 @@ internal static unsafe partial class DataLinksNative
         args.TryGetMapEntry(src.RowId, ref mt);
         foreach (PnPColumn c in src.Table.AllColumns.Skip(1))
         {
-            object v = src[c.Name];
-            if (mt != null)
-                mt.TryGetOverrideValue(c.Name, ref v);
+            object v = src[c.Name], overridden = null;
+            if (mt != null && mt.TryGetOverrideValue(c.Name, ref overridden))
+                v = overridden;
             if (row.Table.AllColumns.Contains(c.Name) && !Equals(row[c.Name], v ?? DBNull.Value))
                 row[c.Name] = v;
         }

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 [assembly: InternalsVisibleTo("Stub.Host")]
+[assembly: InternalsVisibleTo("Tests")]
 
 /// <summary>The native manager's implementation object.</summary>
 public struct AcPpDataLinksManagerImp { internal int Id; }

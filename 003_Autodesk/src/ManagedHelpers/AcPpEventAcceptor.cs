@@ -15,11 +15,11 @@ namespace ManagedHelpers
         protected int m_surpressDeleting;
         /// <summary>
         /// Notifications are forwarded only when both general and caching suppression are at depth
-        /// 0.
+        /// 0; row-deleting ones also need row-deleting suppression at depth 0.
         /// </summary>
         unsafe public void RowCacheStatusChanged(object sender, PnPRowCacheStatusChangedEventArgs e)
         {
-            if (m_supressedDepth == 0 && m_cachingSupressedDepth == 0)
+            if (m_supressedDepth == 0 && m_cachingSupressedDepth == 0 && (m_surpressDeleting == 0 || e.Status < PnPRowCacheStatus.Deleting))
             {
                DataLinksNative.NotifyRowCacheStatusChanged(m_lman, e); 
             }
