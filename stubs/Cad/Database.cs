@@ -211,11 +211,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Entity : DBObject
+    public partial class Entity : DBObject
     {
         public string Layer { get; set; } = "0";
 
-        protected internal override void ReadXml(XElement e) { Layer = (string)e.Attribute("Layer") ?? "0"; }
-        protected internal override void WriteXml(XElement e) { e.SetAttributeValue("Layer", Layer); }
+        protected internal override void ReadXml(XElement e) { Layer = (string)e.Attribute("Layer") ?? "0"; ReadExtensionData(e); }
+        protected internal override void WriteXml(XElement e) { e.SetAttributeValue("Layer", Layer); WriteExtensionData(e); }
     }
 }
