@@ -6,7 +6,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 /// <summary>
 /// Primitive pseudo-type that is itself its only possible contained type set
 /// </summary>
-public sealed class DrawingErrorAcadPrimitive : DrawingError
+public class DrawingErrorAcadPrimitive : DrawingError
 {
   /// <summary>
   /// Constructor.

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// A type of error for asset with unconnected attachment points
 /// </summary>
 //---------------------------------------------------------------
-public sealed class DrawingErrorApparentConnection : DrawingError
+public class DrawingErrorApparentConnection : DrawingError
 {
   /// <summary>
   /// Constructor.

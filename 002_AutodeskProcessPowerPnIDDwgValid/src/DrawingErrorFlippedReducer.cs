@@ -7,7 +7,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 /// A type of error for Flipped Reducers
 /// </summary>
 //--------------------------------------------------------
-public sealed class DrawingErrorFlippedReducer : DrawingError
+public class DrawingErrorFlippedReducer : DrawingError
 {
   /// <summary>
   /// Constructor.

@@ -8,7 +8,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 /// line flow directions
 /// </summary>
 //---------------------------------------------------
-public sealed class DrawingErrorFlowDirectionConflict : DrawingError
+public class DrawingErrorFlowDirectionConflict : DrawingError
 {
   /// <summary>
   /// Constructor.

@@ -6,7 +6,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 /// <summary>
 /// A type of error for line not terminated by logicnodes at both ends
 /// </summary>
-public sealed class DrawingErrorLineNotTerminated : DrawingError
+public class DrawingErrorLineNotTerminated : DrawingError
 {
   /// <summary>
   /// Constructor.

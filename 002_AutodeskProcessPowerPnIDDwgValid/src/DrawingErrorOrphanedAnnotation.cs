@@ -7,7 +7,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 /// A type of error for an orphaned annotation
 /// </summary>
 //--------------------------------------------------------
-public sealed class DrawingErrorOrphanedAnnotation : DrawingError
+public class DrawingErrorOrphanedAnnotation : DrawingError
 {
   /// <summary>
   /// Constructor.

@@ -57,7 +57,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
     /// <summary>
     ///     Undirectional Spec Mismatch
     /// </summary>
-    public sealed class DrawingErrorSpecMismatchBasic : DrawingErrorSpecMismatch
+    public class DrawingErrorSpecMismatchBasic : DrawingErrorSpecMismatch
     {
         //  Constructors.
         public DrawingErrorSpecMismatchBasic(string drawingGuid) : base(drawingGuid)
@@ -67,7 +67,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         }
     }
 
-    public sealed class DrawingErrorSpecMismatchBreak : DrawingErrorSpecMismatch
+    public class DrawingErrorSpecMismatchBreak : DrawingErrorSpecMismatch
     {
         //  Constructors.
         public DrawingErrorSpecMismatchBreak(string drawingGuid) : base(drawingGuid)

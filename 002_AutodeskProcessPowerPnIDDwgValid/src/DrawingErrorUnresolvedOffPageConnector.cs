@@ -8,7 +8,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 /// to corresponding connector
 /// </summary>
 //---------------------------------------------------------------
-public sealed class DrawingErrorUnresolvedOffPageConnector : DrawingError
+public class DrawingErrorUnresolvedOffPageConnector : DrawingError
 {
   /// <summary>
   /// Constructor.

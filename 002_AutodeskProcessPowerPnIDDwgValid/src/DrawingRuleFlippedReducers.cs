@@ -38,7 +38,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         }
     }
 
-    public sealed class DrawingErrorNonReducingReducer : DrawingError
+    public class DrawingErrorNonReducingReducer : DrawingError
     {
         //  Constructors.
         public DrawingErrorNonReducingReducer(string drawingGuid) :

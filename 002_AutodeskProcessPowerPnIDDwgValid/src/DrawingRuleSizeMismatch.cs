@@ -48,7 +48,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         }
     }
 
-    public sealed class DrawingErrorSizeMismatchBasic : DrawingErrorSizeMismatch
+    public class DrawingErrorSizeMismatchBasic : DrawingErrorSizeMismatch
     {
         //  Constructors.
         public DrawingErrorSizeMismatchBasic(string drawingGuid) : base(drawingGuid)
@@ -58,7 +58,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         }
     }
 
-    public sealed class DrawingErrorSizeMismatchReducer : DrawingErrorSizeMismatch
+    public class DrawingErrorSizeMismatchReducer : DrawingErrorSizeMismatch
     {
         //  Constructors.
         public DrawingErrorSizeMismatchReducer(string drawingGuid) : base(drawingGuid)

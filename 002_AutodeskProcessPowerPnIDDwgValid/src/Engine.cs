@@ -2651,35 +2651,35 @@ class InlineGapLineSegmentLineObjectFilter : LineObjectFilter
 /// These adapters only forward their constructors, so the engine can create the validation error
 /// types in this namespace.
 /// </summary>
-class DrawingErrorOrphanedAnnotation : Autodesk.ProcessPower.Validation.DrawingErrorOrphanedAnnotation
+class DrawingErrorOrphanedAnnotation : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorOrphanedAnnotation
 {
    public DrawingErrorOrphanedAnnotation(string drawingGuid) :
       base(drawingGuid)
    { }
 }
 
-class DrawingErrorAcadPrimitive : Autodesk.ProcessPower.Validation.DrawingErrorAcadPrimitive
+class DrawingErrorAcadPrimitive : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorAcadPrimitive
 {
    public DrawingErrorAcadPrimitive(string name, string guid) :
       base(name, guid)
    {}
 }
 
-class DrawingErrorLineNotTerminated : Autodesk.ProcessPower.Validation.DrawingErrorLineNotTerminated
+class DrawingErrorLineNotTerminated : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorLineNotTerminated
 {
    public DrawingErrorLineNotTerminated(string guid) :
       base(guid)
    { }
 }
 
-class DrawingErrorNonReducingReducer : Autodesk.ProcessPower.Validation.DrawingErrorNonReducingReducer
+class DrawingErrorNonReducingReducer : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorNonReducingReducer
 {
    public DrawingErrorNonReducingReducer(string guid) :
       base(guid)
    { }
 }
 
-class DrawingErrorFlippedReducer : Autodesk.ProcessPower.Validation.DrawingErrorFlippedReducer
+class DrawingErrorFlippedReducer : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorFlippedReducer
 {
    public DrawingErrorFlippedReducer(string guid) :
       base(guid)
@@ -2687,27 +2687,27 @@ class DrawingErrorFlippedReducer : Autodesk.ProcessPower.Validation.DrawingError
 }
 
 
-class DrawingErrorSizeMismatchBasic : Autodesk.ProcessPower.Validation.DrawingErrorSizeMismatchBasic
+class DrawingErrorSizeMismatchBasic : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorSizeMismatchBasic
 {
    public DrawingErrorSizeMismatchBasic(string guid) :
       base(guid)
    { }
 }
 
-class DrawingErrorSizeMismatchReducer : Autodesk.ProcessPower.Validation.DrawingErrorSizeMismatchReducer
+class DrawingErrorSizeMismatchReducer : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorSizeMismatchReducer
 {
    public DrawingErrorSizeMismatchReducer(string guid) :
       base(guid)
    { }
 }
 
-class DrawingErrorSpecMismatchBasic : Autodesk.ProcessPower.Validation.DrawingErrorSpecMismatchBasic
+class DrawingErrorSpecMismatchBasic : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorSpecMismatchBasic
 {
    public DrawingErrorSpecMismatchBasic(string guid) :
       base(guid)
    { }
 }
-class DrawingErrorSpecMismatchBreak : Autodesk.ProcessPower.Validation.DrawingErrorSpecMismatchBreak
+class DrawingErrorSpecMismatchBreak : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorSpecMismatchBreak
 {
    public DrawingErrorSpecMismatchBreak(string guid) :
       base(guid)
@@ -2715,20 +2715,20 @@ class DrawingErrorSpecMismatchBreak : Autodesk.ProcessPower.Validation.DrawingEr
 }
 
 
-class DrawingErrorUnresolvedOffPageConnector : Autodesk.ProcessPower.Validation.DrawingErrorUnresolvedOffPageConnector 
+class DrawingErrorUnresolvedOffPageConnector : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorUnresolvedOffPageConnector 
 {
    public DrawingErrorUnresolvedOffPageConnector(string guid) :
       base(guid)
    { }
 }
-class DrawingErrorApparentConnection : Autodesk.ProcessPower.Validation.DrawingErrorApparentConnection
+class DrawingErrorApparentConnection : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorApparentConnection
 {
    public DrawingErrorApparentConnection(string guid) :
       base(guid)
    { }
 }
 
-class DrawingErrorFlowDirectionConflict : Autodesk.ProcessPower.Validation.DrawingErrorFlowDirectionConflict
+class DrawingErrorFlowDirectionConflict : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorFlowDirectionConflict
 {
    public DrawingErrorFlowDirectionConflict(string guid) :
       base(guid)

@@ -8,7 +8,6 @@ using Autodesk.AutoCAD.Windows;
 
 using Autodesk.ProcessPower.DataLinks;
 using Autodesk.ProcessPower.DataObjects;
-using Autodesk.ProcessPower.PnIDDwgValidation.LocalResources;
 using Autodesk.ProcessPower.PnPCommon;
 using Autodesk.ProcessPower.PnPDataLinks;
 using Autodesk.ProcessPower.PnPDataObjects;

@@ -10,7 +10,6 @@ using Autodesk.AutoCAD.Runtime;
 
 using Autodesk.ProcessPower.DataLinks;
 using Autodesk.ProcessPower.DataObjects;
-using Autodesk.ProcessPower.PnIDDwgValidation.LocalResources;
 using Autodesk.ProcessPower.PnPDataLinks;
 using Autodesk.ProcessPower.PnPDataObjects;
 using Autodesk.ProcessPower.ProjectManager;

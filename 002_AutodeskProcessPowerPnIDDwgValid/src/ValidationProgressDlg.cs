@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using Autodesk.AutoCAD.ApplicationServices.Core;
 
-using Autodesk.ProcessPower.PnIDDwgValidation.LocalResources;
 using Autodesk.ProcessPower.PnPCommon;
 using Autodesk.ProcessPower.PnPProjectCmds;
 using Autodesk.ProcessPower.PnPProject;
