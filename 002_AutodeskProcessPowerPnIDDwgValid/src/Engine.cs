@@ -658,8 +658,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                      drawingError = new DrawingErrorSizeMismatchReducer(drawingGuid);
                   else
                      drawingError = new DrawingErrorSizeMismatchBasic(drawingGuid);
-                  ((DrawingErrorSizeMismatchBasic)drawingError).AssetSize = strAssetSize;
-                  ((DrawingErrorSizeMismatchBasic)drawingError).LineSize = strLineSize;
+                  drawingError.AssetSize = strAssetSize;
+                  drawingError.LineSize = strLineSize;
                   
                   drawingError.DisplayName = strClassname;
                   drawingError.ObjectId = oPpRelatedAssetObjId;
@@ -676,8 +676,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                      drawingError = new DrawingErrorSpecMismatchBreak(drawingGuid);
                   else
                      drawingError = new DrawingErrorSpecMismatchBasic(drawingGuid);
-                  ((DrawingErrorSpecMismatchBasic)drawingError).AssetSpec = strAssetSpec;
-                  ((DrawingErrorSpecMismatchBasic)drawingError).LineSpec = strLineSpec;
+                  drawingError.AssetSpec = strAssetSpec;
+                  drawingError.LineSpec = strLineSpec;
 
                   drawingError.DisplayName = strClassname;
                   drawingError.ObjectId = oPpRelatedAssetObjId;
@@ -2350,7 +2350,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
          {
             foreach (LineObject lineObj in endLineObjCol)
             {
-               LineSegment linksegment = (LineSegment)oTransaction.GetObject(lineObj.ObjectId, OpenMode.ForRead);
+               LineSegment linksegment = oTransaction.GetObject(lineObj.ObjectId, OpenMode.ForRead) as LineSegment;
+               if (linksegment == null)
+                  continue;
 
                // This compares positions with exact Point3d equality. An endline object only
                // counts as being at the start or end if its position matches that point exactly.
