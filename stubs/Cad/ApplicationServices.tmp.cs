@@ -64,9 +64,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public enum FindFileHint { Default = 0 }
 
-    public class HostApplicationServices
+    public partial class HostApplicationServices
     {
-        public static HostApplicationServices Current { get; } = new HostApplicationServices();
         public string FindFile(string fileName, Database database, FindFileHint hint)
         {
             string p = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
