@@ -158,6 +158,34 @@ namespace Tests.Validation
         }
 
         [Fact]
+        public void AssetsFullyConnected_BreakersConnectorsInstrumentsAndGaps()
+        {
+            int l1, sig, pin, brk, con, conOff, tx, lonely, g1, g2, g3, ii, iiPipe;
+            ObjectId line = f.Line("PipeLines", out l1, "", P(0, 0), P(20, 0));
+            ObjectId signal = f.Line("SignalLines", out sig, "", P(0, 20), P(20, 20));
+            f.Asset("Pins", out pin, "", P(10, 0), P(10, 0));
+            f.Relate("SegmentBreak", "Break", pin, "Line", l1);
+            ObjectId breaker = f.Asset("LineBreakers", out brk, "", P(5, 0), P(5, 0));
+            f.Relate("SegmentBreak", "Break", brk, "Line", l1);
+            f.Asset("Connectors", out con, "", P(0, 0), P(0, 0));
+            f.Relate("LineOffPageConnector", "OffPageConnector", con, "Line", l1);
+            ObjectId off = f.Asset("Connectors", out conOff, "", P(0, 5), P(0, 5));
+            f.Relate("LineOffPageConnector", "OffPageConnector", conOff, "Line", l1);
+            f.Get<Asset>(f.Asset("Instrumentation", out tx, "", P(20, 20), P(20, 20))).AddLineSegment(signal);
+            ObjectId loose = f.Asset("Instrumentation", out lonely, "", P(50, 50), P(50, 50));
+            f.Get<Asset>(f.Asset("Gap", out g1, "", P(5, 20))).AddLineSegment(signal);
+            f.Get<LineSegment>(line).AddInlineGap(P(15, 0), f.Asset("Gap", out g2, "", P(70, 70)), ObjectId.Null);
+            ObjectId gap = f.Asset("Gap", out g3, "", P(90, 90));
+            f.Get<Asset>(f.Asset("InlineInstruments", out ii, "", P(10, 20))).AddLineSegment(signal);
+            ObjectId onPipe = f.Asset("InlineInstruments", out iiPipe, "", P(12, 0));
+            f.Get<Asset>(onPipe).AddLineSegment(line);
+
+            List<DrawingError> errors = f.Run(Rules.AssetsFullyConnected.Guid);
+
+            Assert.Equal(new[] { f.Pp(breaker), f.Pp(off), f.Pp(loose), f.Pp(gap), f.Pp(onPipe) }, errors.Select(e => e.ObjectId));
+        }
+
+        [Fact]
         public void ValidFlowDirection_LinesMeetingHeadOnAndCorrectChains()
         {
             int r;
@@ -217,7 +245,7 @@ namespace Tests.Validation
         }
 
         [Fact]
-        public void ValidAnnotations_FarTagAndErasedTarget_NearAndFreeStandingPass()
+        public void ValidAnnotations_FarTagAndErasedTarget_NearCrossingLineTagAndFreeStandingPass()
         {
             int v, w;
             ObjectId valve = f.Asset("HandValves", out v, "", P(0, 0), P(-5, 0), P(5, 0));
@@ -230,6 +258,14 @@ namespace Tests.Validation
             PnIDAnnotation.Attach(near, valve, false);
             PnIDAnnotation.Attach(orphan, gone, false);
             PnIDAnnotation.Attach(free, ObjectId.Null, true);
+            DBText crossing = new DBText { Position = new Autodesk.AutoCAD.Geometry.Point3d(6, -0.5, 0), TextString = new string('X', 50) };
+            PnIDAnnotation.Attach(crossing, valve, false);
+            f.Db.AddDBObject(crossing);
+            int l;
+            ObjectId pipe = f.Line("PipeLines", out l, "", P(0, 100), P(200, 100));
+            DBText lineTag = new DBText { Position = P(150, 102), TextString = "L-1" };
+            PnIDAnnotation.Attach(lineTag, pipe, false);
+            f.Db.AddDBObject(lineTag);
             ObjectId farId = f.Db.AddDBObject(far), orphanId = f.Db.AddDBObject(orphan);
             f.Db.AddDBObject(near);
             f.Db.AddDBObject(free);
