@@ -156,6 +156,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             DBObject o = FindObject(id.Handle);
             if (o == null || (o.IsErased && !openErased))
                 throw new Exception(ErrorStatus.WasErased);
+            OnOpening(o, mode);
             if (mode == OpenMode.ForWrite)
                 o.IsWriteEnabled = true;
             return o;
@@ -198,6 +199,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         partial void OnLoaded();
+        partial void OnOpening(DBObject o, OpenMode mode);
 
         private static Type FindObjectType(string name)
         {

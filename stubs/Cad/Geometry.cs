@@ -24,6 +24,7 @@ namespace Autodesk.AutoCAD.Geometry
         public double DotProduct(Vector3d v) { return X * v.X + Y * v.Y + Z * v.Z; }
         public static Vector3d operator *(Vector3d v, double d) { return new Vector3d(v.X * d, v.Y * d, v.Z * d); }
         public static Vector3d operator +(Vector3d a, Vector3d b) { return new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
+        public Vector3d Negate() { return new Vector3d(-X, -Y, -Z); }
     }
 
     public struct Point3d : IEquatable<Point3d>
@@ -38,6 +39,9 @@ namespace Autodesk.AutoCAD.Geometry
         public double DistanceTo(Point3d p) { return (p - this).Length; }
         public Vector3d GetAsVector() { return new Vector3d(X, Y, Z); }
         public bool IsEqualTo(Point3d p, Tolerance t) { return DistanceTo(p) <= t.EqualPoint; }
+        public Point3d Add(Vector3d v) { return this + v; }
+        /// <summary>Scales the point about a base point.</summary>
+        public Point3d ScaleBy(double scaleFactor, Point3d fromPoint) { return fromPoint + (this - fromPoint) * scaleFactor; }
 
         public static Point3d operator +(Point3d p, Vector3d v) { return new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z); }
         public static Point3d operator -(Point3d p, Vector3d v) { return new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z); }
@@ -74,6 +78,8 @@ namespace Autodesk.AutoCAD.Geometry
             MinPoint = new Point3d(Math.Min(MinPoint.X, p.X), Math.Min(MinPoint.Y, p.Y), Math.Min(MinPoint.Z, p.Z));
             MaxPoint = new Point3d(Math.Max(MaxPoint.X, p.X), Math.Max(MaxPoint.Y, p.Y), Math.Max(MaxPoint.Z, p.Z));
         }
+
+        public void AddExtents(Extents3d e) { AddPoint(e.MinPoint); AddPoint(e.MaxPoint); }
     }
 
     public class Point3dCollection : Collection<Point3d>

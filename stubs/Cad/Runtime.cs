@@ -16,6 +16,9 @@ namespace Autodesk.AutoCAD.Runtime
         NullObjectId,
         FileNotFound,
         NotApplicable,
+        NotOpenForWrite,
+        InvalidExtents,
+        OnLockedLayer,
     }
 
     public class Exception : System.Exception
