@@ -208,32 +208,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Polyline3d : VertexCurve { }
     public class Leader : VertexCurve { }
 
-    public class Mline : Entity
-    {
-        private Point3dCollection m_vertices = new Point3dCollection();
-        public void AppendSegment(Point3d p) { m_vertices.Add(p); }
-        public override Extents3d GeometricExtents { get { return ExtentsOf(m_vertices); } }
-        protected internal override void ReadXml(XElement e) { base.ReadXml(e); m_vertices = Point3dCollection.Parse((string)e.Attribute("Vertices")); }
-        protected internal override void WriteXml(XElement e) { base.WriteXml(e); e.SetAttributeValue("Vertices", m_vertices.ToXmlString()); }
-    }
+    public class Mline : Entity { }
 
-    /// <summary>An infinite line (Xline) or half line (Ray) through BasePoint along UnitDir.</summary>
+    /// <summary>A half line (Ray) or infinite line (Xline) through BasePoint.</summary>
     public class Ray : Curve
     {
         public Point3d BasePoint { get; set; }
-        public Vector3d UnitDir { get; set; } = new Vector3d(1, 0, 0);
         public override Point3d StartPoint { get { return BasePoint; } }
-        protected internal override void ReadXml(XElement e) { base.ReadXml(e); BasePoint = ReadPoint(e, "BasePoint"); Point3d d = ReadPoint(e, "UnitDir"); UnitDir = d.GetAsVector().Length == 0 ? UnitDir : d.GetAsVector(); }
-        protected internal override void WriteXml(XElement e) { base.WriteXml(e); e.SetAttributeValue("BasePoint", BasePoint.ToXmlString()); e.SetAttributeValue("UnitDir", (Point3d.Origin + UnitDir).ToXmlString()); }
+        protected internal override void ReadXml(XElement e) { base.ReadXml(e); BasePoint = ReadPoint(e, "BasePoint"); }
+        protected internal override void WriteXml(XElement e) { base.WriteXml(e); e.SetAttributeValue("BasePoint", BasePoint.ToXmlString()); }
     }
 
     public class Xline : Ray { }
 
     public class BlockReference : Entity
     {
-        public BlockReference() { }
-        public BlockReference(Point3d position, ObjectId blockTableRecord) { Position = position; }
-
         public Point3d Position { get; set; }
         public string Name { get; set; } = "";
 
@@ -242,7 +231,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         protected internal override void WriteXml(XElement e) { base.WriteXml(e); e.SetAttributeValue("Position", Position.ToXmlString()); e.SetAttributeValue("Name", Name); }
     }
 
-    /// <summary>A table; its extents are its insertion point and its size.</summary>
+    /// <summary>A table, placed like a block.</summary>
     public class Table : BlockReference { }
 
     /// <summary>Single-line text; its extents run from Position, one character as wide as Height.</summary>
@@ -266,12 +255,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         protected internal override void WriteXml(XElement e) { base.WriteXml(e); e.SetAttributeValue("Position", Position.ToXmlString()); e.SetAttributeValue("TextString", TextString); e.SetAttributeValue("Height", Height.ToString(CultureInfo.InvariantCulture)); }
     }
 
-    public class AttributeDefinition : DBText
-    {
-        public string Tag { get; set; } = "";
-        protected internal override void ReadXml(XElement e) { base.ReadXml(e); Tag = (string)e.Attribute("Tag") ?? ""; }
-        protected internal override void WriteXml(XElement e) { base.WriteXml(e); e.SetAttributeValue("Tag", Tag); }
-    }
+    public class AttributeDefinition : DBText { }
 
     /// <summary>Paragraph text, hanging from its top-left Location; empty text has no extents.</summary>
     public class MText : Entity
@@ -294,14 +278,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         protected internal override void WriteXml(XElement e) { base.WriteXml(e); e.SetAttributeValue("Location", Location.ToXmlString()); e.SetAttributeValue("Contents", Contents); e.SetAttributeValue("TextHeight", TextHeight.ToString(CultureInfo.InvariantCulture)); }
     }
 
-    /// <summary>A dimension, placed by its text position.</summary>
-    public abstract class Dimension : Entity
-    {
-        public Point3d TextPosition { get; set; }
-        public override Extents3d GeometricExtents { get { return ExtentsOf(new[] { TextPosition }); } }
-        protected internal override void ReadXml(XElement e) { base.ReadXml(e); TextPosition = ReadPoint(e, "TextPosition"); }
-        protected internal override void WriteXml(XElement e) { base.WriteXml(e); e.SetAttributeValue("TextPosition", TextPosition.ToXmlString()); }
-    }
+    public abstract class Dimension : Entity { }
 
     public class AlignedDimension : Dimension { }
     public class RotatedDimension : Dimension { }
@@ -327,8 +304,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 return r.ObjectId;
             }
         }
-
-        public bool Has(string key) { return Database.Objects.OfType<BlockTableRecord>().Any(b => string.Equals(b.Name, key, StringComparison.OrdinalIgnoreCase)); }
     }
 
     /// <summary>A block table record; model space holds every entity of the drawing.</summary>
@@ -344,8 +319,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         IEnumerator<ObjectId> IEnumerable<ObjectId>.GetEnumerator() { return GetEnumerator(); }
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
-
-        public ObjectId AppendEntity(Entity entity) { return Database.AddDBObject(entity); }
 
         protected internal override void ReadXml(XElement e) { Name = (string)e.Attribute("Name") ?? ""; }
         protected internal override void WriteXml(XElement e) { e.SetAttributeValue("Name", Name); }

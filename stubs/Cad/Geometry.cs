@@ -43,7 +43,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static Point3d operator -(Point3d p, Vector3d v) { return new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z); }
         public static Vector3d operator -(Point3d a, Point3d b) { return new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static Point3d operator /(Point3d p, double d) { return new Point3d(p.X / d, p.Y / d, p.Z / d); }
-        public static Point3d operator *(Point3d p, double d) { return new Point3d(p.X * d, p.Y * d, p.Z * d); }
         public static bool operator ==(Point3d a, Point3d b) { return a.Equals(b); }
         public static bool operator !=(Point3d a, Point3d b) { return !a.Equals(b); }
 
