@@ -973,7 +973,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             // None and Ignore are enabled as a toggle by status; any other status leaves their
             // Enabled state from earlier menus. Erase is enabled only while the entity is
             // available.
-            if (oError.Status == ValidationError.ErrorStatus.kNone)
+            if (oError.Status == ValidationError.ErrorStatus.kUnassigned)
             {
                 items[0].Enabled = false;
                 items[1].Enabled = true;

@@ -284,7 +284,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class RotatedDimension : Dimension { }
     public class AngularDimension : Dimension { }
     public class DiametricDimension : Dimension { }
-    public class OrdinateDimension : Dimension { }
+    public class OrdinateDimension : Dimension
+    {
+        public Point3d DefiningPoint { get; set; }
+        public Point3d LeaderEndPoint { get; set; }
+        public Point3d TextPosition { get; set; }
+        public override Extents3d GeometricExtents { get { return ExtentsOf(new[] { DefiningPoint, LeaderEndPoint, TextPosition }); } }
+
+        protected internal override void ReadXml(XElement e) { base.ReadXml(e); DefiningPoint = ReadPoint(e, "DefiningPoint"); LeaderEndPoint = ReadPoint(e, "LeaderEndPoint"); TextPosition = ReadPoint(e, "TextPosition"); }
+        protected internal override void WriteXml(XElement e) { base.WriteXml(e); e.SetAttributeValue("DefiningPoint", DefiningPoint.ToXmlString()); e.SetAttributeValue("LeaderEndPoint", LeaderEndPoint.ToXmlString()); e.SetAttributeValue("TextPosition", TextPosition.ToXmlString()); }
+    }
     public class RadialDimension : Dimension { }
     public class RadialDimensionLarge : Dimension { }
     public class ArcDimension : Dimension { }

@@ -28,7 +28,7 @@ namespace Autodesk.ProcessPower.PnIDObjects
     }
 
     /// <summary>A P&amp;ID symbol: its class, tag, position, attachment points, connected lines and style.</summary>
-    public class Asset : Entity
+    public partial class Asset : Entity
     {
         private Point3dCollection m_attachmentPoints = new Point3dCollection();
         private readonly List<string> m_lineHandles = new List<string>();
@@ -149,7 +149,7 @@ namespace Autodesk.ProcessPower.PnIDObjects
     }
 
     /// <summary>A P&amp;ID line (pipe or signal line) through its vertices, with its line objects.</summary>
-    public class LineSegment : VertexCurve
+    public partial class LineSegment : VertexCurve
     {
         private readonly List<XElement> m_lineObjects = new List<XElement>();
 

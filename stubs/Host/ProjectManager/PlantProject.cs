@@ -50,7 +50,7 @@ namespace Autodesk.ProcessPower.ProjectManager
         }
     }
 
-    public class PnPProjectFile
+    public class PnPProjectFile : PnPProjectItem
     {
         public string Name { get; set; }
         public string Guid { get; set; }

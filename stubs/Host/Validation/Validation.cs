@@ -68,6 +68,7 @@ namespace Autodesk.ProcessPower.Validation
     {
         private readonly List<T> m_items = new List<T>();
         private readonly AcPpValidationManager m_owner;
+        public AcPpValidationGuidCollection() { }
         internal AcPpValidationGuidCollection(AcPpValidationManager owner) { m_owner = owner; }
 
         /// <summary>Adds an item; a rule becomes owned by the collection's manager.</summary>
@@ -113,6 +114,12 @@ namespace Autodesk.ProcessPower.Validation
         public bool Contains(IAcPpValidationError error) { return m_items.Contains(error); }
         public void CopyTo(IAcPpValidationError[] array, int index) { m_items.CopyTo(array, index); }
         public bool Remove(IAcPpValidationError error) { bool r = m_items.Remove(error); if (r) OnChanged(error); return r; }
+
+        public bool TryGetGuid(string guid, out IAcPpValidationError error)
+        {
+            error = this[guid];
+            return error != null;
+        }
 
         public bool RemoveGuid(string guid)
         {
