@@ -529,6 +529,18 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
             }
         }
         
+        internal static string IDS_NO_NEW_VALIDATION_ERRORS {
+            get {
+                return ResourceManager.GetString("IDS_NO_NEW_VALIDATION_ERRORS", resourceCulture);
+            }
+        }
+        
+        internal static string IDS_NO_VALIDATION_ERRORS {
+            get {
+                return ResourceManager.GetString("IDS_NO_VALIDATION_ERRORS", resourceCulture);
+            }
+        }
+        
         internal static string IDS_NONREDUCING_REDUCER_HELPER {
             get {
                 return ResourceManager.GetString("IDS_NONREDUCING_REDUCER_HELPER", resourceCulture);

@@ -19,7 +19,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
     /// Helpers shared by the rules, the engine and the commands: the current project's parts and
     /// drawings, the rule settings, the run over drawings, and the geometry tests of the engine.
     /// </summary>
-    public static class ValidationUtils
+    public static partial class ValidationUtils
     {
         private const string PnIDPartName = "PnId";
         private const string PipingPartName = "Piping";
@@ -127,7 +127,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             ProjectDrawingSupplier drawings = new ProjectDrawingSupplier(drawingGuids);
             try
             {
-                vmgr.Validate(drawings, hasProjectRule);
+                RunWithProgress(vmgr, () => vmgr.Validate(drawings, hasProjectRule));
             }
             catch (PnIDProgressCancelException)
             {

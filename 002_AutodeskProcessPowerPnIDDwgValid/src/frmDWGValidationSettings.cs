@@ -236,8 +236,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     // revert back the original values to the user interface
                     tolDistanceTextBox.Text = m_annotationOffsetDistanceOriginal;
 
-                    // btnOK has DialogResult.OK, so without this the form would close despite the
-                    // warning.
+                    // The dialog stays open; only a valid OK sets DialogResult below.
                     DialogResult = DialogResult.None;
                     return;
                 }
