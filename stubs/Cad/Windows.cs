@@ -125,6 +125,10 @@ namespace Autodesk.AutoCAD.Windows
         /// <summary>Adds a palette: its control fills the window, or a tab of it once there are several.</summary>
         public void Add(string name, Control control)
         {
+            // As in the host, a palette's control is created (and its Load raised) when it is
+            // added, not when the palette set is first shown; once inside the hidden form it could
+            // not be.
+            control.CreateControl();
             m_palettes.Add(new KeyValuePair<string, Control>(name, control));
             m_form.SuspendLayout();
             if (m_palettes.Count == 1)
