@@ -104,6 +104,8 @@ internal static unsafe partial class DataLinksNative
         PnPRow row = table.NewRow();
         if (table.AllColumns.Contains("PnPGuid"))
             row["PnPGuid"] = Guid.NewGuid().ToString("B").ToUpperInvariant();
+        if (table.AllColumns.Contains("PnPClassName"))
+            row["PnPClassName"] = table.Name;
         s.Db.AddRow(row);
         rowId = row.RowId;
         if (names != null)
