@@ -45,11 +45,11 @@ namespace Autodesk.ProcessPower.PnPDataManager
       m_errorCode = PnPDMStatus.Failed;
     }
     /// <summary>
-    /// Does nothing for Success; any other status throws carrying that code.
+    /// Does nothing for OK; any other status throws carrying that code.
     /// </summary>
     public static void ThrowException(PnPDMStatus errorCode)
     {
-      if (errorCode != PnPDMStatus.Success)
+      if (errorCode != PnPDMStatus.OK)
       {
         throw new PnPDMException(errorCode);
       }
