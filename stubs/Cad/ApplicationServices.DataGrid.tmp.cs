@@ -142,13 +142,10 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    /// <summary>The host's services for databases: here, its user folders.</summary>
-    public class HostApplicationServices
+    public partial class HostApplicationServices
     {
-        public static HostApplicationServices Current { get; set; }
-
         /// <summary>The user's roamable settings folder, ending with a separator.</summary>
-        public string RoamableRootFolder { get; set; }
+        public string RoamableRootFolder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PlantHost") + Path.DirectorySeparatorChar;
     }
 }
 

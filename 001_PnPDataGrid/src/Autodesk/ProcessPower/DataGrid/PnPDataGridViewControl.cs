@@ -90,7 +90,7 @@ namespace Autodesk.ProcessPower.DataGrid
                     return null;
                 }
 
-                DocumentCollection docs = Application.DocumentManager;
+                DocumentCollection docs = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager;
                 Document doc = null;
                 foreach (Document d in docs)
                 {
