@@ -344,6 +344,10 @@ namespace Autodesk.ProcessPower.DataGrid
             {
                 key.colName = m_propNameMap[colname];
             }
+            else
+            {
+                key.id = -1;
+            }
             return key;
         }
     }
