@@ -91,6 +91,18 @@ namespace Tests.DataGrid
         }
 
         [Fact]
+        public void ExportsDrawingPathsResolved()
+        {
+            using (DataGridProject p = new DataGridProject())
+            {
+                PnPDataViewExportSource src = new PnPDataViewExportSource(p.DataSet("PnPDrawings"), "Default", p.Part, new DM(), null);
+                src.Prepare(null);
+                Assert.True(src.IsReadOnly("Path"));
+                Assert.Equal(new[] { System.IO.Path.Combine(p.Folder, "Drawings", "A.dwg.xml") }, Rows(src, "Path"));
+            }
+        }
+
+        [Fact]
         public void UserHiddenColumnsAreLeftOutAndAFailedPrepareHasNoData()
         {
             using (DataGridProject p = new DataGridProject())
