@@ -29,16 +29,14 @@ namespace Autodesk.ProcessPower.ProjectManager
             return columnName;
         }
 
-        /// <summary>The project item a database row stands for: the project drawing whose row has that id.</summary>
+        /// <summary>The project item a database row stands for: the project drawing whose row (in the data links'
+        /// PnPDrawings table, by its Guid) has that id.</summary>
         public object FindProjectItem(int rowId)
         {
             PnPRow row = DataLinksManager?.GetPnPDatabase().GetRow(rowId);
             if (row == null || !row.Table.IsKindOf("PnPDrawings"))
                 return null;
-            foreach (string col in new[] { "Guid", "DwgGuid", "FingerprintGuid", PnPInformationSchema.PNPBASE_TABLE.PNPGUID })
-                if (row.Table.DataTable.Columns.Contains(col) && row[col] is string guid && GetDwgFile(guid) != null)
-                    return GetDwgFile(guid);
-            return null;
+            return GetDwgFile(row["Guid"] as string);
         }
 
         /// <summary>
