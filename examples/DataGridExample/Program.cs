@@ -1,6 +1,6 @@
 // Example of the data-grid library (001_PnPDataGrid): opens a project folder, exports a class's data
 // view to a table without and with a map, and reads the rows back through an import target over a grid.
-// Usage: DataGridExample.exe [project folder] [class]
+// Usage: DataGridExample.exe [project folder or file] [class]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +18,7 @@ static class Program
     {
         string folder = args.Length > 0 ? args[0] : Path.Combine("examples", "DataGridExample", "SampleProject");
         string cls = args.Length > 1 ? args[1] : "Pump";
-        string projectFile = Directory.GetFiles(folder, "*.xml").FirstOrDefault(f => XDocument.Load(f).Root.Name == "PlantProject");
+        string projectFile = File.Exists(folder) ? folder : Directory.GetFiles(folder, "*.xml").FirstOrDefault(f => XDocument.Load(f).Root.Name == "PlantProject");
         if (projectFile == null)
         {
             Console.Error.WriteLine("no project file in " + folder);
@@ -72,12 +72,13 @@ static class Program
         grid.DataSource = new PnPDataView(db, cls);
         PnPDataGridViewImportTarget target = new PnPDataGridViewImportTarget(grid, cls);
         target.Prepare(null);
-        Console.WriteLine("  properties: " + string.Join(", ", target.getPropertyNames().Cast<string>()));
+        List<string> props = target.getPropertyNames().Cast<string>().ToList();
+        Console.WriteLine("  " + string.Join(" | ", props));
         for (int row = 0; target.Next(); row++)
         {
-            MapCellKey key = target.MakeDiffKey("PnPID", "Status", row);
-            Console.WriteLine("  {0,-8} {1,-10} {2,-22} cell key: row id {3}, column {4}", target["Tag"], target["Status"],
-                target["Description"].Replace("\r\n", " "), key.id, key.colName);
+            // The key of an edited cell: the row id from the PnPID column and the grid column.
+            MapCellKey key = target.MakeDiffKey("PnPID", props.Last(), row);
+            Console.WriteLine("  {0}   (cell key: row id {1}, column {2})", string.Join(" | ", props.Select(p => target[p].Replace("\r\n", " "))), key.id, key.colName);
         }
         plant.Close();
         return 0;
