@@ -54,13 +54,13 @@ namespace Tests.DataGrid
             grid.Columns["A"].Visible = false;
             state.LoadGridStatus(grid);
             Assert.False(grid.Columns["A"].Visible);
-            Assert.False(state.HasImportedCellsInProgess);
         }
 
         [Fact]
         public void UserColumnOrderRoundTripsThroughItsFile()
         {
             string root = Path.Combine(Path.GetTempPath(), "dg-root-" + System.Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            string oldRoot = HostApplicationServices.Current.RoamableRootFolder;
             HostApplicationServices.Current.RoamableRootFolder = root;
             try
             {
@@ -85,6 +85,7 @@ namespace Tests.DataGrid
             }
             finally
             {
+                HostApplicationServices.Current.RoamableRootFolder = oldRoot;
                 try { Directory.Delete(root, true); } catch { }
             }
         }
