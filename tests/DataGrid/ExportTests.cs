@@ -103,6 +103,21 @@ namespace Tests.DataGrid
         }
 
         [Fact]
+        public void DrawingNumberColumnTakesItsHeadingAndDefaultPlace()
+        {
+            using (DataGridProject p = new DataGridProject("<Setting Name='DataGrid.ColumnOrder.Default.Pump' Value='PnID,Tag'/>"))
+            {
+                p.Db.Tables["Pump"].AddColumn("PnID", typeof(string), false);
+                p.Db.GetRow(1)["PnID"] = "PID-001";
+                PnPDataViewExportSource src = new PnPDataViewExportSource(p.DataSet(), "Default", p.Part, null, null);
+                src.Prepare(null);
+                Assert.StartsWith("Drawing Number,Tag Number,PnPID", Cols(src));
+                Assert.True(src.IsReadOnly("Drawing Number"));
+                Assert.Equal(new[] { "PID-001", "" }, Rows(src, "Drawing Number"));
+            }
+        }
+
+        [Fact]
         public void UserHiddenColumnsAreLeftOutAndAFailedPrepareHasNoData()
         {
             using (DataGridProject p = new DataGridProject())
