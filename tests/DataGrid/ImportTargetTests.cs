@@ -6,6 +6,9 @@ using Xunit;
 
 namespace Tests.DataGrid
 {
+    // WinForms under Mono (its font code) and the host's statics are not safe across threads: the
+    // classes that use them share one collection, so they run one at a time.
+    [Collection("Host")]
     public class ImportTargetTests
     {
         [Fact]
