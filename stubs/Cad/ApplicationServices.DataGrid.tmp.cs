@@ -27,13 +27,6 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
                 throw new Autodesk.AutoCAD.Runtime.Exception(Autodesk.AutoCAD.Runtime.ErrorStatus.InvalidInput, name);
             return v;
         }
-
-        public static void SetSystemVariable(string name, object value)
-        {
-            if (!s_sysvars.ContainsKey(name))
-                throw new Autodesk.AutoCAD.Runtime.Exception(Autodesk.AutoCAD.Runtime.ErrorStatus.InvalidInput, name);
-            s_sysvars[name] = value;
-        }
     }
 }
 
@@ -43,7 +36,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
     {
         public static DocumentCollection DocumentManager { get { return Core.Application.DocumentManager; } }
         public static object GetSystemVariable(string name) { return Core.Application.GetSystemVariable(name); }
-        public static void SetSystemVariable(string name, object value) { Core.Application.SetSystemVariable(name, value); }
     }
 
     /// <summary>A configuration section of the host's settings.</summary>
@@ -57,7 +49,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         private readonly List<Document> m_docs = new List<Document>();
 
         public Document MdiActiveDocument { get; set; }
-        public int Count { get { return m_docs.Count; } }
 
         /// <summary>Opens a drawing file as a document and makes it the active one.</summary>
         public Document Open(string fileName, bool forReadOnly)
@@ -151,7 +142,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
 namespace Autodesk.AutoCAD.Windows
 {
-    /// <summary>A palette set: a tool window of the host.</summary>
+    /// <summary>A palette set: a tool window of the host (the data grid only imports this namespace).</summary>
     public class PaletteSet : System.Windows.Forms.Form
     {
     }

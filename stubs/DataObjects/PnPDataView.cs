@@ -63,7 +63,6 @@ namespace Autodesk.ProcessPower.DataObjects
 
         /// <summary>A row filter in DataView.RowFilter syntax; "" shows every row.</summary>
         public string Filter { get { return m_view.RowFilter; } set { m_view.RowFilter = value ?? ""; } }
-        public string Sort { get { return m_view.Sort; } set { m_view.Sort = value ?? ""; } }
 
         public void Dispose()
         {
