@@ -156,6 +156,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             DBObject o = FindObject(id.Handle);
             if (o == null || (o.IsErased && !openErased))
                 throw new Exception(ErrorStatus.WasErased);
+            OnOpening(o, mode);
             if (mode == OpenMode.ForWrite)
                 o.IsWriteEnabled = true;
             return o;
@@ -198,6 +199,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         partial void OnLoaded();
+        partial void OnOpening(DBObject o, OpenMode mode);
 
         private static Type FindObjectType(string name)
         {
@@ -214,11 +216,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Entity : DBObject
+    public partial class Entity : DBObject
     {
         public string Layer { get; set; } = "0";
 
-        protected internal override void ReadXml(XElement e) { Layer = (string)e.Attribute("Layer") ?? "0"; }
-        protected internal override void WriteXml(XElement e) { e.SetAttributeValue("Layer", Layer); }
+        protected internal override void ReadXml(XElement e) { Layer = (string)e.Attribute("Layer") ?? "0"; ReadExtensionData(e); }
+        protected internal override void WriteXml(XElement e) { e.SetAttributeValue("Layer", Layer); WriteExtensionData(e); }
     }
 }

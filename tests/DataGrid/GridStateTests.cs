@@ -9,7 +9,6 @@ using Xunit;
 
 namespace Tests.DataGrid
 {
-    [Collection("Host")]
     public class GridStateTests
     {
         [Fact]

@@ -35,7 +35,6 @@ namespace Tests.DataGrid
         public Document OpenOrActivateDrawing(string fguid, bool bCheckout, out bool bExist) { throw new NotSupportedException(); }
     }
 
-    [Collection("Host")]
     public class ImportControlTests
     {
         /// <summary>What the import dialog does per drawing: log, open and lock, write the cells, save.</summary>
