@@ -27,6 +27,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
             { "BLOCKEDITOR", (short)0 },
             { "VALIDATESUMMARYSTATE", (short)0 },
             { "CMDACTIVE", (short)0 },
+            { "PLANTP360AUTOCHECKIN", (short)0 },
         };
 
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
@@ -34,7 +35,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         public static UserConfigurationManager UserConfigurationManager { get; } = new UserConfigurationManager();
 
         /// <summary>The host's main window; the start program sets its form here.</summary>
-        public static Window MainWindow { get; } = new Window();
+        public static HostWindow MainWindow { get; } = new HostWindow();
 
         /// <summary>True while no command runs in any document.</summary>
         public static bool IsQuiescent { get { return DocumentManager.All(d => d.Editor.IsQuiescent); } }
@@ -103,7 +104,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
     {
         public static DocumentCollection DocumentManager { get { return CoreApplication.DocumentManager; } }
         public static UserConfigurationManager UserConfigurationManager { get { return CoreApplication.UserConfigurationManager; } }
-        public static Window MainWindow { get { return CoreApplication.MainWindow; } }
+        public static HostWindow MainWindow { get { return CoreApplication.MainWindow; } }
         public static bool IsQuiescent { get { return CoreApplication.IsQuiescent; } }
         public static object GetSystemVariable(string name) { return CoreApplication.GetSystemVariable(name); }
         public static void SetSystemVariable(string name, object value) { CoreApplication.SetSystemVariable(name, value); }
@@ -174,13 +175,13 @@ namespace Autodesk.AutoCAD.ApplicationServices
             Database = database;
             IsReadOnly = readOnly;
             Editor = new Editor(this);
-            Window = new Window { Title = Path.GetFileName(database.Filename) };
+            Window = new HostWindow { Title = Path.GetFileName(database.Filename) };
             m_savedContent = database.ContentSnapshot();
         }
 
         public Database Database { get; }
         public Editor Editor { get; }
-        public Window Window { get; }
+        public HostWindow Window { get; }
         /// <summary>The drawing's full file name.</summary>
         public string Name { get { return Database.Filename; } }
         public bool IsReadOnly { get; private set; }

@@ -8,8 +8,9 @@ using System.Windows.Forms;
 
 namespace Autodesk.AutoCAD.Windows
 {
-    /// <summary>A host window: the start program's main form, or a document's view.</summary>
-    public class Window : IWin32Window
+    /// <summary>A host window: the start program's main form, or a document's view. (The host names it Window;
+    /// here it is HostWindow, since the data grid's WPF dialog imports this namespace beside System.Windows.)</summary>
+    public class HostWindow : IWin32Window
     {
         public Form Form { get; set; }
         public string Title { get; set; } = "PlantHost";
@@ -18,7 +19,7 @@ namespace Autodesk.AutoCAD.Windows
 
     public static class WindowExtension
     {
-        public static Icon GetIcon(Window window)
+        public static Icon GetIcon(HostWindow window)
         {
             return window.Form?.Icon ?? SystemIcons.Application;
         }
