@@ -156,7 +156,7 @@ internal static unsafe partial class DataLinksNative
         if (!db.Tables.Contains(DrawingsTable))
         {
             PnPTable t = db.AddTable(DrawingsTable, null);
-            foreach (string c in new[] { "Guid", "FileName", "Title", "SaveStamp", "ChangeTime" })
+            foreach (string c in new[] { "Guid", "Path", "Title", "SaveStamp", "ChangeTime" })
                 t.AddColumn(c, typeof(string), false);
         }
         if (!db.Tables.Contains(LinksTable))
@@ -220,7 +220,7 @@ internal static unsafe partial class DataLinksNative
         {
             row = s.Db.Tables[DrawingsTable].NewRow();
             row["Guid"] = db.FingerprintGuid;
-            row["FileName"] = fileName ?? db.Filename;
+            row["Path"] = fileName ?? db.Filename;
             row["Title"] = db.Title;
             s.Db.AddRow(row);
         }

@@ -23,7 +23,7 @@ namespace Tests.DataGrid
                 "<PnPDatabase><Table Name='Equipment'><Column Name='PnPGuid'/><Column Name='Tag'/><Column Name='Description'/>" +
                 "<Column Name='Status'/><Column Name='Size' ReadOnly='true'/><Attribute Name='DisplayName.Tag' Value='Tag Number'/></Table>" +
                 "<Table Name='Pump' Base='Equipment'><Column Name='Flow'/></Table>" +
-                "<Table Name='PnPDrawings'><Column Name='Guid'/><Column Name='FileName'/><Column Name='Title'/><Column Name='SaveStamp'/><Column Name='ChangeTime'/><Column Name='Path'/></Table>" +
+                "<Table Name='PnPDrawings'><Column Name='Guid'/><Column Name='Path'/><Column Name='Title'/><Column Name='SaveStamp'/><Column Name='ChangeTime'/></Table>" +
                 "<Row Table='PnPDrawings' PnPID='7' Guid='" + DwgGuid + "' Path='A.dwg'/>" +
                 "<Row Table='Pump' PnPID='1' PnPGuid='g1' Tag='P-100' Description='Feed&#13;&#10;pump' Status='New' Size='4'/>" +
                 "<Row Table='Pump' PnPID='2' PnPGuid='g2' Tag='P-101' Status='Old' Flow='12'/></PnPDatabase>");
