@@ -234,7 +234,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             Database db = null;
             foreach (Document doc in Application.DocumentManager)
                 if (AcPpValidationGuid.EqualStrings(doc.Database.FingerprintGuid, dwg.DrawingGuid))
+                {
                     db = doc.Database;
+                    if (doc.IsReadOnly)
+                        ValidationUtils.OpenReadOnlyFileMap.Add(dwg.ResolvedFilePath);
+                }
             bool readWrite = db != null;
             if (db == null)
             {

@@ -35,7 +35,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public partial class Entity
     {
-        /// <summary>The record of the entity's layer; a layer the drawing does not list yet is added, unlocked.</summary>
+        /// <summary>The record of the entity's layer (a drawing read from its file lists every layer its entities use).</summary>
         public ObjectId LayerId
         {
             get
@@ -66,6 +66,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public partial class Database
     {
+        /// <summary>Adds an unlocked record for each layer the drawing's entities use that the file does not list (as layer 0 always is).</summary>
+        partial void OnLoaded()
+        {
+            foreach (string name in Objects.OfType<Entity>().Select(e => e.Layer).Distinct(System.StringComparer.OrdinalIgnoreCase).ToList())
+                if (!Objects.OfType<LayerTableRecord>().Any(l => string.Equals(l.Name, name, System.StringComparison.OrdinalIgnoreCase)))
+                    AddDBObject(new LayerTableRecord { Name = name });
+        }
+
         /// <summary>An entity on a locked layer cannot be opened for write.</summary>
         partial void OnOpening(DBObject o, OpenMode mode)
         {
