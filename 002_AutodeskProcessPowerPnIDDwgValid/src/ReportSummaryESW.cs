@@ -2766,7 +2766,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                             TreeNodeCollection parentTN = parent;
                             // New rule nodes go in ahead of the ignored folder, so it stays the
                             // last child and GetIgnoredTag still finds it.
-                            parentTN.Insert(ft.Node.Index - 1, rn);
+                            parentTN.Insert(ft.Node.Index, rn);
                         }
                     }
                     rt.Node.Nodes.Add(et.Node);

@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's application services (Autodesk.AutoCAD.ApplicationServices and .Core):
 // the application with its documents, system variables, dialogs and user configuration; documents with
 // their database, editor, lock and command line. A command typed or sent to a document runs when the
-// host processes input (DocumentCollection.ExecutePendingInput): ZOOM is built in, other names go to
+// host processes input (DocumentCollection.ExecutePendingInput): ZOOM and QSAVE are built in, other names go to
 // the host's command dispatcher.
 using System;
 using System.Collections.Generic;
@@ -265,6 +265,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
             {
                 if (name == "ZOOM")
                     k = Zoom(words, k);
+                else if (name == "QSAVE")
+                    Save();
                 else if (!CoreApplicationDocs.DispatchCommand(this, name))
                 {
                     Editor.WriteMessage("\nUnknown command \"" + name + "\".\n");
@@ -320,6 +322,15 @@ namespace Autodesk.AutoCAD.ApplicationServices
                 return k + 1;
             }
             throw new Exception(ErrorStatus.InvalidInput, "ZOOM " + option);
+        }
+
+        /// <summary>QSAVE writes the drawing to its file; a read-only document cannot be saved.</summary>
+        private void Save()
+        {
+            if (IsReadOnly)
+                throw new Exception(ErrorStatus.InvalidInput, Name + " is read-only");
+            Database.SaveAs(Name, DwgVersion.Current);
+            m_savedContent = Database.ContentSnapshot();
         }
 
         private static Point3d ParsePoint(string s)

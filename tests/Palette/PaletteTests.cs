@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.ProcessPower.Validation;
+using Xunit;
+using Application = Autodesk.AutoCAD.ApplicationServices.Application;
+
+namespace Tests.Palette
+{
+    using Autodesk.ProcessPower.PnIDDwgValidation;
+    using static PaletteFixture;
+
+    /// <summary>The summary palette's actions after VALIDATE, through the handlers its controls are wired to.</summary>
+    [Collection("Validation")]
+    public class PaletteTests : IDisposable
+    {
+        private readonly PaletteFixture f = new PaletteFixture();
+        public void Dispose() { f.Dispose(); }
+
+        private static AcPpValidationErrorCollection Errors { get { return ValidationSingleton.Manager.Errors; } }
+        private static ContextMenuStrip Menu { get { return Field<ContextMenuStrip>("m_validationTreeContextMenuStrip"); } }
+        private static ToolStripMenuItem Item(string name) { return Field<ToolStripMenuItem>(name); }
+
+        /// <summary>Presses and releases a mouse button on the node, as the user does.</summary>
+        private static List<string> Mouse(TreeNode n, MouseButtons button = MouseButtons.Left)
+        {
+            n.EnsureVisible();
+            Rectangle b = n.Bounds;
+            MouseEventArgs e = new MouseEventArgs(button, 1, b.X + b.Width / 2, b.Y + b.Height / 2, 0);
+            return Dialogs(() =>
+            {
+                foreach (string m in new[] { "OnMouseDown", "OnMouseUp", "OnMouseClick" })
+                    typeof(MultiSelectTreeView).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tree, new object[] { e });
+            });
+        }
+
+        /// <summary>Right-clicks the node and clicks the menu item; the texts of the windows that came up.</summary>
+        private static List<string> MenuClick(TreeNode n, string item)
+        {
+            Mouse(n, MouseButtons.Right);
+            Assert.True(Item(item).Visible && Item(item).Enabled, item);
+            List<string> shown = Dialogs(() => Item(item).PerformClick());
+            Menu.Close();
+            return shown;
+        }
+
+        /// <summary>Picks an action in the details grid's action cell.</summary>
+        private static List<string> ActionCell(string action)
+        {
+            DataGridViewRow row = Grid.Rows.Cast<DataGridViewRow>().Single(r => r.Tag is BaseValidationError);
+            Grid.CurrentCell = row.Cells[1];
+            ErrorAction combo = (ErrorAction)typeof(ErrorDetailsGrid).GetField("m_actionItemComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Field<ErrorDetailsGrid>("m_errorDetailsGrid"));
+            Assert.True(combo.Visible, combo.Parent + " " + Grid.CurrentCell.RowIndex + " " + combo.Location);
+            return Dialogs(() => combo.SelectedItem = action);
+        }
+
+        private static string Console(Action action)
+        {
+            TextWriter old = System.Console.Out;
+            StringWriter w = new StringWriter();
+            System.Console.SetOut(w);
+            try { action(); } finally { System.Console.SetOut(old); }
+            return w.ToString();
+        }
+
+        private const string Tree0 = "Validation results\n  A.dwg\n    Lines not terminated\n      L-1\n      L-1\n    Plain drawing objects\n      Line\n      Circle\n" +
+            "    Apparent connections\n      Unlabeled Equipment\n  B.dwg\n    Lines not terminated\n      L-2\n      L-2";
+
+        [Fact]
+        public void Validate_ListsDrawingsRulesErrors_GridShowsEachNodeKind()
+        {
+            Assert.Empty(Dialogs(f.Validate));
+            Assert.Equal(Tree0, TreeText());
+            Assert.True(ShowReport.ps.Visible);
+            Assert.Equal(new[] { "Errors=7", "Ignored=0" }, Rows());
+            Mouse(Node("Valid", "A.dwg"));
+            Assert.Equal(new[] { "Errors=5", "Ignored=0" }, Rows());
+            Mouse(Node("Valid", "A.dwg", "Lines"));
+            Assert.Equal(new[] { "Errors=2", "Ignored=0" }, Rows());
+            Mouse(Node("Valid", "A.dwg", "Plain", "Line"));
+            Assert.Equal(new[] { "Error type=Plain drawing objects", "Object type=Line", "Action=None" }, Rows());
+            Grid.CurrentCell = Grid.Rows[1].Cells[0];
+            Assert.Equal(LocalResources.IDS_BASEAUTOCAD_TYPE_HELPER, Field<ErrorDetailsGrid>("m_errorDetailsGrid").Description);
+
+            Select(Node("Valid", "A.dwg", "Plain", "Line"), Node("Valid", "A.dwg", "Plain", "Circle"));
+            Assert.Equal(new[] { "Error type=Plain drawing objects", "Object type=*Multiple values*", "Action=None" }, Rows());
+        }
+
+        [Fact]
+        public void SelectingAnError_OpensOrActivatesItsDrawing_ZoomsAndHighlights()
+        {
+            Dialogs(f.Validate);
+
+            Assert.Empty(Mouse(Node("Valid", "B.dwg", "Lines").Nodes[1]));
+            Document b = Application.DocumentManager.MdiActiveDocument;
+            Assert.Equal(f.Files[1], b.Name);
+            Application.DocumentManager.ExecutePendingInput();
+            Assert.True(b.ZoomWindow.Value.MinPoint.X < 30 && b.ZoomWindow.Value.MaxPoint.X > 30);
+            Assert.Single(b.HighlightedObjects);
+
+            Mouse(Node("Valid", "A.dwg", "Appar").Nodes[0]);
+            Assert.Same(f.DocA, Application.DocumentManager.MdiActiveDocument);
+            Assert.Empty(f.DocA.HighlightedObjects);
+            Application.DocumentManager.ExecutePendingInput();
+            Assert.Equal(new[] { f.InA(f.Pump) }, f.DocA.HighlightedObjects);
+        }
+
+        [Fact]
+        public void AnErrorWhoseObjectWasErased_GivesItsPromptAndLeavesTheTree()
+        {
+            Dialogs(f.Validate);
+            using (Transaction tr = f.DocA.Database.TransactionManager.StartTransaction())
+            {
+                tr.GetObject(f.InA(f.L1), OpenMode.ForWrite).Erase();
+                tr.Commit();
+            }
+
+            Assert.Equal(new[] { LocalResources.IDS_ENTITY_ERASED_PROMPT }, Mouse(Node("Valid", "A.dwg", "Lines").Nodes[0]));
+            Assert.Single(Node("Valid", "A.dwg", "Lines").Nodes);
+            Assert.Equal(6, Errors.Count);
+        }
+
+        [Fact]
+        public void Ignore_MovesTheErrorToTheFolderAndSavesIt_NextValidateKeepsIt_NoneBringsItBack()
+        {
+            Dialogs(f.Validate);
+            Mouse(Node("Valid", "A.dwg", "Lines").Nodes[0]);
+            Assert.False(Item("m_noneMenuItem").Enabled && Item("m_noneMenuItem").Visible);
+            Assert.Empty(MenuClick(Node("Valid", "A.dwg", "Lines").Nodes[0], "m_ignoreMenuItem"));
+            Assert.Equal("Ignored errors", Node("Valid", "A.dwg").LastNode.Text);
+            Assert.Equal("L-1", Node("Valid", "A.dwg", "Ignored", "Lines", "L-1").Text);
+            Assert.True(File.Exists(Path.Combine(f.Folder, "A.dwg.pnperrors")));
+
+            Assert.Equal(new[] { LocalResources.IDS_NO_NEW_VALIDATION_ERRORS }, Dialogs(f.Validate));
+            Assert.Equal("IgnoredError", Node("Valid", "A.dwg", "Ignored", "Lines", "L-1").ImageKey);
+            Assert.Single(Node("Valid", "A.dwg", "Lines").Nodes);
+
+            Assert.Empty(MenuClick(Node("Valid", "A.dwg", "Ignored", "Lines", "L-1"), "m_noneMenuItem"));
+            Assert.Equal(Tree0, TreeText());
+        }
+
+        [Fact]
+        public void EraseFromTheActionCell_ErasesTheObjectAndDropsTheError_OnALockedLayerWarns()
+        {
+            Dialogs(f.Validate);
+            Mouse(Node("Valid", "A.dwg", "Plain", "Line"));
+            Assert.Empty(ActionCell("Erase"));
+            Assert.True(f.InA(f.PlainLine).IsErased);
+            Assert.Equal(new[] { "Circle" }, Node("Valid", "A.dwg", "Plain").Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal(6, Errors.Count);
+            Mouse(Node("Valid", "A.dwg", "Plain", "Circle"), MouseButtons.Right);
+            Assert.False(Item("m_eraseMenuItem").Enabled);
+            Menu.Close();
+            Assert.Contains(LocalResources.IDS_WARNING_LOCKEDLAYER, Console(() => ActionCell("Erase")));
+            Assert.False(f.InA(f.LockedCircle).IsErased);
+            Assert.Equal(6, Errors.Count);
+            f.DocA.SendStringToExecute("QSAVE\n", true, false, false);
+            Application.DocumentManager.ExecutePendingInput();
+            Assert.DoesNotContain("<Line ", File.ReadAllText(f.Files[0]));
+            Assert.Contains("<Circle ", File.ReadAllText(f.Files[0]));
+        }
+    }
+}
