@@ -488,7 +488,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 ClearSelectedNodes();
                 SelectedNode = null;
 
-                mSelectedNodes.Add(SelectedNode);
                 this.SelectNodes();
 
                 mKeyHandled = e.Handled = true;

@@ -66,12 +66,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public partial class Database
     {
-        /// <summary>Adds an unlocked record for each layer the drawing's entities use that the file does not list (as layer 0 always is).</summary>
+        /// <summary>Adds an unlocked record for each layer the drawing's entities use that the file does not list (as layer 0 always is), and the block table.</summary>
         partial void OnLoaded()
         {
             foreach (string name in Objects.OfType<Entity>().Select(e => e.Layer).Distinct(System.StringComparer.OrdinalIgnoreCase).ToList())
                 if (!Objects.OfType<LayerTableRecord>().Any(l => string.Equals(l.Name, name, System.StringComparison.OrdinalIgnoreCase)))
                     AddDBObject(new LayerTableRecord { Name = name });
+            // Every drawing has its block table and model space: made here, reading them later leaves the drawing unchanged.
+            ObjectId modelSpace = ((BlockTable)FindObject(BlockTableId.Handle))[BlockTableRecord.ModelSpace];
         }
 
         /// <summary>An entity on a locked layer cannot be opened for write.</summary>

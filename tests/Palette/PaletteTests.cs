@@ -21,7 +21,12 @@ namespace Tests.Palette
     public class PaletteTests : IDisposable
     {
         private readonly PaletteFixture f = new PaletteFixture();
-        public void Dispose() { f.Dispose(); }
+        public void Dispose()
+        {
+            if (Palette != null)
+                Field<CheckBox>("m_chkHideIgnored").Checked = false;
+            f.Dispose();
+        }
 
         private static AcPpValidationErrorCollection Errors { get { return ValidationSingleton.Manager.Errors; } }
         private static ContextMenuStrip Menu { get { return Field<ContextMenuStrip>("m_validationTreeContextMenuStrip"); } }
@@ -164,6 +169,120 @@ namespace Tests.Palette
             Application.DocumentManager.ExecutePendingInput();
             Assert.DoesNotContain("<Line ", File.ReadAllText(f.Files[0]));
             Assert.Contains("<Circle ", File.ReadAllText(f.Files[0]));
+        }
+    
+        [Fact]
+        public void HideIgnored_TakesTheFoldersOutAndBack_IgnoringWhileHiddenDropsTheNode()
+        {
+            Dialogs(f.Validate);
+            Mouse(Node("Valid", "A.dwg", "Lines").Nodes[0]);
+            ActionCell("Ignore");
+            Field<CheckBox>("m_chkHideIgnored").Checked = true;
+            Assert.DoesNotContain("Ignored errors", TreeText());
+            Mouse(Node("Valid", "B.dwg", "Lines").Nodes[0]);
+            ActionCell("Ignore");
+            Assert.Single(Node("Valid", "B.dwg", "Lines").Nodes);
+            Field<CheckBox>("m_chkHideIgnored").Checked = false;
+            Assert.Equal("L-1", Node("Valid", "A.dwg", "Ignored", "Lines", "L-1").Text);
+            Assert.Equal("L-2", Node("Valid", "B.dwg", "Ignored", "Lines", "L-2").Text);
+        }
+
+        [Fact]
+        public void IgnoringEveryErrorOfADrawing_ThenNone_PutsTheRuleBackAheadOfTheFolder()
+        {
+            Dialogs(f.Validate);
+            Select(Node("Valid", "B.dwg", "Lines").Nodes[0], Node("Valid", "B.dwg", "Lines").Nodes[1]);
+            ActionCell("Ignore");
+            Assert.Equal(new[] { "Ignored errors" }, Node("Valid", "B.dwg").Nodes.Cast<TreeNode>().Select(n => n.Text));
+
+            Assert.Empty(MenuClick(Node("Valid", "B.dwg", "Ignored", "Lines", "L-2"), "m_noneMenuItem"));
+            Assert.Equal(new[] { "Lines not terminated", "Ignored errors" }, Node("Valid", "B.dwg").Nodes.Cast<TreeNode>().Select(n => n.Text));
+        }
+
+        [Fact]
+        public void Refresh_ADrawingOrRuleRevalidatesItAlone_TheRootEverything()
+        {
+            Dialogs(f.Validate);
+            Button refresh = Field<Button>("m_refreshButton");
+            List<IAcPpValidationError> b = Errors.GetDrawingErrors(f.Guids[1]).ToList();
+            f.DocA.Database.AddDBObject(new Line(P(0, 90), P(5, 90)));
+            Mouse(Node("Valid", "A.dwg"));
+            Assert.Empty(Dialogs(refresh.PerformClick));
+            Assert.Equal(new[] { "Line", "Circle", "Line" }, Node("Valid", "A.dwg", "Plain").Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal(b, Errors.GetDrawingErrors(f.Guids[1]).ToList());
+
+            List<IAcPpValidationError> lines = Errors.GetDrawingErrors(f.Guids[0]).Where(e => e.GroupRuleGuid == "nonTerminatingLine").ToList();
+            f.DocA.Database.AddDBObject(new Circle(P(0, 80), new Autodesk.AutoCAD.Geometry.Vector3d(0, 0, 1), 1));
+            Assert.Empty(MenuClick(Node("Valid", "A.dwg", "Plain"), "m_refreshMenuItem"));
+            Assert.Equal(4, Node("Valid", "A.dwg", "Plain").Nodes.Count);
+            Assert.Equal(lines, Errors.GetDrawingErrors(f.Guids[0]).Where(e => e.GroupRuleGuid == "nonTerminatingLine").ToList());
+
+            Mouse(Node("Valid"));
+            Assert.Empty(Dialogs(refresh.PerformClick));
+            Assert.Equal(9, Errors.Count);
+            Assert.DoesNotContain(b[0], Errors);
+            Assert.Equal(new[] { LocalResources.IDS_NO_NEW_VALIDATION_ERRORS }, MenuClick(Node("Valid"), "m_refreshAllMenuItem"));
+        }
+
+        [Fact]
+        public void EscInTheTreeThenRefresh_ValidatesEverything()
+        {
+            Dialogs(f.Validate);
+            Mouse(Node("Valid", "A.dwg"));
+            typeof(MultiSelectTreeView).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tree, new object[] { new KeyEventArgs(Keys.Escape) });
+            Assert.Equal(new[] { LocalResources.IDS_NO_NEW_VALIDATION_ERRORS }, Dialogs(Field<Button>("m_refreshButton").PerformClick));
+            Assert.Equal(Tree0, TreeText());
+        }
+
+        [Fact]
+        public void ExpandAndCollapseItems_AndTheDetailsButtonFoldsTheGrid()
+        {
+            Dialogs(f.Validate);
+            TreeNode a = Node("Valid", "A.dwg");
+            Mouse(a, MouseButtons.Right);
+            Assert.False(Item("m_expandAllMenuItem").Enabled || Item("m_expandMenuItem").Enabled);
+            Menu.Close();
+            MenuClick(a, "m_collapseMenuItem");
+            Assert.False(a.IsExpanded);
+            MenuClick(a, "m_expandAllMenuItem");
+            Assert.True(a.IsExpanded && a.Nodes.Cast<TreeNode>().All(n => n.IsExpanded));
+            MenuClick(Node("Valid"), "m_expandAllMenuItem");
+            Assert.True(Node("Valid", "B.dwg").IsExpanded);
+            MenuClick(Node("Valid"), "m_collapseAllMenuItem");
+            Assert.False(Node("Valid").IsExpanded);
+
+            CollapsibleButton details = Field<CollapsibleButton>("m_detailsCollapsibleButton");
+            MethodInfo down = typeof(CollapsibleButton).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
+            down.Invoke(details, new object[] { new MouseEventArgs(MouseButtons.Left, 1, details.Width - 8, 5, 0) });
+            Assert.True(Field<SplitContainer>("m_splitContainer").Panel2Collapsed);
+            typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(details, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0) });
+            Assert.False(Field<SplitContainer>("m_splitContainer").Panel2Collapsed);
+        }
+
+        [Fact]
+        public void OpenForEditing_ADrawingOpenedReadOnly_NamesTheUserHoldingIt()
+        {
+            Document b = Application.DocumentManager.Open(f.Files[1], true);
+            Dialogs(f.Validate);
+
+            TreeNode node = Node("Valid", "B.dwg");
+            Assert.Equal("B.dwg (read-only)", node.Text);
+            string dwl = Path.ChangeExtension(f.Files[1], ".dwl");
+            File.WriteAllText(dwl, "someone\n");
+            Assert.Equal(new[] { string.Format(LocalResources.IDS_SELECTED_DOCUMENT_UNAVAILABLE_PROMPT, "someone") }, MenuClick(node, "m_openForEditingMenuItem"));
+            Assert.True(b.IsReadOnly);
+            File.Delete(dwl);
+            Assert.Empty(MenuClick(node, "m_openForEditingMenuItem"));
+            Assert.False(b.IsReadOnly);
+            Assert.Equal("B.dwg", node.Text);
+            Assert.Equal("Dwg", node.ImageKey);
+        }
+
+        [Fact]
+        public void TheSettingsButtonRunsValidateConfig()
+        {
+            Dialogs(f.Validate);
+            Assert.Equal(new[] { "frmDWGValidationSettings" }, Dialogs(Field<Button>("m_valSettingButton").PerformClick));
         }
     }
 }
