@@ -1533,6 +1533,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 DrawingError de = error as DrawingError;
                 if (de == null || !missingDrawingGuids.Contains(de.DrawingGuid))
                 {
+                    // A kept ignored error that the run found again is listed once, under the guid its node has.
+                    foreach (IAcPpValidationError again in (de != null && de.IsIgnored) ? errors.GetDrawingErrors(de.DrawingGuid) : new AcPpValidationErrorCollection())
+                        if (again is BaseValidationError && ((BaseValidationError)again).GetValidationError().Equals(de.GetValidationError()))
+                            errors.Remove(again);
                     errors.Add(error);
                 }
             }

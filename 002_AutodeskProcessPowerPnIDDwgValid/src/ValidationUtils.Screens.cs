@@ -72,8 +72,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         #region Validation run
 
         /// <summary>
-        /// Validates the drawings with the enabled rules, then brings back the errors the user had
-        /// ignored, says when nothing (or nothing new) was found, keeps the errors as the history
+        /// Validates the drawings with the enabled rules (the errors the user had ignored come back
+        /// ignored), says when nothing (or nothing new) was found, keeps the errors as the history
         /// and shows the summary palette (or, without showSummary, only refreshes it).
         /// </summary>
         public static void ValidateWithSummary(StringCollection drawingGuids, bool showSummary)
@@ -88,8 +88,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
             if (!doValidate(vmgr, drawingGuids, ruleSet, hasProjectRule))
                 return;
-
-            RestoreIgnoredErrors(vmgr, drawingGuids);
 
             ValidationErrorHistory history = ValidationSingleton.ErrorHistory;
             if (vmgr.Errors.Count == 0)

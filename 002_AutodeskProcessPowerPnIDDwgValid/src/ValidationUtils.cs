@@ -116,7 +116,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// <summary>
         /// Empties the manager's errors (the same collection stays) and runs every registered rule on
         /// the drawings; each rule picks its (drawing, rule) pairs from ValidationSingleton.RuleSet.
-        /// False when the user cancelled.
+        /// Errors the drawings' saved error files hold as ignored are marked ignored again. False when
+        /// the user cancelled.
         /// </summary>
         public static bool doValidate(AcPpValidationManager vmgr, StringCollection drawingGuids, DrawingRuleSet ruleSet, bool hasProjectRule)
         {
@@ -133,6 +134,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 return false;
             }
+            RestoreIgnoredErrors(vmgr, drawingGuids);
             return true;
         }
 

@@ -225,6 +225,20 @@ namespace Tests.Palette
         }
 
         [Fact]
+        public void Refresh_KeepsIgnoredErrorsIgnored_AndListedOnce()
+        {
+            Dialogs(f.Validate);
+            Mouse(Node("Valid", "A.dwg", "Lines").Nodes[0]);
+            ActionCell("Ignore");
+            MenuClick(Node("Valid", "A.dwg"), "m_refreshMenuItem");
+            Assert.Equal("L-1", Node("Valid", "A.dwg", "Ignored", "Lines", "L-1").Text);
+            MenuClick(Node("Valid", "A.dwg", "Lines"), "m_refreshMenuItem");
+            Assert.Equal(7, Errors.Count);
+            Mouse(Node("Valid", "A.dwg"));
+            Assert.Equal(new[] { "Errors=5", "Ignored=1" }, Rows());
+        }
+
+        [Fact]
         public void EscInTheTreeThenRefresh_ValidatesEverything()
         {
             Dialogs(f.Validate);
