@@ -61,7 +61,7 @@ namespace Tests.Palette
             DataGridViewRow row = Grid.Rows.Cast<DataGridViewRow>().Single(r => r.Tag is BaseValidationError);
             Grid.CurrentCell = row.Cells[1];
             ErrorAction combo = (ErrorAction)typeof(ErrorDetailsGrid).GetField("m_actionItemComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Field<ErrorDetailsGrid>("m_errorDetailsGrid"));
-            Assert.True(combo.Visible, combo.Parent + " " + Grid.CurrentCell.RowIndex + " " + combo.Location);
+            Assert.True(combo.Visible);
             return Dialogs(() => combo.SelectedItem = action);
         }
 
@@ -106,7 +106,7 @@ namespace Tests.Palette
             Document b = Application.DocumentManager.MdiActiveDocument;
             Assert.Equal(f.Files[1], b.Name);
             Application.DocumentManager.ExecutePendingInput();
-            Assert.True(b.ZoomWindow.Value.MinPoint.X < 30 && b.ZoomWindow.Value.MaxPoint.X > 30);
+            Assert.Equal(new[] { P(28.5, -1.5), P(31.5, 1.5) }, new[] { b.ZoomWindow.Value.MinPoint, b.ZoomWindow.Value.MaxPoint });
             Assert.Single(b.HighlightedObjects);
 
             Mouse(Node("Valid", "A.dwg", "Appar").Nodes[0]);
@@ -135,8 +135,9 @@ namespace Tests.Palette
         public void Ignore_MovesTheErrorToTheFolderAndSavesIt_NextValidateKeepsIt_NoneBringsItBack()
         {
             Dialogs(f.Validate);
-            Mouse(Node("Valid", "A.dwg", "Lines").Nodes[0]);
-            Assert.False(Item("m_noneMenuItem").Enabled && Item("m_noneMenuItem").Visible);
+            Mouse(Node("Valid", "A.dwg", "Lines").Nodes[0], MouseButtons.Right);
+            Assert.False(Item("m_noneMenuItem").Enabled);
+            Menu.Close();
             Assert.Empty(MenuClick(Node("Valid", "A.dwg", "Lines").Nodes[0], "m_ignoreMenuItem"));
             Assert.Equal("Ignored errors", Node("Valid", "A.dwg").LastNode.Text);
             Assert.Equal("L-1", Node("Valid", "A.dwg", "Ignored", "Lines", "L-1").Text);
