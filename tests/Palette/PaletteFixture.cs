@@ -9,12 +9,10 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using Autodesk.ProcessPower.DataLinks;
 using Autodesk.ProcessPower.PlantInstance;
 using Autodesk.ProcessPower.PnIDObjects;
 using Autodesk.ProcessPower.ProjectManager;
 using Autodesk.ProcessPower.Styles;
-using Xunit;
 
 namespace Tests.Palette
 {
@@ -87,7 +85,7 @@ namespace Tests.Palette
             return file;
         }
 
-        /// <summary>Runs VALIDATE as the start program does and returns the palette it shows.</summary>
+        /// <summary>Runs VALIDATE as the start program does; it shows the palette.</summary>
         public void Validate()
         {
             ValidateCommands.ValidateCommand();
@@ -97,7 +95,6 @@ namespace Tests.Palette
         public static T Field<T>(string name) { return (T)typeof(ReportSummaryESW).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Palette); }
         public static MultiSelectTreeView Tree { get { return Field<MultiSelectTreeView>("m_errorValidationTree"); } }
         public static DataGridView Grid { get { return Field<ErrorDetailsGrid>("m_errorDetailsGrid").ErrorDetailsGridView; } }
-        public static void Call(string name, params object[] args) { typeof(ReportSummaryESW).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Palette, args); }
 
         /// <summary>The tree as text, one node a line, indented by level.</summary>
         public static string TreeText()
