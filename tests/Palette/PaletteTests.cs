@@ -117,18 +117,21 @@ namespace Tests.Palette
         }
 
         [Fact]
-        public void AnErrorWhoseObjectWasErased_GivesItsPromptAndLeavesTheTree()
+        public void AnErrorWhoseObjectWasErased_GivesItsPromptAndLeavesTheTree_OnSelectingOrIgnoring()
         {
             Dialogs(f.Validate);
+            Mouse(Node("Valid", "A.dwg", "Lines").Nodes[0]);
             using (Transaction tr = f.DocA.Database.TransactionManager.StartTransaction())
             {
                 tr.GetObject(f.InA(f.L1), OpenMode.ForWrite).Erase();
                 tr.Commit();
             }
 
-            Assert.Equal(new[] { LocalResources.IDS_ENTITY_ERASED_PROMPT }, Mouse(Node("Valid", "A.dwg", "Lines").Nodes[0]));
+            Assert.Equal(new[] { LocalResources.IDS_ENTITY_ERASED_PROMPT }, MenuClick(Node("Valid", "A.dwg", "Lines").Nodes[0], "m_ignoreMenuItem"));
             Assert.Single(Node("Valid", "A.dwg", "Lines").Nodes);
-            Assert.Equal(6, Errors.Count);
+            Assert.Equal(new[] { LocalResources.IDS_ENTITY_ERASED_PROMPT }, Mouse(Node("Valid", "A.dwg", "Lines").Nodes[0]));
+            Assert.Equal("Plain drawing objects", Node("Valid", "A.dwg").Nodes[0].Text);
+            Assert.Equal(5, Errors.Count);
         }
 
         [Fact]
