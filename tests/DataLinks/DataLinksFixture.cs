@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.ProcessPower.DataLinks;
 using Autodesk.ProcessPower.ProjectManager;
@@ -18,7 +20,7 @@ namespace Tests.DataLinks
         public DataLinksFixture()
         {
             Directory.CreateDirectory(Folder);
-            File.Copy(Path.Combine(RepoRoot(), "sample", "PnId.pnpdb.xml"), Path.Combine(Folder, "PnId.pnpdb.xml"));
+            CopySampleSchema(Folder);
             File.WriteAllText(Path.Combine(Folder, "Project.xml"), "<PlantProject Name='T'><Part Name='PnId' Database='PnId.pnpdb.xml'/></PlantProject>");
             Project = PlantProject.LoadProject(Path.Combine(Folder, "Project.xml"), false, null, null);
             Dlm = Project.ProjectParts[0].DataLinksManager;
@@ -33,6 +35,14 @@ namespace Tests.DataLinks
             while (!Directory.Exists(Path.Combine(d, "sample")))
                 d = Path.GetDirectoryName(d);
             return d;
+        }
+
+        /// <summary>The sample database's classes and relationship types, without its rows, as the folder's PnId.pnpdb.xml.</summary>
+        public static void CopySampleSchema(string folder)
+        {
+            XDocument d = XDocument.Load(Path.Combine(RepoRoot(), "sample", "PnId.pnpdb.xml"));
+            d.Root.Elements().Where(e => e.Name == "Row" || e.Name == "Relationship").Remove();
+            d.Save(Path.Combine(folder, "PnId.pnpdb.xml"));
         }
 
         public int Row(ObjectId id, string cls) { return Dlm.CreateLink(id, cls); }

@@ -40,7 +40,7 @@ namespace Tests.Validation
         public ValidationFixture(string settings = "")
         {
             Directory.CreateDirectory(Path.Combine(Folder, "Drawings"));
-            File.Copy(Path.Combine(Tests.DataLinks.DataLinksFixture.RepoRoot(), "sample", "PnId.pnpdb.xml"), Path.Combine(Folder, "PnId.pnpdb.xml"));
+            Tests.DataLinks.DataLinksFixture.CopySampleSchema(Folder);
             Db.FingerprintGuid = Guid.NewGuid().ToString("B").ToUpperInvariant();
             File.WriteAllText(Path.Combine(Folder, "Project.xml"), "<PlantProject Name='T'><Part Name='PnId' Database='PnId.pnpdb.xml'>" + settings +
                 "<Drawing Guid='" + Db.FingerprintGuid + "' Name='A' File='Drawings\\A.dwg.xml'/></Part></PlantProject>");
