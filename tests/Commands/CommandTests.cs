@@ -81,6 +81,8 @@ namespace Tests.Commands
                     return;
                 last = top;
                 Action<Form> step = queue.Dequeue();
+                if (queue.Count == 0)
+                    timer.Dispose();
                 top.BeginInvoke(new Action(() =>
                 {
                     try { step(top); }
@@ -95,6 +97,7 @@ namespace Tests.Commands
         {
             return f => { m_answered.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)); f.Close(); };
         }
+
         private static T Find<T>(Form f, string name) where T : Control { return (T)f.Controls.Find(name, true).Single(); }
 
         private static string Printed(Action command)
