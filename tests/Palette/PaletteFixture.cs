@@ -37,7 +37,7 @@ namespace Tests.Palette
         public PaletteFixture()
         {
             Directory.CreateDirectory(Path.Combine(Folder, "Drawings"));
-            File.Copy(Path.Combine(Tests.DataLinks.DataLinksFixture.RepoRoot(), "sample", "PnId.pnpdb.xml"), Path.Combine(Folder, "PnId.pnpdb.xml"));
+            Tests.DataLinks.DataLinksFixture.CopySampleSchema(Folder);
             for (int i = 0; i < 2; i++)
                 Guids[i] = Guid.NewGuid().ToString("B").ToUpperInvariant();
             File.WriteAllText(Path.Combine(Folder, "Project.xml"), "<PlantProject Name='Pal'><Part Name='PnId' Database='PnId.pnpdb.xml'>" +
