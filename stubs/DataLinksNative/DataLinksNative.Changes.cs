@@ -204,9 +204,9 @@ internal static unsafe partial class DataLinksNative
     internal static St RejectChanges(AcPpDataLinksManagerImp* imp, int dwgId)
     {
         DataLinksState s = S(imp);
-        if (FindDrawingRow(s, dwgId) == null && !ChangedRowsOfDrawing(s, dwgId).Any())
-            return Fail(St.ePpDataLinksStatus_NotFound, "no drawing " + dwgId);
         List<DataRow> rows = ChangedRowsOfDrawing(s, dwgId);
+        if (FindDrawingRow(s, dwgId) == null && rows.Count == 0)
+            return Fail(St.ePpDataLinksStatus_NotFound, "no drawing " + dwgId);
         Raise(s, dlm => dlm.OnDrawingEventOccurred(new DrawingEventArgs(DrawingEventType.ePpDwgRejectingChanges, dwgId, RowIdSet(rows))));
         foreach (DataRow r in rows)
             r.RejectChanges();
@@ -238,12 +238,10 @@ internal static unsafe partial class DataLinksNative
         return St.ePpDataLinksStatus_Success;
     }
 
+    /// <summary>Rolls back all changes; the database's RejectChanges notification drops the stale link maps and tag caches.</summary>
     internal static St RejectMetadataChanges(AcPpDataLinksManagerImp* imp)
     {
-        DataLinksState s = S(imp);
-        s.Db.RejectChanges();
-        s.LinkMaps.Clear();
-        ReloadRegistries(s);
+        S(imp).Db.RejectChanges();
         return St.ePpDataLinksStatus_Success;
     }
 

@@ -236,16 +236,6 @@ internal static unsafe partial class DataLinksNative
 
     #region Properties
 
-    private static St RowOf(DataLinksState s, PpObjectId oid, out PnPRow row)
-    {
-        int rowId;
-        row = null;
-        if (!LinkMap(s, oid.DwgId).TryGetValue(oid, out rowId))
-            return Fail(St.ePpDataLinksStatus_NotFound, oid + " is not linked");
-        row = s.Db.GetRow(rowId);
-        return row == null ? Fail(St.ePpDataLinksStatus_NotFound, "no row " + rowId) : St.ePpDataLinksStatus_Success;
-    }
-
     private static int RowIdOf(DataLinksState s, PpObjectId oid)
     {
         int rowId;
@@ -352,11 +342,8 @@ internal static unsafe partial class DataLinksNative
 
     internal static St GetObjectClassname(AcPpDataLinksManagerImp* imp, PpObjectId oid, ref string name)
     {
-        PnPRow row;
-        St st = RowOf(S(imp), oid, out row);
-        if (st == St.ePpDataLinksStatus_Success)
-            name = row.Table.Name;
-        return st;
+        int rowId = RowIdOf(S(imp), oid);
+        return rowId < 0 ? Fail(St.ePpDataLinksStatus_NotFound, oid + " is not linked") : GetObjectClassname(imp, rowId, ref name);
     }
 
     #endregion
