@@ -136,7 +136,7 @@ internal static unsafe partial class DataLinksNative
         return (int)r[column, r.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default];
     }
 
-    /// <summary>The changed rows that belong to the drawing: its own row, its links, and the rows linked in it.</summary>
+    /// <summary>The changed rows that belong to the drawing: its own row, its links, the rows linked in it and their tags' registry rows.</summary>
     private static List<DataRow> ChangedRowsOfDrawing(DataLinksState s, int dwgId)
     {
         HashSet<int> linked = new HashSet<int>();
@@ -154,7 +154,8 @@ internal static unsafe partial class DataLinksNative
                 if (r.RowState == DataRowState.Unchanged)
                     continue;
                 int id = IdOf(r, PnPDatabase.PnPID);
-                if (t.Name == LinksTable ? IdOf(r, "DwgId") == dwgId : t.Name == DrawingsTable ? id == dwgId : linked.Contains(id))
+                if (t.Name == LinksTable ? IdOf(r, "DwgId") == dwgId : t.Name == DrawingsTable ? id == dwgId :
+                    linked.Contains(t.Name == TagRegistryTable ? IdOf(r, "TaggedRowId") : id))
                     rows.Add(r);
             }
         return rows;
@@ -325,7 +326,7 @@ internal static unsafe partial class DataLinksNative
                         target = src.RowId;
                     conflict.TargetRowId = target;
                     if (conflict.Resolved && conflict.Resolution != PnPSyncConflictResolution.PrjAlwaysWins)
-                        WriteMergedRow(s.Db, src, target, args);
+                        WriteMergedRow(s, src, target, args);
                 }
                 catch (Exception ex)
                 {
@@ -338,25 +339,59 @@ internal static unsafe partial class DataLinksNative
         return St.ePpDataLinksStatus_Success;
     }
 
-    private static void WriteMergedRow(PnPDatabase project, PnPRow src, int target, DrawingBlobMergeEventArgs args)
+    /// <summary>
+    /// Writes the blob row's values (and the mapping's overrides) into the project row, a new row when
+    /// there is none. The tag goes first and through its registry, as when it is set: a tag another row
+    /// holds fails the row's merge and leaves the row as it was (a new row is deleted again).
+    /// </summary>
+    private static void WriteMergedRow(DataLinksState s, PnPRow src, int target, DrawingBlobMergeEventArgs args)
     {
+        PnPDatabase project = s.Db;
         PnPRow row = project.GetRow(target);
-        if (row == null)
+        bool added = row == null;
+        if (added)
         {
             row = project.Tables[src.Table.Name].NewRow();
             row[PnPDatabase.PnPID] = target;
             project.AddRow(row);
         }
+        try
+        {
+            WriteMergedValues(s, src, row, args);
+        }
+        catch when (added)
+        {
+            row.Delete();
+            throw;
+        }
+    }
+
+    private static void WriteMergedValues(DataLinksState s, PnPRow src, PnPRow row, DrawingBlobMergeEventArgs args)
+    {
         MergeTarget mt = null;
         args.TryGetMapEntry(src.RowId, ref mt);
-        foreach (PnPColumn c in src.Table.AllColumns.Skip(1))
+        foreach (PnPColumn c in src.Table.AllColumns.Skip(1).OrderBy(c => !IsTagColumn(s, row.Table.Name, c.Name)))
         {
             object v = src[c.Name], overridden = null;
             if (mt != null && mt.TryGetOverrideValue(c.Name, ref overridden))
                 v = overridden;
-            if (row.Table.AllColumns.Contains(c.Name) && !Equals(row[c.Name], v ?? DBNull.Value))
-                row[c.Name] = v;
+            if (!row.Table.AllColumns.Contains(c.Name) || Equals(row[c.Name], v ?? DBNull.Value))
+                continue;
+            if (IsTagColumn(s, row.Table.Name, c.Name))
+            {
+                string tag = Convert.ToString(v);
+                St st = AssignTag(s, row, c.Name, ref tag);
+                if (st != St.ePpDataLinksStatus_Success)
+                    throw new DLException((DLStatus)st, "tag " + tag + " of row " + row.RowId + " is not registered");
+                v = string.IsNullOrEmpty(tag) ? (object)DBNull.Value : tag;
+            }
+            row[c.Name] = v;
         }
+    }
+
+    private static bool IsTagColumn(DataLinksState s, string table, string column)
+    {
+        return s.Registries.Any(reg => reg.IsColumnEnlistedCheck(table, column));
     }
 
     #endregion

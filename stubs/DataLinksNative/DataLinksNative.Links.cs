@@ -37,11 +37,6 @@ internal static unsafe partial class DataLinksNative
         return s.Db.Tables[LinksTable].Rows.Where(l => (int)l["RowId"] == rowId);
     }
 
-    private static bool InMemory(DataLinksState s, int dwgId)
-    {
-        return s.Enlisted.Any(e => e.DwgId == dwgId);
-    }
-
     internal static St RefreshLinkMap(AcPpDataLinksManagerImp* imp, int dwgId)
     {
         DataLinksState s = S(imp);
@@ -91,7 +86,7 @@ internal static unsafe partial class DataLinksNative
         return CreateLinkSetProperties(imp, oid, cls, null, null, ref rowId);
     }
 
-    /// <summary>Makes a new row of the class, with a new guid and the given values, and links the object to it.</summary>
+    /// <summary>Makes a new row of the class, with a new guid and the given values, and links the object to it; on a failure the row is deleted again.</summary>
     internal static St CreateLinkSetProperties(AcPpDataLinksManagerImp* imp, PpObjectId oid, string cls, StringCollection names, StringCollection vals, ref int rowId)
     {
         DataLinksState s = S(imp);
@@ -109,12 +104,12 @@ internal static unsafe partial class DataLinksNative
         s.Db.AddRow(row);
         rowId = row.RowId;
         if (names != null)
-        {
             st = SetProperties(imp, rowId, names, vals);
-            if (st != St.ePpDataLinksStatus_Success)
-                return st;
-        }
-        return Link(imp, oid, rowId);
+        if (st == St.ePpDataLinksStatus_Success)
+            st = Link(imp, oid, rowId);
+        if (st != St.ePpDataLinksStatus_Success)
+            row.Delete();
+        return st;
     }
 
     internal static St Unlink(AcPpDataLinksManagerImp* imp, PpObjectId oid, bool deleteRow)
@@ -133,13 +128,15 @@ internal static unsafe partial class DataLinksNative
         return St.ePpDataLinksStatus_Success;
     }
 
+    /// <summary>
+    /// The row's objects in every drawing. The links of all the project's drawings are held in memory
+    /// (the project database is loaded whole), enlisted or not, so inMemoryOnly leaves none out.
+    /// </summary>
     internal static St FindAcPpObjectIds(AcPpDataLinksManagerImp* imp, int rowId, ref PpObjectIdArray ids, bool inMemoryOnly)
     {
-        DataLinksState s = S(imp);
         ids = new PpObjectIdArray();
-        foreach (PnPRow link in LinksOfRow(s, rowId))
-            if (!inMemoryOnly || InMemory(s, (int)link["DwgId"]))
-                ids.AddLast(LinkId(link));
+        foreach (PnPRow link in LinksOfRow(S(imp), rowId))
+            ids.AddLast(LinkId(link));
         return St.ePpDataLinksStatus_Success;
     }
 
@@ -199,11 +196,8 @@ internal static unsafe partial class DataLinksNative
         return result;
     }
 
-    internal static bool HasLinks(AcPpDataLinksManagerImp* imp, int rowId, bool inMemoryOnly)
-    {
-        DataLinksState s = S(imp);
-        return LinksOfRow(s, rowId).Any(l => !inMemoryOnly || InMemory(s, (int)l["DwgId"]));
-    }
+    /// <summary>Whether the row is linked in any drawing; as in FindAcPpObjectIds, every link is in memory.</summary>
+    internal static bool HasLinks(AcPpDataLinksManagerImp* imp, int rowId, bool inMemoryOnly) { return LinksOfRow(S(imp), rowId).Any(); }
 
     internal static bool HasLinks(AcPpDataLinksManagerImp* imp, int rowId) { return HasLinks(imp, rowId, false); }
 
@@ -265,7 +259,14 @@ internal static unsafe partial class DataLinksNative
             St st = AssignTag(s, row, col.Name, ref value);
             if (st != St.ePpDataLinksStatus_Success)
                 return st;
-            row[col.Name] = string.IsNullOrEmpty(value) ? (object)DBNull.Value : Convert.ChangeType(value, col.DataType, System.Globalization.CultureInfo.InvariantCulture);
+            try
+            {
+                row[col.Name] = string.IsNullOrEmpty(value) ? (object)DBNull.Value : Convert.ChangeType(value, col.DataType, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            {
+                return Fail(St.ePpDataLinksStatus_InvalidArgument, "value " + value + " of " + names[i] + " is not a " + col.DataType.Name);
+            }
         }
         return St.ePpDataLinksStatus_Success;
     }

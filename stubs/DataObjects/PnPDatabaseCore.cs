@@ -103,10 +103,11 @@ namespace Autodesk.ProcessPower.DataObjects
             return m_relTypes.FirstOrDefault(t => CompareIdentifiers(t.Name, name) == 0);
         }
 
-        /// <summary>Adds a row made by PnPTable.NewRow to its table.</summary>
+        /// <summary>Adds a row made by PnPTable.NewRow to its table; later new rows get ids past its id.</summary>
         public void AddRow(PnPRow row)
         {
             row.Table.DataTable.Rows.Add(row.DataRow);
+            m_nextRowId = Math.Max(m_nextRowId, row.RowId + 1);
             RaiseRowCacheStatusChanged(row, PnPRowCacheStatus.Added);
         }
 

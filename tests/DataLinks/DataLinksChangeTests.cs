@@ -68,6 +68,41 @@ namespace Tests.DataLinks
         }
 
         [Fact]
+        public void TheDrawingsTagsAreAcceptedAndRejectedWithItsRows()
+        {
+            int line = f.Row(f.A, "PipeLines"), valve = f.Row(f.B, "HandValves");
+            SetTag(line, "L-1");
+            SetTag(valve, "V-1");
+            f.Dlm.AcceptChanges(dwg);
+            Assert.Empty(f.Dlm.GetPnPDatabase().GetChangedRowIds());
+
+            f.Dlm.Unlink(f.Dlm.MakeAcPpObjectId(f.B), true);
+            SetTag(line, "L-2");
+            int pump = f.Row(f.Db.AddDBObject(new Entity()), "Equipment");
+            SetTag(pump, "P-1");
+            f.Dlm.RejectChanges(dwg);
+            PnPTable reg = f.Dlm.GetPnPDatabase().Tables["PnPTagRegistry"];
+            Assert.Equal(new[] { "L-1 " + line, "V-1 " + valve }, reg.Rows.Select(r => r["Tag"] + " " + r["TaggedRowId"]).OrderBy(t => t));
+            SetTag(line, "P-1");
+            Assert.Equal(DLStatus.DuplicatedTag, Assert.Throws<DLException>(() => SetTag(line, "V-1")).ErrorCode);
+        }
+
+        [Fact]
+        public void AFailedCreateLeavesNoRow()
+        {
+            PnPDatabase db = f.Dlm.GetPnPDatabase();
+            db.Tables["PipeLines"].AddColumn("Volume", typeof(int), false);
+            SetTag(f.Row(f.A, "PipeLines"), "L-1");
+            int rows = db.Tables["PipeLines"].Rows.Count();
+            DLException bad = Assert.Throws<DLException>(() => f.Dlm.CreateLinkSetProperties(f.B, "PipeLines", new StringCollection { "Tag", "Volume" }, new StringCollection { "L-2", "lots" }));
+            Assert.Equal(DLStatus.InvalidArgument, bad.ErrorCode);
+            Assert.Equal(DLStatus.DuplicatedTag, Assert.Throws<DLException>(() => f.Dlm.CreateLinkSetProperties(f.B, "PipeLines", new StringCollection { "Tag" }, new StringCollection { "L-1" })).ErrorCode);
+            Assert.Equal(rows, db.Tables["PipeLines"].Rows.Count());
+            Assert.False(f.Dlm.HasLinks(f.Dlm.MakeAcPpObjectId(f.B)));
+            f.Dlm.CreateLinkSetProperties(f.B, "PipeLines", new StringCollection { "Tag", "Volume" }, new StringCollection { "L-2", "5" });
+        }
+
+        [Fact]
         public void MetadataChangesAreStampedAndCommittedOrRejected()
         {
             int line = f.Row(f.A, "PipeLines");
@@ -102,17 +137,33 @@ namespace Tests.DataLinks
             Assert.True(conflicts.Single().Resolved);
 
             int other = f.Dlm.CreateLink(f.B, "PipeLines");
+            Assert.Equal(DLStatus.DuplicatedTag, Assert.Throws<DLException>(() => SetTag(other, "L-1")).ErrorCode);
+            int target = other;
             f.Dlm.BlobMerging += (s, e) =>
             {
                 Assert.Equal("PipeLines", e.BlobDatabase.GetRow(line).Table.Name);
-                MergeTarget target = new MergeTarget(other);
-                target.AddValueOverride("Spec", "CS600");
-                e.AddMapEntry(line, target);
+                MergeTarget mt = new MergeTarget(target);
+                mt.AddValueOverride("Spec", "CS600");
+                e.AddMapEntry(line, mt);
             };
+            conflicts = Reenlist();
+            Assert.Equal(DLStatus.DuplicatedTag, ((DLException)conflicts.Single().Error).ErrorCode);
+            Assert.Equal("", Get(other, "Spec"));
+
+            SetTag(line, "");
             conflicts = Reenlist();
             Assert.Equal(other, conflicts.Single().TargetRowId);
             Assert.Equal("CS600", Get(other, "Spec"));
             Assert.Equal("L-1", Get(other, "Tag"));
+
+            // A row id the project has not handed out yet: the merge makes that row, and later rows get ids past it.
+            SetTag(other, "");
+            target = f.Dlm.CreateItem("Probe", "p") + 2;
+            Assert.Null(Reenlist().Single().Error);
+            Assert.Equal("L-1", Get(target, "Tag"));
+            f.Dlm.CreateLink(f.Db.AddDBObject(new Entity()), "PipeLines");
+            List<int> ids = f.Dlm.GetPnPDatabase().Tables.SelectMany(t => t.Rows).Select(r => r.RowId).ToList();
+            Assert.Equal(ids.Count, ids.Distinct().Count());
 
             f.Dlm.ConflictResolver = new DrawingBlobMergeConflictResolver();
             f.Dlm.BlobMerging += (s, e) => e.Cancel = true;

@@ -53,8 +53,9 @@ namespace Tests.DataLinks
 
             f.Dlm.UnenlistDrawing(f.Db);
             Assert.Equal(-1, f.Dlm.GetDrawingId(f.Db));
-            f.Dlm.AddDrawing(f.Db, true);
+            f.Dlm.AddDrawing(f.Db, null, true);
             Assert.Equal(id, f.Dlm.GetDrawingId(f.Db));
+            Assert.True(f.Dlm.IsDrawingEnlistedAsReadWrite(f.Db));
             f.Dlm.RemoveDrawing(f.Db);
             Assert.Throws<DLException>(() => f.Dlm.GetDrawingProperties(id));
             int otherId = f.Dlm.GetDrawingId(other);

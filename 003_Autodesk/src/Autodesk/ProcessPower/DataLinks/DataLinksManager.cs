@@ -136,9 +136,8 @@ namespace Autodesk.ProcessPower.DataLinks
             unsafe
             {
                 PnPSyncConflicts conflicts = null;
-                // The bReadWrite argument is not passed on: this overload always enlists with
-                // false and true, the same as the overload without it.
-                AddDrawing(db, fileName, false, true, ref conflicts);
+                // The drawing is enlisted in the mode asked for, with its blob merged.
+                AddDrawing(db, fileName, bReadWrite, true, ref conflicts);
             }
         }
 
