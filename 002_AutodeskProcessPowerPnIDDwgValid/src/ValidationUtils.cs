@@ -96,7 +96,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         }
 
         /// <summary>
-        /// Stores in the project, for each registered rule, whether it is among the enabled rules.
+        /// Stores in the project, for each registered rule, whether it is among the enabled rules, then
+        /// reads the enabled rules back as the project now holds them (a group rule's state comes from its children).
         /// </summary>
         public static void WriteSettings(AcPpValidationManager vmgr)
         {
@@ -107,6 +108,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 if (vr != null)
                     vr.SetEnabledToCurrentProject(enabled.Contains(rule.Guid));
             }
+            ReadSettings(vmgr);
         }
 
         #endregion

@@ -387,9 +387,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
             }
         }
 
+        /// <summary>Opens a drawing file as the active document; one another user holds, or a read-only file, opens read-only.</summary>
         public Document Open(string fileName)
         {
-            return Open(fileName, false);
+            string path = Path.GetFullPath(fileName);
+            return Open(fileName, File.Exists(path) && WhyNotWritable(path) != null);
         }
 
         /// <summary>Opens a drawing file as the active document. Opening for write fails while another user's .dwl lock file or a read-only file says it is in use.</summary>

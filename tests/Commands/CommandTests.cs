@@ -179,6 +179,7 @@ namespace Tests.Commands
         public void ValidateConfig_AnUncheckedRuleAndTheDistanceAreStored_NextValidateLeavesTheRuleOut()
         {
             string project = Open();
+            ValidateCommands.ValidateCommand();
             Answer(f =>
             {
                 Find<TreeView>(f, "treeView2").Nodes.Find("specMismatch", true).Single().Checked = false;
@@ -193,6 +194,9 @@ namespace Tests.Commands
             Func<string, string> setting = n => (string)part.Elements("Setting").Single(s => (string)s.Attribute("Name") == n).Attribute("Value");
             Assert.Equal("False", setting("ValidationRule.specMismatch"));
             Assert.Equal("250", setting("AnnotationOffsetDistance"));
+            ValidateCommands.ValidateSummaryReport();
+            TreeView tree = (TreeView)ShowReport.oReportSummaryESW.Controls.Find("m_errorValidationTree", true)[0];
+            Assert.Equal(new[] { "Plain drawing objects" }, tree.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
             ValidateCommands.ValidateCommand();
             Assert.DoesNotContain("specMismatch", RuleGuids());
             Assert.Single(ValidationSingleton.Manager.Errors, e => e.RuleGuid == "orphanedAnnotation");

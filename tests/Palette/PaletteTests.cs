@@ -98,13 +98,15 @@ namespace Tests.Palette
         }
 
         [Fact]
-        public void SelectingAnError_OpensOrActivatesItsDrawing_ZoomsAndHighlights()
+        public void SelectingAnError_OpensItsDrawing_ReadOnlyIfAnotherUserHoldsIt_OrActivatesIt_ZoomsAndHighlights()
         {
             Dialogs(f.Validate);
 
+            File.WriteAllText(Path.ChangeExtension(f.Files[1], ".dwl"), "someone\n");
             Assert.Empty(Mouse(Node("Valid", "B.dwg", "Lines").Nodes[1]));
             Document b = Application.DocumentManager.MdiActiveDocument;
             Assert.Equal(f.Files[1], b.Name);
+            Assert.True(b.IsReadOnly);
             Application.DocumentManager.ExecutePendingInput();
             Assert.Equal(new[] { P(28.5, -1.5), P(31.5, 1.5) }, new[] { b.ZoomWindow.Value.MinPoint, b.ZoomWindow.Value.MaxPoint });
             Assert.Single(b.HighlightedObjects);

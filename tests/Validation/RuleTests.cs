@@ -307,5 +307,29 @@ namespace Tests.Validation
             Assert.All(errors, e => Assert.IsType<DrawingErrorUnresolvedOffPageConnector>(e));
             Assert.Equal(new[] { f.Pp(lone), f.Pp(c), f.Pp(d) }, errors.Select(e => e.ObjectId));
         }
+
+        [Fact]
+        public void OffPageResolved_PartnersInADrawingThatIsNotOpenAreComparedToo()
+        {
+            Database other = new Database(true, true);
+            f.Dlm.EnlistDrawing(other, null, true);
+            int Partner(string lineNumber)
+            {
+                int c = f.Dlm.CreateLink(other.AddDBObject(new Entity()), "Connectors");
+                ObjectId seg = other.AddDBObject(new Entity());
+                int line = f.Dlm.CreateLink(seg, "PipeLines");
+                f.Relate("LineOffPageConnector", "OffPageConnector", c, "Line", line);
+                int group = f.Dlm.CreateLinkSetProperties(new PpObjectId(f.Dlm.GetDrawingId(other), seg.Handle.Value, 1), "PipeLineGroup",
+                    new System.Collections.Specialized.StringCollection { "LineNumber" }, new System.Collections.Specialized.StringCollection { lineNumber });
+                f.Relate("PipeLineGroupRelationship", "PipeLineGroup", group, "PipeLine", line);
+                return c;
+            }
+            ObjectId same, differs;
+            f.Relate("ConnectorsRelationship", "Connector1", Connector(0, "200", out same), "Connector2", Partner("200"));
+            f.Relate("ConnectorsRelationship", "Connector1", Connector(10, "300", out differs), "Connector2", Partner("301"));
+            f.Dlm.UnenlistDrawing(other);
+
+            Assert.Equal(new[] { f.Pp(differs) }, f.Run(Rules.OffPageResolved.Guid).Select(e => e.ObjectId));
+        }
     }
 }
