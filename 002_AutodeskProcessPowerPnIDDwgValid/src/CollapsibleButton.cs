@@ -104,6 +104,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// </summary>
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            base.OnMouseDown(e);
             Focus();
             // if we get pressed on our little arrow button, collapse or expand
             if (e.X > this.Width - 14 && e.X < this.Width - 2)
@@ -188,7 +189,16 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
             Font drawFont = new System.Drawing.Font("Tahoma", 8, FontStyle.Bold);
 
-            e.Graphics.DrawString(this.Title, drawFont, bActive ? new SolidBrush(Color.FromArgb(66, 142, 255)) : new SolidBrush(Color.White), titleStringRec, titleFormat);
+            Brush textBrush = bActive ? new SolidBrush(Color.FromArgb(66, 142, 255)) : new SolidBrush(Color.White);
+            e.Graphics.DrawString(this.Title, drawFont, textBrush, titleStringRec, titleFormat);
+
+            textBrush.Dispose();
+            drawFont.Dispose();
+            expIcon.Dispose();
+            p.Dispose();
+            borderPen.Dispose();
+            fillBrush.Dispose();
+            titleFormat.Dispose();
         }
 
         /// <summary>

@@ -88,9 +88,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         {
             string dwgId = dwg.FingerprintGuid;
 
-            //  If we couldn't find this drawing, we're done.
+            //  If we couldn't find this drawing or rule, we're done.
             Autodesk.ProcessPower.ProjectManager.Project pnidProject = ValidationUtils.GetCurrentProjectPnIDPart();
             if (pnidProject == null || pnidProject.GetDwgFile(dwgId) == null) return;
+            DrawingRuleSet ruleset = ValidationSingleton.RuleSet;
+            if (!ruleset.Contains(dwgId, Guid)) return;
 
             PnIdValidationEngine validationEngine = new PnIdValidationEngine(dwg, this);
             validationEngine.validateReducer(false, true);

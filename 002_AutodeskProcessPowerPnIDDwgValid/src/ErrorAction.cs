@@ -37,10 +37,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 if (GetItemText(Items[foundIndex]) == itemText)
                 {
-                    // Select(start, length) selects characters in the edit text, so this marks one
-                    // character starting at the matching position rather than choosing a list
-                    // item.
-                    this.Select(foundIndex, 1);
+                    this.SelectedIndex = foundIndex;
                     return;
                 }
             }
@@ -73,14 +70,16 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                             {
                                 this.SelectedIndex = SelectedIndex + 1;
                             }
-                            break;
+                            bInDropList = false;
+                            return true;
                     case Keys.Up:
                             // Stops at the first item; with no selection (-1) Up does nothing.
                             if (this.SelectedIndex > 0)
                             {
                                 this.SelectedIndex = SelectedIndex - 1;
                             }
-                            break;
+                            bInDropList = false;
+                            return true;
                     case Keys.Right:
                         break;
                     case Keys.Return:
@@ -94,8 +93,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 }
             }
             bInDropList = false;
-            // The key is still passed on after the custom handling, so the base control also sees
-            // it.
+            // Other keys are still passed on after the custom handling, so the base control also
+            // sees them; Down and Up were handled above and go no further.
             return base.ProcessCmdKey(ref msg, keyData);
         }
     }    

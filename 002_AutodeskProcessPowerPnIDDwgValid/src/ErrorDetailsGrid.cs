@@ -67,7 +67,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             m_errorImage1.Image = logo;
             m_errorImage2.Image = logo;
             m_errorImage1.SizeMode = PictureBoxSizeMode.CenterImage;
-            m_errorImage1.SizeMode = PictureBoxSizeMode.CenterImage;
+            m_errorImage2.SizeMode = PictureBoxSizeMode.CenterImage;
 
             m_actionItemComboBox = new ErrorAction();
             m_actionItemComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -668,16 +668,16 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     // end AutoCAD's query transaction in moveble control. If not, AutoCAD will throw an exception before executing the actions.
                     CommonUIUtils.startModelessOperation("PNP_VALCMD", "P&ID Validation Action");
 
-                    // Handling the look-up validation error
-                    BaseValidationError lookUpError = null;
+                    // Handling the look-up validation errors
+                    List<BaseValidationError> lookUpErrors = new List<BaseValidationError>();
                     // The single actionCode computed above is applied to every selected error.
                     foreach (string errorGuid in m_validationErrorGuids)
                     {
                         BaseValidationError err = errors[errorGuid] as BaseValidationError;
 
-                        // After the loop this holds the last error in the selection, whether or
-                        // not its action succeeded. Only that error's drawing is saved below.
-                        lookUpError = err; // save a lookup error for later usage
+                        // Every selected error is kept, whether or not its action succeeded, so
+                        // each of their drawings is saved below.
+                        lookUpErrors.Add(err); // save a lookup error for later usage
                         
                         // Get the data link:
                         DataLinksManager linksMgr = null;
@@ -719,6 +719,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     acDocLock.Dispose();
 
                     // if there is a lookup error in the list, we need to remove it from document's lookup manager        
+                    foreach (BaseValidationError lookUpError in lookUpErrors)
                     if (null != lookUpError)
                     {
                         DrawingError drawingError = lookUpError as DrawingError;

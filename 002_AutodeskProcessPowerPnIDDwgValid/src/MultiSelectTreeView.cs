@@ -577,9 +577,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             // that forms a linear array
             if (bShiftInSelection && mSelectedNodes.Count > 0)
             {
-                // The range runs from the current focus node to the clicked node. It is only
-                // filled when both share a parent.
-                TreeNode lastSelectedNode = SelectedNode;
+                // The range runs from the current focus node (or, with none, the last selected
+                // node) to the clicked node. It is only filled when both share a parent.
+                TreeNode lastSelectedNode = SelectedNode ?? (TreeNode)mSelectedNodes[mSelectedNodes.Count - 1];
                 TreeNode thisSelectedNode = item;
 
                 int nSelectedNodeItemIndex = lastSelectedNode.Index;

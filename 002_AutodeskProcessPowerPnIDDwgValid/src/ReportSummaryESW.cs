@@ -172,13 +172,15 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
         public void RefreshTreeView()
         {
-            // Exceptions during the rebuild are swallowed, so the tree can be left partly built.
+            // An exception during the rebuild is shown in a message box; the tree can be left
+            // partly built.
             try
             {
                 this.NodeManager.RebuildRoot(this.ShowIgnored);
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                MessageBox.Show(this, ex.Message, LocalResources.IDS_ERROR_PROMPT_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
@@ -531,8 +533,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         // outer catch, which shows it in a message box.
                         if (ex.ErrorStatus == Autodesk.AutoCAD.Runtime.ErrorStatus.InvalidExtents)
                         {
-                            maxPt = de.Point.ScaleBy(zoomFactor, de.Point);
-                            minPt = de.Point.ScaleBy(-zoomFactor, de.Point);
+                            // The point-based window, a square of half-side getConvertedScale.
+                            double scale = ValidationUtils.getConvertedScale();
+                            Vector3d offset = new Vector3d(scale, scale, 0.0);
+                            maxPt = de.Point.Add(offset);
+                            minPt = de.Point.Add(offset.Negate());
                         }
                         else
                         {
@@ -1206,8 +1211,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                MessageBox.Show(this, ex.Message, LocalResources.IDS_ERROR_PROMPT_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
@@ -1711,6 +1717,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             string text = LocalResources.IDS_CHECKHIDDEN;
             Graphics graphics = this.m_chkHideIgnored.CreateGraphics();
             SizeF size = graphics.MeasureString(text, this.m_chkHideIgnored.Font);
+            graphics.Dispose();
             bool isTooWide = size.Width > this.m_chkHideIgnored.Width;
             if (isTooWide)
             {
@@ -1763,8 +1770,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
         /// <summary>
         /// Reads up to 2048 bytes of the .dwl file beside the drawing as ASCII and returns the
-        /// trimmed text before the first newline. Returns empty when the document is writable or
-        /// there is no lock file.
+        /// trimmed text before the first newline (all of it without one). Returns empty when the
+        /// document is writable or there is no lock file.
         /// </summary>
         private string getLockedFileUserName(Document lockDoc)
         {
@@ -1778,11 +1785,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             using (FileStream stream = File.Open(lockFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 byte[] buffer = new byte[2048];
-                stream.Read(buffer, 0, 2048);
+                int count = stream.Read(buffer, 0, 2048);
                 System.Text.Encoding encoding = System.Text.Encoding.ASCII;
-                string text = encoding.GetString(buffer);
+                string text = encoding.GetString(buffer, 0, count);
                 int lineEnd = text.IndexOf("\n", 0);
-                userName = text.Substring(0, lineEnd).Trim();
+                userName = (lineEnd < 0 ? text : text.Substring(0, lineEnd)).Trim();
             }
             return userName;
         }

@@ -20,7 +20,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         public override Type BindToType(string assemblyName, string typeName)
         {
             Type type = Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
-            if (type != null && !IsKnownType(type))
+            if (type == null || !IsKnownType(type))
             {
                 throw new SerializationException(string.Format("Unexpected type in errors file: {0}", typeName));
             }

@@ -547,6 +547,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
             if (expanded.Count == 0)
             {
+                expanded.Add(s_prefixProject + m_projectXmlFile);
                 expanded.Add(s_prefixExpanded + RuleGroups.PnIDObjects.Guid);
             }
 

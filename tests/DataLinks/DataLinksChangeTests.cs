@@ -186,6 +186,7 @@ namespace Tests.DataLinks
             SetTag(line, "auto");
             Assert.Equal("L-7", Get(line, "Tag"));
             Assert.Equal(TagRegistryAction.AssignButCandidateTag, asked[0].Action);
+            Assert.False(asked[0].Cancel);
             Assert.Equal("PipeLines", asked[0].TableName);
             Assert.Equal(line, asked[0].RowId);
             Assert.Equal(line, (int)reg.Rows.Single()["TaggedRowId"]);

@@ -194,6 +194,27 @@ namespace Tests.Palette
         }
 
         [Fact]
+        public void Ignore_OnErrorsOfTwoDrawings_SavesTheIgnoresOfBoth()
+        {
+            Dialogs(f.Validate);
+            Select(Node("Valid", "A.dwg", "Lines").Nodes[0], Node("Valid", "B.dwg", "Lines").Nodes[0]);
+            ActionCell("Ignore");
+            Assert.True(File.Exists(Path.Combine(f.Folder, "A.dwg.pnperrors")));
+            Assert.True(File.Exists(Path.Combine(f.Folder, "B.dwg.pnperrors")));
+        }
+
+        [Fact]
+        public void SelectTextOfTheActionList_RunsTheItemItNames()
+        {
+            Dialogs(f.Validate);
+            Mouse(Node("Valid", "A.dwg", "Plain", "Line"));
+            Grid.CurrentCell = Grid.Rows.Cast<DataGridViewRow>().Single(r => r.Tag is BaseValidationError).Cells[1];
+            ErrorAction combo = (ErrorAction)typeof(ErrorDetailsGrid).GetField("m_actionItemComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Field<ErrorDetailsGrid>("m_errorDetailsGrid"));
+            Dialogs(() => combo.SelectText("Erase"));
+            Assert.True(f.InA(f.PlainLine).IsErased);
+        }
+
+        [Fact]
         public void IgnoringEveryErrorOfADrawing_ThenNone_PutsTheRuleBackAheadOfTheFolder()
         {
             Dialogs(f.Validate);

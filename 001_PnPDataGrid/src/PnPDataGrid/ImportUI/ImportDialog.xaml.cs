@@ -248,8 +248,10 @@ namespace PnPDataGrid.ImportUI
             SkippedCells += cells.Count;
             continue;
           }
-          if (Cancelled)
+          if (Cancelled) {
+            doclock.Dispose();
             break;
+          }
 
           progressControl.UpdateProgress(null, PnPDataGrid.Properties.Resources.IDS_IMPORT_UI_UPDATING_MSG, ProgressValue - 1);
           if (logFile != null) {
@@ -280,7 +282,7 @@ namespace PnPDataGrid.ImportUI
               } catch { }
             }
             ParentControl.CloseAndSaveDoc(Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument);
-            if (AutoCheckin && checkedOutDrawings.Contains(rfn))
+            if (AutoCheckin && checkedOutDrawings.Contains(prj.GetDwgFile(rfn)?.Guid))
             {
               //Do automatic check in
               PnPProjectDrawing oFile = prj.GetDwgFile(rfn);

@@ -213,8 +213,8 @@ namespace Autodesk.ProcessPower.DataLinks
             m_candidateTagValue = string.Empty;
             m_valueset = false;
             m_rowid = -1;
-            // Cancel starts as true, so a handler must clear it to let the action go ahead.
-            m_bCancel = true;
+            // Cancel starts as false, so the action goes ahead unless a handler sets it.
+            m_bCancel = false;
         }
         
         public TagRegistryAction Action 
