@@ -719,6 +719,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     acDocLock.Dispose();
 
                     // if there is a lookup error in the list, we need to remove it from document's lookup manager        
+                    // Each drawing is saved once, however many of its errors were selected.
+                    HashSet<string> savedDrawingGuids = new HashSet<string>();
                     foreach (BaseValidationError lookUpError in lookUpErrors)
                     if (null != lookUpError)
                     {
@@ -726,7 +728,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         if (null != drawingError)
                         {
                             PnPProjectDrawing drawing = ValidationUtils.GetProjectDrawingFromDrawingGuid(drawingError.DrawingGuid);
-                            if (null != drawing)
+                            if (null != drawing && savedDrawingGuids.Add(drawing.DrawingGuid))
                             {
                                 // The saved error set is rebuilt from all errors the manager holds
                                 // for that drawing, so the new statuses are persisted. A drawing
