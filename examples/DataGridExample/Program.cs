@@ -1,4 +1,4 @@
-// Example of the data-grid library (001_PnPDataGrid): opens a project folder, exports a class's data
+// Example of the data-grid library (PnPDataGrid): opens a project folder, exports a class's data
 // view to a table without and with a map, and reads the rows back through an import target over a grid.
 // Usage: DataGridExample.exe [project folder or file] [class]
 using System;
