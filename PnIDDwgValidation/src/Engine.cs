@@ -97,7 +97,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
             if (oIdArray.Count == 0) {
                continue;
             }
-            Autodesk.ProcessPower.DataLinks.PpObjectId oReducerObjId = oIdArray.First.Value;
+            PpObjectId oReducerObjId = oIdArray.First.Value;
             ObjectId acReducerId = dlm.MakeAcDbObjectId(oReducerObjId);
             if (acReducerId.IsNull || !(acReducerId.IsValid)) {
                continue;
@@ -121,29 +121,29 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
             PnPRow lineStartRow = pnpDb.GetRow(nLineStartRowId);
             PnPRow lineEndRow = pnpDb.GetRow(nLineEndRowId);
             
-            bool IsLineEndLineStartSameSize = false;
-            bool isReducerIsLineEndSameSize = false;
+            bool bSizesMatchLines = false;
             bool bNonReducing = false;
+            bool bFlipped = false;
             
             // DBNull sizes read as empty strings, so two missing sizes compare equal.
             string strReducerSize = (thisRow["Size"] is System.DBNull) ? string.Empty : ((string)thisRow["Size"]);
             string strReducerSize2 = (thisRow["Size2"] is System.DBNull) ? string.Empty : ((string)thisRow["Size2"]);
             string strLineStartSize = (lineStartRow["Size"] is System.DBNull) ? string.Empty : ((string)lineStartRow["Size"]);
-            string strLinEndSize = (lineEndRow["Size"] is System.DBNull) ? string.Empty : ((string)lineEndRow["Size"]);
+            string strLineEndSize = (lineEndRow["Size"] is System.DBNull) ? string.Empty : ((string)lineEndRow["Size"]);
 
             // Are size values of pipelines jointed to same size?
-            if(strReducerSize == strLineStartSize && strReducerSize2 == strLinEndSize) {
-               IsLineEndLineStartSameSize = true;
+            if(strReducerSize == strLineStartSize && strReducerSize2 == strLineEndSize) {
+               bSizesMatchLines = true;
             }
             // A reducer whose two sizes are the same as each other, and match both lines, reduces
             // nothing.
-            if (IsLineEndLineStartSameSize && (strReducerSize == strReducerSize2)) {
-               isReducerIsLineEndSameSize = true;
+            if (bSizesMatchLines && (strReducerSize == strReducerSize2)) {
+               bNonReducing = true;
             }
             // Check reducers validation options
             if(bCheckNoReducing) {
                // If both pipelines are the same size but the reducer is set to reducer instead of spread we give an error
-               if(isReducerIsLineEndSameSize) {
+               if(bNonReducing) {
                   // non-reducing reducer
                   DrawingErrorNonReducingReducer drawingError = new DrawingErrorNonReducingReducer(GetDrawingGuid());
                   drawingError.ObjectId = oReducerObjId;
@@ -152,8 +152,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                }
             }
             if(bCheckWrongFlipped) {
-               if(IsLineEndLineStartSameSize) {
-                  if(!isReducerIsLineEndSameSize) {
+               if(bSizesMatchLines) {
+                  if(!bNonReducing) {
                      // check to make sure the reducer is inserted correctly ie connected to the correct ends of the pipes.
 
                      // Get the ppobjectids of the inputs/outputs
@@ -179,16 +179,16 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                         
                         // end point of the line at the reducer's start
                         LineSegment oLineStart = (LineSegment) oTransaction.GetObject(acLineStartId, OpenMode.ForRead);
-                        Point3d LineStartEndPoint = (Point3d) oLineStart.EndPoint;
+                        Point3d LineStartEndPoint = oLineStart.EndPoint;
                         
                         // start point of the line at the reducer's end
                         LineSegment oLineEnd = (LineSegment) oTransaction.GetObject(acLineEndId, OpenMode.ForRead);
-                        Point3d LineEndStartPoint = (Point3d) oLineEnd.StartPoint;
+                        Point3d LineEndStartPoint = oLineEnd.StartPoint;
                         
                         // Check the the wrong end to see if it has any of the reducer's attachment points.
-                        bNonReducing = Utils.checkLineReducerConnection(reducerAttachments, LineEndStartPoint, LineStartEndPoint, acLineEndId, acLineStartId);
+                        bFlipped = Utils.checkLineReducerConnection(reducerAttachments, LineEndStartPoint, LineStartEndPoint, acLineEndId, acLineStartId);
                         
-                        if (bNonReducing) {
+                        if (bFlipped) {
                            // flipped reducer
                            DrawingErrorFlippedReducer drawingError = new DrawingErrorFlippedReducer(GetDrawingGuid());
                            drawingError.ObjectId = oReducerObjId;
