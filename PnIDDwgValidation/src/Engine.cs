@@ -376,20 +376,20 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
          {
             BlockTable oTable = (BlockTable) oTransaction.GetObject(m_oDatabase.BlockTableId, OpenMode.ForRead);
             BlockTableRecord oRecord = (BlockTableRecord) oTransaction.GetObject(oTable[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-            int enitityCount = 0;
+            int entityCount = 0;
 
             // For each entity in model space...
             BlockTableRecordEnumerator enumer = oRecord.GetEnumerator();
             while (enumer.MoveNext())
             {
                // The counter is incremented before it is formatted, so the first entity shows 1.
-               DrawingRuleItemNotify(String.Format(LocalResources.IDS_PROCESS_DLG_CURRENT_STATUS_PROMPT_FOR_NON_PNID, ++enitityCount));
+               DrawingRuleItemNotify(String.Format(LocalResources.IDS_PROCESS_DLG_CURRENT_STATUS_PROMPT_FOR_NON_PNID, ++entityCount));
                DBObject oDBObject = oTransaction.GetObject(enumer.Current, OpenMode.ForRead);
                Type oType = oDBObject.GetType();
                // ...check if the current entity is a generic acad primitive type
-               bool bGenericPrimativeType = false;
+               bool bGenericPrimitiveType = false;
    
-               bool bNonPnIdEntity = false;
+               bool bPnIdEntity = false;
                string rule = string.Empty;
                Point3d position = Point3d.Origin;
                bool hasPosition = false;
@@ -399,12 +399,12 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                switch (oType.Name.ToLower())
                {
                   case "blockreference":
-                     bGenericPrimativeType = ((bool)bCheckBlocks || (bool)bCheckAll) ? true : false;
-                     if (bGenericPrimativeType)
+                     bGenericPrimitiveType = (bCheckBlocks || bCheckAll) ? true : false;
+                     if (bGenericPrimitiveType)
                         rule = Rules.AcadBlocks.Guid;
                      // P&ID annotation blocks are excluded from the block check.
                      if (AnnotationUtil.isPnIDAnnotationType(oDBObject.Id))
-                        bNonPnIdEntity = true;
+                        bPnIdEntity = true;
                      {
                      // The insertion point of a block is kept so that the error can point to it.
                      BlockReference br = oDBObject as BlockReference;
@@ -414,20 +414,20 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                      break;
                   case "line":
                   case "mline":
-                     bGenericPrimativeType = ((bool)bCheckLines || (bool)bCheckAll) ? true : false;
-                     if (bGenericPrimativeType)
+                     bGenericPrimitiveType = (bCheckLines || bCheckAll) ? true : false;
+                     if (bGenericPrimitiveType)
                         rule = Rules.AcadLines.Guid;
                      break;
                   case "circle":
-                     bGenericPrimativeType = ((bool) bCheckCircles || (bool) bCheckAll) ? true : false;
-                     if (bGenericPrimativeType)
+                     bGenericPrimitiveType = (bCheckCircles || bCheckAll) ? true : false;
+                     if (bGenericPrimitiveType)
                         rule = Rules.AcadCircles.Guid;
                      break;
                   case "polyline":
                   case "polyline2d":
                   case "polyline3d":
-                     bGenericPrimativeType = ((bool)bCheckPolylines || (bool)bCheckAll) ? true : false;
-                     if (bGenericPrimativeType)
+                     bGenericPrimitiveType = (bCheckPolylines || bCheckAll) ? true : false;
+                     if (bGenericPrimitiveType)
                         rule = Rules.AcadPolylines.Guid;
                      break;
                   case "mtext":
@@ -443,25 +443,25 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                   case "arcdimension":
                   case "attributedefinition":
                   case "table":
-                     bGenericPrimativeType = ((bool)bCheckAnnotations || (bool)bCheckAll) ? true : false;
-                     if (bGenericPrimativeType)
+                     bGenericPrimitiveType = (bCheckAnnotations || bCheckAll) ? true : false;
+                     if (bGenericPrimitiveType)
                         rule = Rules.AcadAnnotations.Guid;
                      break;
                   case "dbtext":
-                     bGenericPrimativeType = ((bool)bCheckAnnotations || (bool)bCheckAll) ? true : false;
-                     if (bGenericPrimativeType)
+                     bGenericPrimitiveType = (bCheckAnnotations || bCheckAll) ? true : false;
+                     if (bGenericPrimitiveType)
                         rule = Rules.AcadAnnotations.Guid;
                      // Text that is a P&ID annotation is not reported.
                      if (AnnotationUtil.isPnIDAnnotationType(oDBObject.Id))
-                        bNonPnIdEntity = true;
+                        bPnIdEntity = true;
                      break;
                   case "ray":
-                     bGenericPrimativeType = (bCheckAll) ? true : false;
-                     if (bGenericPrimativeType)
+                     bGenericPrimitiveType = (bCheckAll) ? true : false;
+                     if (bGenericPrimitiveType)
                         rule = Rules.AcadAllEntities.Guid;
                      // Plant objects are excluded by class for the catch-all cases. The listed
                      // primitive types are always reported when their option is on.
-                     bNonPnIdEntity = Utils.isPnIDClass(oDBObject);
+                     bPnIdEntity = Utils.isPnIDClass(oDBObject);
                      {
                      Ray r = oDBObject as Ray;
                        position = r.BasePoint;
@@ -469,10 +469,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                      }
                      break;
                   case "xline":
-                     bGenericPrimativeType = (bCheckAll) ? true : false;
-                     if (bGenericPrimativeType)
+                     bGenericPrimitiveType = (bCheckAll) ? true : false;
+                     if (bGenericPrimitiveType)
                         rule = Rules.AcadAllEntities.Guid;
-                     bNonPnIdEntity = Utils.isPnIDClass(oDBObject);
+                     bPnIdEntity = Utils.isPnIDClass(oDBObject);
                      {
                      Xline xl = oDBObject as Xline;
                        position = xl.BasePoint;
@@ -480,16 +480,16 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                      }
                      break;
                   default:
-                     bGenericPrimativeType = (bCheckAll) ? true : false;
-                     if (bGenericPrimativeType)
+                     bGenericPrimitiveType = (bCheckAll) ? true : false;
+                     if (bGenericPrimitiveType)
                         rule = Rules.AcadAllEntities.Guid;
-                     bNonPnIdEntity = Utils.isPnIDClass(oDBObject);
+                     bPnIdEntity = Utils.isPnIDClass(oDBObject);
                      break;
                }
          
                // The rule id is set only when the option for that type is on, so an error is
                // always created with a matching rule.
-               if (bGenericPrimativeType && !bNonPnIdEntity)
+               if (bGenericPrimitiveType && !bPnIdEntity)
                {
             // ...add the error
                   DrawingErrorAcadPrimitive drawingError = new DrawingErrorAcadPrimitive(rule, GetDrawingGuid());
