@@ -613,13 +613,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                bool bIsReducer = oPnPDb.Tables[strClassname].IsKindOf("Reducers");
                bool bIsReliefValveOrRuptureDisk = oPnPDb.Tables[strClassname].IsKindOf("ReliefValves");
 
-               bool bIsEndAssets = false;
+               bool bIsLineStartAsset = false;
                if(oLineStartRowIds.Contains(nRelatedAssetRowId))
-                  bIsEndAssets = true;
+                  bIsLineStartAsset = true;
                      
-               // From here on the variable holds the asset's row, and no longer the pipeline's
-               // row.
-               oPipelineRow = oPnPDb.GetRow(nRelatedAssetRowId);
+               PnPRow oAssetRow = oPnPDb.GetRow(nRelatedAssetRowId);
 
                // store a message each pipeline being checked
                DrawingRuleItemNotify(CurrentValidationStatusText(acRelatedAssetObjId));
@@ -630,22 +628,22 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                bool bAssetSpecReadError = false;
                string strAssetSize = string.Empty;
                string strAssetSpec = string.Empty;
-               if(!oPipelineRow.Table.AllColumns.Contains("Size"))
+               if(!oAssetRow.Table.AllColumns.Contains("Size"))
                   bAssetSizeReadError = true;
                else
                {
                   // For reducers and relief valves at the line's start, the size is read from
                   // Size2 and not from Size.
-                  if((bIsReducer || bIsReliefValveOrRuptureDisk) && bIsEndAssets)
-                     strAssetSize = (oPipelineRow["Size2"] is System.DBNull ) ? string.Empty : ((string) oPipelineRow["Size2"]);
+                  if((bIsReducer || bIsReliefValveOrRuptureDisk) && bIsLineStartAsset)
+                     strAssetSize = (oAssetRow["Size2"] is System.DBNull ) ? string.Empty : ((string) oAssetRow["Size2"]);
                   else
-                     strAssetSize = (oPipelineRow["Size"] is System.DBNull ) ? string.Empty : ((string) oPipelineRow["Size"]);
+                     strAssetSize = (oAssetRow["Size"] is System.DBNull ) ? string.Empty : ((string) oAssetRow["Size"]);
                }
-               if(!oPipelineRow.Table.AllColumns.Contains("Spec"))
+               if(!oAssetRow.Table.AllColumns.Contains("Spec"))
                   bAssetSpecReadError = true;
                else
                {
-                  strAssetSpec = (oPipelineRow["Spec"] is System.DBNull ) ? string.Empty : ((string) oPipelineRow["Spec"]);
+                  strAssetSpec = (oAssetRow["Spec"] is System.DBNull ) ? string.Empty : ((string) oAssetRow["Spec"]);
                }
 
                string drawingGuid = GetDrawingGuid(); 
@@ -694,11 +692,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
       #region private utility methods
 //-----------------------------------------------------------------------------
 // Checks whether both ends of a line are terminated. The end points that are
-// not terminated are returned in 'point'.
+// not terminated are returned in 'openEndPoints'.
 //-----------------------------------------------------------------------------
-      private bool isLineTerminated(ObjectId objId, out List<Point3d> point)
+      private bool isLineTerminated(ObjectId objId, out List<Point3d> openEndPoints)
       {
-         point = null;
+         openEndPoints = null;
          DataLinksManager dlm = GetDataLinksManager();
          TransactionManager tm = m_oDatabase.TransactionManager;
 
@@ -710,7 +708,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                return true;
             }
             PpObjectId ppLineObjId = dlm.MakeAcPpObjectId(objId);
-            LineObjectCollection oErs = oLine.GetLineObjectCollection(null);
+            LineObjectCollection oLineObjects = oLine.GetLineObjectCollection(null);
 
             // Find the endline objects on this line
             int nCount = 0;
@@ -718,7 +716,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
             LineObject oEndObject = null;
             // The first line object counts as the start join only if it is an endline. Every later
             // endline overwrites oEndObject, so the last one wins.
-            foreach (LineObject oLineObject in oErs) {
+            foreach (LineObject oLineObject in oLineObjects) {
                ++nCount;
                if (nCount == 1 && oLineObject is EndlineObject) {
                   oStartObject = oLineObject;
@@ -732,12 +730,12 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
             // A single joined object decides which end of the line is terminated.
             if ((nCount == 1) && (oStartObject != null)) {
                PpObjectId ppJoinedObjId = dlm.MakeAcPpObjectId(oStartObject.ObjectId);
-               DBObject oLinetmp = trans.GetObject(oStartObject.ObjectId, OpenMode.ForRead);
-               if (oLinetmp == null)
+               DBObject oJoinedObject = trans.GetObject(oStartObject.ObjectId, OpenMode.ForRead);
+               if (oJoinedObject == null)
                   return true;
 
-               if (oLinetmp is LineSegment) {
-                  LineSegment oLineTarget = oLinetmp as LineSegment;
+               if (oJoinedObject is LineSegment) {
+                  LineSegment oLineTarget = oJoinedObject as LineSegment;
                   if (ValidationUtils.IsPointOnLineSegment(oLineTarget, oLine.StartPoint)) {
                      //Line has the start terminated
                      bStart = true;
@@ -749,7 +747,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                   }
                }
 
-               if (oLinetmp is Asset) {
+               if (oJoinedObject is Asset) {
                   List<PointData> olist = GetAttachmentPointsFromAsset(ppJoinedObjId, false);
                   if (olist.Count > 0) {
                      foreach (PointData o in olist) {
@@ -766,16 +764,16 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                         }
                      }
                   } else {
-                     PpObjectIdArray connectObjs = dlm.GetRelatedAcPpObjectIds(R_LineStartAsset, Role_Line, ppLineObjId, Role_Asset);
-                     if (connectObjs.Contains(ppJoinedObjId)) {
+                     PpObjectIdArray startAssetObjs = dlm.GetRelatedAcPpObjectIds(R_LineStartAsset, Role_Line, ppLineObjId, Role_Asset);
+                     if (startAssetObjs.Contains(ppJoinedObjId)) {
                         bStart = true;
                         bEnd = false;
                      }
 
                      // If the asset is related at both ends, the end relation is checked second
                      // and wins.
-                     PpObjectIdArray connectObj = dlm.GetRelatedAcPpObjectIds(R_LineEndAsset, Role_Line, ppLineObjId, Role_Asset);
-                     if (connectObj.Contains(ppJoinedObjId)) {
+                     PpObjectIdArray endAssetObjs = dlm.GetRelatedAcPpObjectIds(R_LineEndAsset, Role_Line, ppLineObjId, Role_Asset);
+                     if (endAssetObjs.Contains(ppJoinedObjId)) {
                         bStart = false;
                         bEnd = true;
                      }
@@ -786,11 +784,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
             // The unterminated ends are returned in start-then-end order, so the caller reports
             // one error per open end. The list stays null when both ends are terminated.
             if (!bStart || !bEnd) {
-               point = new List<Point3d>();
+               openEndPoints = new List<Point3d>();
                if (!bStart)
-                  point.Add(oLine.StartPoint);
+                  openEndPoints.Add(oLine.StartPoint);
                if (!bEnd)
-                  point.Add(oLine.EndPoint);
+                  openEndPoints.Add(oLine.EndPoint);
             }
 
             return bStart && bEnd;
@@ -1206,10 +1204,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                {
                   Asset oAsset = oDBObject as Asset;
                   Point3dCollection oAttachmentPoints = oAsset.AttachmentPoints;
-                  int nOwnedAttachmentPonts = GetRelatedAttachmentPointsForAsset(dlm.MakeAcPpObjectId(oDBObject.Id)).Count;
+                  int nOwnedAttachmentPoints = GetRelatedAttachmentPointsForAsset(dlm.MakeAcPpObjectId(oDBObject.Id)).Count;
                   
                   // Don't report asset if it doesn't have attachment points
-                  if(oAttachmentPoints.Count != 0 || nOwnedAttachmentPonts != 0)
+                  if(oAttachmentPoints.Count != 0 || nOwnedAttachmentPoints != 0)
                   {
                      PpObjectId ppAssId = dlm.MakeAcPpObjectId(enumer.Current);
                      int nRowId = dlm.FindAcPpRowId(ppAssId);
@@ -1248,10 +1246,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                {
                   Asset oAsset = oDBObject as Asset;
                   Point3dCollection oAttachmentPoints = oAsset.AttachmentPoints;
-                  int nOwnedAttachmentPonts = GetRelatedAttachmentPointsForAsset(dlm.MakeAcPpObjectId(oDBObject.Id)).Count;
+                  int nOwnedAttachmentPoints = GetRelatedAttachmentPointsForAsset(dlm.MakeAcPpObjectId(oDBObject.Id)).Count;
                   
                   // Flag and report asset if it doesn't have attachment points
-                  if(oAttachmentPoints.Count == 0 && nOwnedAttachmentPonts == 0)
+                  if(oAttachmentPoints.Count == 0 && nOwnedAttachmentPoints == 0)
                   {
                      PpObjectId ppAssId = dlm.MakeAcPpObjectId(enumer.Current);
                      int nRowId = dlm.FindAcPpRowId(ppAssId);
@@ -1649,43 +1647,43 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
       {
          DataLinksManager dlm = GetDataLinksManager();
          PnPDatabase      oPnpDb = dlm.GetPnPDatabase();
-         PnPRowIdArray oBlindFlange = GetBlindFlangeRowIds();
+         PnPRowIdArray oBlindFlangeRowIds = GetBlindFlangeRowIds();
 
-         foreach(int nTempRowId in oBlindFlange)
+         foreach(int nBlindFlangeRowId in oBlindFlangeRowIds)
          {
-            PnPRowIdArray oConnectLineRowIds = dlm.GetRelatedRowIds(R_LineStartAsset, Role_Asset, nTempRowId, Role_Line);
-            PnPRowIdArray oTempAssetRowIds = dlm.GetRelatedRowIds(R_LineEndAsset, Role_Asset, nTempRowId, Role_Line);
+            PnPRowIdArray oLineStartRowIds = dlm.GetRelatedRowIds(R_LineStartAsset, Role_Asset, nBlindFlangeRowId, Role_Line);
+            PnPRowIdArray oLineEndRowIds = dlm.GetRelatedRowIds(R_LineEndAsset, Role_Asset, nBlindFlangeRowId, Role_Line);
 
-            PnPRowIdArray pRowIds = new PnPRowIdArray();
-            foreach(int nRowId in oConnectLineRowIds)
+            PnPRowIdArray oPipeLineRowIds = new PnPRowIdArray();
+            foreach(int nRowId in oLineStartRowIds)
             {
                String strClassname = dlm.GetObjectClassname(nRowId);
                bool IsApplicableLine = oPnpDb.Tables[strClassname].IsKindOf("PipeLines");
 
                if(IsApplicableLine)
                {
-                  pRowIds.AddLast(nRowId);
+                  oPipeLineRowIds.AddLast(nRowId);
                }
             }
 
-            foreach(int nRowId in oTempAssetRowIds)
+            foreach(int nRowId in oLineEndRowIds)
             {
                String strClassname = dlm.GetObjectClassname(nRowId);
                bool IsApplicableLine = oPnpDb.Tables[strClassname].IsKindOf("PipeLines");
 
                if(IsApplicableLine)
                {
-                  pRowIds.AddLast(nRowId);
+                  oPipeLineRowIds.AddLast(nRowId);
                }
             }
 
             // A blind flange passes if it is the start or end asset of at least one pipeline, or
             // if an equipment or nozzle attachment point was matched to it earlier.
-            if(pRowIds.Count <= 0 && !connectedBlindFlangeRowIds.Contains(nTempRowId))
+            if(oPipeLineRowIds.Count <= 0 && !connectedBlindFlangeRowIds.Contains(nBlindFlangeRowId))
             {
-               PpObjectId ppLineObjId = ValidationUtils.GetPpObjectIdFromRowid(dlm, nTempRowId, m_oDatabase);
+               PpObjectId ppBlindFlangeObjId = ValidationUtils.GetPpObjectIdFromRowid(dlm, nBlindFlangeRowId, m_oDatabase);
                DrawingErrorApparentConnection drawingError = new DrawingErrorApparentConnection(GetDrawingGuid());
-               drawingError.ObjectId = ppLineObjId;
+               drawingError.ObjectId = ppBlindFlangeObjId;
                drawingError.DisplayName = GetAlternateDisplayName(drawingError);
                ErrorsAdd(drawingError);
             }
@@ -1709,7 +1707,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
       //
       internal void validateGapSymbolAsset(int nAssetRowId)
       {
-         bool isConnectedTo = true;
+         bool isNotConnected = true;
          DataLinksManager dlm = GetDataLinksManager();
          TransactionManager tm = m_oDatabase.TransactionManager;
 
@@ -1729,7 +1727,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                if (gapSymbolAsset.LineSegmentIds.Count > 0) {
                   LineSegment oLine = (LineSegment)oTransaction.GetObject(gapSymbolAsset.LineSegmentIds[0], OpenMode.ForRead);
                   if (oLine != null && ValidationUtils.IsPointOnLineSegment(oLine, gapSymbolAsset.Position)) {
-                     isConnectedTo = false;
+                     isNotConnected = false;
                   }
                } else {
                   // Search all the lines and look for gap objects that connect to this asset
@@ -1748,7 +1746,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                            }
                            if ((inlineGap.GapSymbol1Id == oAssetObjId) ||
                               (inlineGap.GapSymbol2Id == oAssetObjId)) {
-                              isConnectedTo = false;
+                              isNotConnected = false;
                            }
                         }
                      }
@@ -1758,7 +1756,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
          }
 
          // add an issue to the issues list if the connection test failed
-         if(isConnectedTo)
+         if(isNotConnected)
          {
             // add an issue to the issues collection
             DrawingErrorApparentConnection drawingError = new DrawingErrorApparentConnection(GetDrawingGuid());
@@ -1801,8 +1799,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                }
             }
             String strClassname = dlm.GetObjectClassname(nRowId);
-            bool IsLineBreakers    = oPnpDb.Tables[strClassname].IsKindOf("Gap");
-            bool IsInstruments = oPnpDb.Tables[strClassname].IsKindOf("InlineInstruments");
+            bool IsGap = oPnpDb.Tables[strClassname].IsKindOf("Gap");
+            bool IsInlineInstruments = oPnpDb.Tables[strClassname].IsKindOf("InlineInstruments");
 
             // Get connected lines for the asset
             ObjectIdCollection connectedLines = GetRelatedLinesForAsset(nRowId, false);
@@ -1811,13 +1809,13 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
 
             bool hasError = false;
 
-            if(IsLineBreakers)
+            if(IsGap)
             {
                validateGapSymbolAsset(nRowId);
             }
             else
             {
-               if( IsInstruments )
+               if( IsInlineInstruments )
                {
                   // An instrument needs at least one connected line that is not a pipeline, such
                   // as a signal line. For example, 2 lines of which 2 are pipelines gives 0, and
@@ -2043,7 +2041,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
          // units. An attachment point counts as on a span if it lies within 0.1 of it, so small
          // drafting offsets still match.
          Tolerance t = new Tolerance(1e-12, 0.1);
-         Point3dCollection lineAttachmentPoints = oLine.Vertices;
+         Point3dCollection lineVertices = oLine.Vertices;
 
          // search for the first vertex with respect to the starting attachment point
          double smallestDist = -1;
@@ -2055,11 +2053,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
          // on the asset can be plugged into.
          // We need to look on each segment on a linesegment that
          // has more than 2 points
-         for (int i = 1; i < lineAttachmentPoints.Count; i++)
+         for (int i = 1; i < lineVertices.Count; i++)
          {
             Point3dCollection tempPoints = new Point3dCollection();
-            tempPoints.Add(lineAttachmentPoints[i-1]);
-            tempPoints.Add(lineAttachmentPoints[i]);
+            tempPoints.Add(lineVertices[i-1]);
+            tempPoints.Add(lineVertices[i]);
             int countOnCurve = 0;
 
             // A new span curve is built for each attachment point tested, but all of them come
@@ -2186,9 +2184,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
             }
             else
             {
-               foreach (Point3d attchPoint in oAttachmentPoints)
+               foreach (Point3d attachPoint in oAttachmentPoints)
                {
-                  attachPointList.Add(new PointData(attchPoint, PointData.FlowDirection.kUnknown, oAssetObjId));
+                  attachPointList.Add(new PointData(attachPoint, PointData.FlowDirection.kUnknown, oAssetObjId));
                }
             }
          }
@@ -2231,7 +2229,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                String strClassname = oLine.ClassName;
                // Any class that is not a kind of SignalLines goes into the pipeline group, because
                // GetLineSegmentRowIds returns only pipelines and signal lines.
-               bool IsApplicableLine = oPnpDb.Tables[strClassname].IsKindOf("SignalLines");
+               bool IsSignalLine = oPnpDb.Tables[strClassname].IsKindOf("SignalLines");
 
                // A list which will collect all distinct points of interest to test off conflicting directions for.
                LinkedList<PointData> pointDataList = GetPointsOfInterest(oLine, ppObjId);
@@ -2239,7 +2237,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                foreach(PointData pd in pointDataList)
                {
                   LinkedList<PointData> pointData = null;
-                  if(IsApplicableLine)
+                  if(IsSignalLine)
                   {
                      if (!pointsOfInterestSignalLine.ContainsKey(pd.Point))
                      {
