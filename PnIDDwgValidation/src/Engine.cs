@@ -1967,9 +1967,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                }
             }
 
-            bool hasFlowDirectionConflict = false;
+            bool hasInAndOut = false;
             // Unknown is the starting value, so the first known direction is never counted as a
-            // conflict.
+            // change of direction.
             PointData.FlowDirection prevFlowVal = PointData.FlowDirection.kUnknown;
             // Check flowing PipeLine's Connector directions.
             // Check that all In/Out directions match up from pair of points.
@@ -1984,9 +1984,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                    prevFlowVal != PointData.FlowDirection.kUnknown &&
                    pointFlow != PointData.FlowDirection.kUnknown)
                {
-                  // If the in/out readings do not correspond with the expected
-                  // flow readings of the endpoints, add this asset to the list of conflicts.
-                  hasFlowDirectionConflict = true;
+                  // The known directions hold both an In and an Out, so the flow
+                  // passes through the asset.
+                  hasInAndOut = true;
                   break;
                }
                if(pointFlow != PointData.FlowDirection.kUnknown)
@@ -1996,7 +1996,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
             string classname = dlm.GetObjectClassname(assetRowId);
             // Reducers are left out of the comparison against the asset's own inlet and outlet.
             bool isReducer = oPnpDb.Tables[classname].IsKindOf("Reducers");
-            bool reduceHasFlowDirectionConflict = false;
+            bool hasOwnDirectionConflict = false;
             if(bHasFlowDirection && !isReducer)
             {
                bool first = false;
@@ -2011,10 +2011,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                {
                   second = true;
                }
-               reduceHasFlowDirectionConflict = (first || second);
+               hasOwnDirectionConflict = (first || second);
             }
 
-            if ((numFlowDirSet > 1 && hasFlowDirectionConflict != true) || (reduceHasFlowDirectionConflict))
+            if ((numFlowDirSet > 1 && hasInAndOut != true) || (hasOwnDirectionConflict))
 
             {
                // add an issue to the issues collection
@@ -2285,25 +2285,24 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
          //use that to check the flow direction of the lines.
          foreach (KeyValuePair<Point3d, LinkedList<PointData>> pointsOfInterest in oPointsOfInterest)
          {
-            bool hasConflict = false;
+            bool hasInAndOut = false;
             PointData.FlowDirection prevFlowVal = PointData.FlowDirection.kUnknown;
-            // A group conflicts as soon as one direction differs from the one before it. For
-            // example In, In, Out is a conflict at the third entry, while In, In is not.
+            // A group has both directions as soon as one differs from the one before it. For
+            // example In, In, Out has them at the third entry, while In, In is a conflict.
             foreach (PointData pointFlow in pointsOfInterest.Value)
             {
                if (prevFlowVal != PointData.FlowDirection.kUnknown &&
                    pointFlow.Direction != prevFlowVal)
                {
-                  // If the in/out readings do not correspond with the expected
-                  // flow readings of the endpoints, add this asset to the list of conflicts.
-                  hasConflict = true;
+                  // The group holds both an In and an Out, so the flow passes
+                  // through this point.
+                  hasInAndOut = true;
                   break;
                }
                prevFlowVal = pointFlow.Direction;
             }
 
-            // bHasConflict is set properly.
-            if (!hasConflict && pointsOfInterest.Value.Count > 1)
+            if (!hasInAndOut && pointsOfInterest.Value.Count > 1)
             {
                // only report if there is some conflict in flow direction,
                // and if the conflict is valid.
