@@ -946,10 +946,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
             // make sure it's really connected to us.
             if (connectObjs.Contains(ppLineObjId)) {
                StringCollection names = new StringCollection();
-               StringCollection vals = new StringCollection();
                names.Add("LineNumber");
                // Only one property is requested, so vals[0] is LineNumber.
-               vals = dlm.GetProperties(ppGroupObjId, names, true);
+               StringCollection vals = dlm.GetProperties(ppGroupObjId, names, true);
                strLineNumber = vals[0];
             }
          }
@@ -1081,7 +1080,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
       private PnPRowIdArray GetRelatedInlineAssetsForLine(int nLineRowId)
       {
          DataLinksManager dlm = GetDataLinksManager();
-         PnPDatabase oPnpDb = dlm.GetPnPDatabase();
          PnPRowIdArray ppInlineAssetRowIds = dlm.GetRelatedRowIds("LineInlineAsset", "Line", nLineRowId, "Asset");
          return ppInlineAssetRowIds;
       }
@@ -1092,7 +1090,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
       private PnPRowIdArray GetRelatedNozzleAssetsForLine(int nLineRowId)
       {
          DataLinksManager dlm = GetDataLinksManager();
-         PnPDatabase oPnpDb = dlm.GetPnPDatabase();
          PnPRowIdArray ppNozzleRowIds = dlm.GetRelatedRowIds("LineNozzle", "Line", nLineRowId, "Nozzle");
          return ppNozzleRowIds;
       }
@@ -1531,7 +1528,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
       //
       internal void ValidateControlValveConnection(int nControlValveRowId, PnPRowIdArray connectedBlindFlangeRowIds)
       {
-         bool bRet = validateOrdinaryAssetConnection(nControlValveRowId, false, connectedBlindFlangeRowIds);
+         validateOrdinaryAssetConnection(nControlValveRowId, false, connectedBlindFlangeRowIds);
       }
 
       // ------------------------------------------------------
@@ -1737,7 +1734,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
                      ObjectId acRelatedObjId = dlm.MakeAcDbObjectId(ppRelatedObjId);           
                      LineSegment oLine = (LineSegment)oTransaction.GetObject(acRelatedObjId, OpenMode.ForRead);
                      if (oLine != null) {
-                        global::InlineGapLineSegmentLineObjectFilter filter = new global::InlineGapLineSegmentLineObjectFilter();
+                        InlineGapLineSegmentLineObjectFilter filter = new InlineGapLineSegmentLineObjectFilter();
                         LineObjectCollection gapObjs = oLine.GetLineObjectCollection(filter);
                         foreach (LineObject lineObj in gapObjs) {
                            InlineGap inlineGap = lineObj as InlineGap;
@@ -2341,7 +2338,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
          
          //Check the endline objects at the start and end points of the line. If the joined
          //line does not start or end there, the point gets both an in and an out flow.
-         EndlineLineSegmentLineObjectFilter endlineFilter = new global::EndlineLineSegmentLineObjectFilter();
+         EndlineLineSegmentLineObjectFilter endlineFilter = new EndlineLineSegmentLineObjectFilter();
          LineObjectCollection endLineObjCol = oLine.GetLineObjectCollection(endlineFilter);
          using(Transaction oTransaction = tm.StartTransaction())
          {
@@ -2520,7 +2517,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation {
         StringCollection displaynameSC = new StringCollection();
         foreach (PpObjectId ppObjId in targetIssueId)
         {
-           StringCollection names_result = new StringCollection();
+           StringCollection names_result;
            try {
               // An object whose properties cannot be read is left out of the name and does not
               // abort the lookup.
