@@ -2644,8 +2644,8 @@ class InlineGapLineSegmentLineObjectFilter : LineObjectFilter
 #region Adapter Classes to Different Namespaces
 
 /// <summary>
-/// These adapters only forward their constructors, so the engine can create the validation error
-/// types in this namespace.
+/// These global-namespace classes only forward their constructors to the validation error types of
+/// the same name. The engine does not use them: inside its namespace those names are the error types.
 /// </summary>
 class DrawingErrorOrphanedAnnotation : Autodesk.ProcessPower.PnIDDwgValidation.DrawingErrorOrphanedAnnotation
 {
