@@ -2225,7 +2225,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 MultiSelectTreeView tv = this.TreeView;
                 System.Collections.ArrayList list = tv.SelectedNodes;
 
-                int count = list.Count;
                 List<TreeNode> coll = new List<TreeNode>();
                 foreach (object node in list)
                 {
@@ -2688,7 +2687,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     RSNodeManager nmgr = this.NodeManager;
                     AcPpValidationManager vpmgr = nmgr.ValidationManager;
                     AcPpValidationErrorCollection errors = vpmgr.Errors.GetDrawingErrors(this.Guid);
-                    AcPpValidationSettings settings = vpmgr.Settings;
                     StringCollection ruleGuids = vpmgr.Settings.EnabledRuleGuids;
                     foreach (IAcPpValidationError error in errors)
                     {
@@ -2718,7 +2716,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     TreeNode node = this.Node;
                     MultiSelectTreeView treeView = this.NodeManager.TreeView;
                     string displayFileName = ValidationUtils.GetDrawingNameForDisplay(pnpdwg);
-                    Font font = null;
+                    Font font;
                     if (this.IsPnPDwgReadOnly(pnpdwg))
                     {
                         font = new Font(
@@ -3093,7 +3091,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         if (de == null)
                             continue;
                         string deGuid = de.DrawingGuid;
-                        PnPProjectDrawing file = ValidationUtils.GetProjectDrawingFromDrawingGuid(deGuid) as PnPProjectDrawing;
+                        PnPProjectDrawing file = ValidationUtils.GetProjectDrawingFromDrawingGuid(deGuid);
                         // Don't bother to add drawing nodes for deleted
                         // drawings.
                         if (file == null)
