@@ -359,14 +359,13 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// object or an issue object turns out to be erased, and the caller then drops the error
         /// from the tree and the collection.
         /// </summary>
-        private void zoomAndHighlightObject(DrawingError drawingError, string resolvedFilePath, DataLinksManager dlm, out bool erased)
+        private void zoomAndHighlightObject(DrawingError de, string resolvedFilePath, DataLinksManager dlm, out bool erased)
         {
             erased = false;
             if (IsAcadBusy(true, this))
                 return;
             if (dlm == null)
                 return;
-            DrawingError de = drawingError;
             if (de == null)
                 return;
 
@@ -2772,10 +2771,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         }
                         else
                         {
-                            TreeNodeCollection parentTN = parent;
                             // New rule nodes go in ahead of the ignored folder, so it stays the
                             // last child and GetIgnoredTag still finds it.
-                            parentTN.Insert(ft.Node.Index, rn);
+                            parent.Insert(ft.Node.Index, rn);
                         }
                     }
                     rt.Node.Nodes.Add(et.Node);
