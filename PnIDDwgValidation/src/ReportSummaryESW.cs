@@ -109,7 +109,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// detaches the ignored folders with node.Remove(), which touches only those folders, so
         /// drawing and rule nodes stay.
         /// </summary>
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void m_chkHideIgnored_CheckedChanged(object sender, EventArgs e)
         {
             RSNodeManager nmgr = this.NodeManager;
             ICollection<TreeNode> ignoredNodes = nmgr.RootGetIgnoredNodes();
@@ -1595,7 +1595,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 }
             }
 
-            ExpandFisrtSelectNode();
+            ExpandFirstSelectNode();
             if (expandNode != null)
             {
                 foreach (TreeNode child in expandNode.Nodes)
@@ -1627,7 +1627,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// Among the focused node's siblings, the first selected one is expanded and all others are
         /// collapsed. A focused root has no parent and nothing changes.
         /// </summary>
-        private void ExpandFisrtSelectNode()
+        private void ExpandFirstSelectNode()
         {
             RSNodeManager nmgr = this.NodeManager;
             TreeNode parent = nmgr.SelectedNode.Parent;
@@ -2037,7 +2037,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             resources.ApplyResources(this.m_chkHideIgnored, "m_chkHideIgnored");
             this.m_chkHideIgnored.Name = "m_chkHideIgnored";
             this.m_chkHideIgnored.UseVisualStyleBackColor = true;
-            this.m_chkHideIgnored.CheckedChanged += new EventHandler(this.checkBox1_CheckedChanged);
+            this.m_chkHideIgnored.CheckedChanged += new EventHandler(this.m_chkHideIgnored_CheckedChanged);
             this.m_chkHideIgnored.MouseHover += new EventHandler(this.m_chkHideIgnored_MouseHover);
             this.m_chkHideIgnored.KeyDown += new KeyEventHandler(this.m_chkHideIgnored_KeyDown);
             //
