@@ -2283,10 +2283,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 RSErrorTag rset = tn.Tag as RSErrorTag;
                 if (rset == null)
                     return null;
-                RSNodeTag parentTag = rset.OwnerTag;
-                if (parentTag == null)
+                RSNodeTag ownerTag = rset.OwnerTag;
+                if (ownerTag == null)
                     return null;
-                if (!(parentTag is RSDrawingTag))
+                if (!(ownerTag is RSDrawingTag))
                     return null;
                 return rset.GetDrawingError();
             }
@@ -2346,10 +2346,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 if (rsdt == null)
                 {
                     RSNodeTag rsnt = node.Tag as RSNodeTag;
-                    RSNodeTag parenttag = rsnt.OwnerTag;
-                    if (parenttag != null)
+                    RSNodeTag ownerTag = rsnt.OwnerTag;
+                    if (ownerTag != null)
                     {
-                        rsdt = parenttag as RSDrawingTag;
+                        rsdt = ownerTag as RSDrawingTag;
                     }
                 }
                 if (rsdt == null)
@@ -2447,10 +2447,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 ICollection<TreeNode> matchingErrorNodes = new List<TreeNode>();
 
-                IList<RSDrawingTag> ridtags = this.RootTag.GetDrawingTags();
-                foreach (RSDrawingTag ridtag in ridtags)
+                IList<RSDrawingTag> dts = this.RootTag.GetDrawingTags();
+                foreach (RSDrawingTag dt in dts)
                 {
-                    ICollection<RSErrorTag> ets = ridtag.GetErrorTags();
+                    ICollection<RSErrorTag> ets = dt.GetErrorTags();
                     foreach (RSErrorTag et in ets)
                     {
                         if (errorGuids.Contains(et.Guid))
@@ -2757,11 +2757,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         return;
                     }
 
-                    IAcPpValidationError bve = et.GetValidationError();
-                    RSRuleTag rt = this.GetRuleTag(bve.GroupRuleGuid);
+                    IAcPpValidationError error = et.GetValidationError();
+                    RSRuleTag rt = this.GetRuleTag(error.GroupRuleGuid);
                     if (rt == null)
                     {
-                        rt = new RSRuleTag(nmgr, bve.GroupRuleGuid, bve.Name, this);
+                        rt = new RSRuleTag(nmgr, error.GroupRuleGuid, error.Name, this);
                         TreeNode rn = rt.Node;
                         RSIgnoredTag ft = this.GetIgnoredTag();
                         // No ignored node
@@ -2803,7 +2803,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                             // in that scenario until it requires
                             // writing the document to disk.
 
-                            bool canOpenForWrite = false;
+                            bool openForWriteFailed = false;
                             try
                             {
                                 using (FileStream fStream = new FileStream(
@@ -2814,18 +2814,18 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                                     )
                                   )
                                 {
-                                    canOpenForWrite =  false;
+                                    openForWriteFailed =  false;
                                 }
                             }
                             catch
                             {
                                 // A failed read/write open of the file reports the drawing as
                                 // read-only.
-                                canOpenForWrite = true;
-                                return canOpenForWrite;
+                                openForWriteFailed = true;
+                                return openForWriteFailed;
                             }
 
-                            if (!canOpenForWrite)
+                            if (!openForWriteFailed)
                             {
                                 // When the file opens for read/write, the document is upgraded to
                                 // writable; a failed upgrade reports read-only.
@@ -2904,9 +2904,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
                 public bool GetIsIgnored()
                 {
-                    IAcPpValidationError bve = this.GetValidationError();
-                    BaseValidationError be = bve as BaseValidationError;
-                    return be.IsIgnored;
+                    IAcPpValidationError error = this.GetValidationError();
+                    BaseValidationError bve = error as BaseValidationError;
+                    return bve.IsIgnored;
                 }
 
                 /// <summary>
@@ -3079,12 +3079,12 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     StringCollection drawingGuids = errors.DrawingGuids;
                     foreach (string drawingGuid in drawingGuids)
                     {
-                        AcPpValidationErrorCollection c = errors.GetDrawingErrors(drawingGuid);
-                        if (c.Count == 0)
+                        AcPpValidationErrorCollection dwgErrors = errors.GetDrawingErrors(drawingGuid);
+                        if (dwgErrors.Count == 0)
                             continue;
                         // The drawing guid is taken from the first error of each group; groups
                         // whose first error is not a drawing error are skipped.
-                        IAcPpValidationError error = c[0];
+                        IAcPpValidationError error = dwgErrors[0];
                         IAcPpDrawingValidationError de = error as IAcPpDrawingValidationError;
                         if (de == null)
                             continue;
@@ -3192,10 +3192,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     StringCollection ruleGuids = vpmgr.Settings.EnabledRuleGuids;
                     foreach (IAcPpValidationError error in errors)
                     {
-                        string errorGuid = error.GroupRuleGuid;
-                        if (AcPpValidationGuid.EqualStrings(this.Guid, errorGuid) &&
+                        string groupRuleGuid = error.GroupRuleGuid;
+                        if (AcPpValidationGuid.EqualStrings(this.Guid, groupRuleGuid) &&
                                 (!(error as BaseValidationError).IsIgnored) &&
-                                ruleGuids.Contains(errorGuid)
+                                ruleGuids.Contains(groupRuleGuid)
                             )
                         {
                             RSErrorTag et = new RSErrorTag(nmgr, error, this.OwnerTag);
