@@ -1158,7 +1158,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                                 // Any DBMOD bit other than 32 counts as unsaved changes. Example:
                                 // DBMOD 33 gives 33 ≠ 32 and warns, while 0 or 32 give 32 and do
                                 // not.
-                                if ((dbmod | dbmodFlag) != 32)
+                                if ((dbmod | dbmodFlag) != dbmodFlag)
                                 {
                                     string message = filePath + " " + LocalResources.IDS_ALERT_HASCHANGES;
                                     AcadApplication.ShowAlertDialog(message);
