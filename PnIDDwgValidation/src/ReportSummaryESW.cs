@@ -109,7 +109,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// detaches the ignored folders with node.Remove(), which touches only those folders, so
         /// drawing and rule nodes stay.
         /// </summary>
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void m_chkHideIgnored_CheckedChanged(object sender, EventArgs e)
         {
             RSNodeManager nmgr = this.NodeManager;
             ICollection<TreeNode> ignoredNodes = nmgr.RootGetIgnoredNodes();
@@ -359,14 +359,13 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// object or an issue object turns out to be erased, and the caller then drops the error
         /// from the tree and the collection.
         /// </summary>
-        private void zoomAndHighlightObject(DrawingError drawingError, string resolvedFilePath, DataLinksManager dlm, out bool erased)
+        private void zoomAndHighlightObject(DrawingError de, string resolvedFilePath, DataLinksManager dlm, out bool erased)
         {
             erased = false;
             if (IsAcadBusy(true, this))
                 return;
             if (dlm == null)
                 return;
-            DrawingError de = drawingError;
             if (de == null)
                 return;
 
@@ -1159,7 +1158,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                                 // Any DBMOD bit other than 32 counts as unsaved changes. Example:
                                 // DBMOD 33 gives 33 ≠ 32 and warns, while 0 or 32 give 32 and do
                                 // not.
-                                if ((dbmod | dbmodFlag) != 32)
+                                if ((dbmod | dbmodFlag) != dbmodFlag)
                                 {
                                     string message = filePath + " " + LocalResources.IDS_ALERT_HASCHANGES;
                                     AcadApplication.ShowAlertDialog(message);
@@ -1596,7 +1595,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 }
             }
 
-            ExpandFisrtSelectNode();
+            ExpandFirstSelectNode();
             if (expandNode != null)
             {
                 foreach (TreeNode child in expandNode.Nodes)
@@ -1628,7 +1627,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// Among the focused node's siblings, the first selected one is expanded and all others are
         /// collapsed. A focused root has no parent and nothing changes.
         /// </summary>
-        private void ExpandFisrtSelectNode()
+        private void ExpandFirstSelectNode()
         {
             RSNodeManager nmgr = this.NodeManager;
             TreeNode parent = nmgr.SelectedNode.Parent;
@@ -2038,7 +2037,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             resources.ApplyResources(this.m_chkHideIgnored, "m_chkHideIgnored");
             this.m_chkHideIgnored.Name = "m_chkHideIgnored";
             this.m_chkHideIgnored.UseVisualStyleBackColor = true;
-            this.m_chkHideIgnored.CheckedChanged += new EventHandler(this.checkBox1_CheckedChanged);
+            this.m_chkHideIgnored.CheckedChanged += new EventHandler(this.m_chkHideIgnored_CheckedChanged);
             this.m_chkHideIgnored.MouseHover += new EventHandler(this.m_chkHideIgnored_MouseHover);
             this.m_chkHideIgnored.KeyDown += new KeyEventHandler(this.m_chkHideIgnored_KeyDown);
             //
@@ -2225,7 +2224,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 MultiSelectTreeView tv = this.TreeView;
                 System.Collections.ArrayList list = tv.SelectedNodes;
 
-                int count = list.Count;
                 List<TreeNode> coll = new List<TreeNode>();
                 foreach (object node in list)
                 {
@@ -2285,10 +2283,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 RSErrorTag rset = tn.Tag as RSErrorTag;
                 if (rset == null)
                     return null;
-                RSNodeTag parentTag = rset.OwnerTag;
-                if (parentTag == null)
+                RSNodeTag ownerTag = rset.OwnerTag;
+                if (ownerTag == null)
                     return null;
-                if (!(parentTag is RSDrawingTag))
+                if (!(ownerTag is RSDrawingTag))
                     return null;
                 return rset.GetDrawingError();
             }
@@ -2348,10 +2346,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 if (rsdt == null)
                 {
                     RSNodeTag rsnt = node.Tag as RSNodeTag;
-                    RSNodeTag parenttag = rsnt.OwnerTag;
-                    if (parenttag != null)
+                    RSNodeTag ownerTag = rsnt.OwnerTag;
+                    if (ownerTag != null)
                     {
-                        rsdt = parenttag as RSDrawingTag;
+                        rsdt = ownerTag as RSDrawingTag;
                     }
                 }
                 if (rsdt == null)
@@ -2449,10 +2447,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 ICollection<TreeNode> matchingErrorNodes = new List<TreeNode>();
 
-                IList<RSDrawingTag> ridtags = this.RootTag.GetDrawingTags();
-                foreach (RSDrawingTag ridtag in ridtags)
+                IList<RSDrawingTag> dts = this.RootTag.GetDrawingTags();
+                foreach (RSDrawingTag dt in dts)
                 {
-                    ICollection<RSErrorTag> ets = ridtag.GetErrorTags();
+                    ICollection<RSErrorTag> ets = dt.GetErrorTags();
                     foreach (RSErrorTag et in ets)
                     {
                         if (errorGuids.Contains(et.Guid))
@@ -2688,7 +2686,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     RSNodeManager nmgr = this.NodeManager;
                     AcPpValidationManager vpmgr = nmgr.ValidationManager;
                     AcPpValidationErrorCollection errors = vpmgr.Errors.GetDrawingErrors(this.Guid);
-                    AcPpValidationSettings settings = vpmgr.Settings;
                     StringCollection ruleGuids = vpmgr.Settings.EnabledRuleGuids;
                     foreach (IAcPpValidationError error in errors)
                     {
@@ -2718,7 +2715,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     TreeNode node = this.Node;
                     MultiSelectTreeView treeView = this.NodeManager.TreeView;
                     string displayFileName = ValidationUtils.GetDrawingNameForDisplay(pnpdwg);
-                    Font font = null;
+                    Font font;
                     if (this.IsPnPDwgReadOnly(pnpdwg))
                     {
                         font = new Font(
@@ -2760,11 +2757,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         return;
                     }
 
-                    IAcPpValidationError bve = et.GetValidationError();
-                    RSRuleTag rt = this.GetRuleTag(bve.GroupRuleGuid);
+                    IAcPpValidationError error = et.GetValidationError();
+                    RSRuleTag rt = this.GetRuleTag(error.GroupRuleGuid);
                     if (rt == null)
                     {
-                        rt = new RSRuleTag(nmgr, bve.GroupRuleGuid, bve.Name, this);
+                        rt = new RSRuleTag(nmgr, error.GroupRuleGuid, error.Name, this);
                         TreeNode rn = rt.Node;
                         RSIgnoredTag ft = this.GetIgnoredTag();
                         // No ignored node
@@ -2774,10 +2771,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         }
                         else
                         {
-                            TreeNodeCollection parentTN = parent;
                             // New rule nodes go in ahead of the ignored folder, so it stays the
                             // last child and GetIgnoredTag still finds it.
-                            parentTN.Insert(ft.Node.Index, rn);
+                            parent.Insert(ft.Node.Index, rn);
                         }
                     }
                     rt.Node.Nodes.Add(et.Node);
@@ -2807,7 +2803,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                             // in that scenario until it requires
                             // writing the document to disk.
 
-                            bool canOpenForWrite = false;
+                            bool openForWriteFailed = false;
                             try
                             {
                                 using (FileStream fStream = new FileStream(
@@ -2818,18 +2814,18 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                                     )
                                   )
                                 {
-                                    canOpenForWrite =  false;
+                                    openForWriteFailed =  false;
                                 }
                             }
                             catch
                             {
                                 // A failed read/write open of the file reports the drawing as
                                 // read-only.
-                                canOpenForWrite = true;
-                                return canOpenForWrite;
+                                openForWriteFailed = true;
+                                return openForWriteFailed;
                             }
 
-                            if (!canOpenForWrite)
+                            if (!openForWriteFailed)
                             {
                                 // When the file opens for read/write, the document is upgraded to
                                 // writable; a failed upgrade reports read-only.
@@ -2908,9 +2904,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
                 public bool GetIsIgnored()
                 {
-                    IAcPpValidationError bve = this.GetValidationError();
-                    BaseValidationError be = bve as BaseValidationError;
-                    return be.IsIgnored;
+                    IAcPpValidationError error = this.GetValidationError();
+                    BaseValidationError bve = error as BaseValidationError;
+                    return bve.IsIgnored;
                 }
 
                 /// <summary>
@@ -3083,17 +3079,17 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     StringCollection drawingGuids = errors.DrawingGuids;
                     foreach (string drawingGuid in drawingGuids)
                     {
-                        AcPpValidationErrorCollection c = errors.GetDrawingErrors(drawingGuid);
-                        if (c.Count == 0)
+                        AcPpValidationErrorCollection dwgErrors = errors.GetDrawingErrors(drawingGuid);
+                        if (dwgErrors.Count == 0)
                             continue;
                         // The drawing guid is taken from the first error of each group; groups
                         // whose first error is not a drawing error are skipped.
-                        IAcPpValidationError error = c[0];
+                        IAcPpValidationError error = dwgErrors[0];
                         IAcPpDrawingValidationError de = error as IAcPpDrawingValidationError;
                         if (de == null)
                             continue;
                         string deGuid = de.DrawingGuid;
-                        PnPProjectDrawing file = ValidationUtils.GetProjectDrawingFromDrawingGuid(deGuid) as PnPProjectDrawing;
+                        PnPProjectDrawing file = ValidationUtils.GetProjectDrawingFromDrawingGuid(deGuid);
                         // Don't bother to add drawing nodes for deleted
                         // drawings.
                         if (file == null)
@@ -3196,10 +3192,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     StringCollection ruleGuids = vpmgr.Settings.EnabledRuleGuids;
                     foreach (IAcPpValidationError error in errors)
                     {
-                        string errorGuid = error.GroupRuleGuid;
-                        if (AcPpValidationGuid.EqualStrings(this.Guid, errorGuid) &&
+                        string groupRuleGuid = error.GroupRuleGuid;
+                        if (AcPpValidationGuid.EqualStrings(this.Guid, groupRuleGuid) &&
                                 (!(error as BaseValidationError).IsIgnored) &&
-                                ruleGuids.Contains(errorGuid)
+                                ruleGuids.Contains(groupRuleGuid)
                             )
                         {
                             RSErrorTag et = new RSErrorTag(nmgr, error, this.OwnerTag);
