@@ -28,11 +28,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         {
             // Every overload converts its arguments to a RectangleF and uses the RectangleF
             // version.
-            return Paths.RoundedRect(new RectangleF((float)rect.Left, (float)rect.Top, (float)rect.Width, (float)rect.Height), cornerradius, margin, roundedcorners);
+            return Paths.RoundedRect(new RectangleF(rect.Left, rect.Top, rect.Width, rect.Height), cornerradius, margin, roundedcorners);
         }
         public static GraphicsPath RoundedRect(Point location, Size size, int cornerradius = 10, int margin = 0, Corner roundedcorners = (Corner.TopLeft | Corner.TopRight | Corner.BottomLeft | Corner.BottomRight))
         {
-            return Paths.RoundedRect(new RectangleF((float)location.X, (float)location.Y, (float)size.Width, (float)size.Height), cornerradius, margin, roundedcorners);
+            return Paths.RoundedRect(new RectangleF(location.X, location.Y, size.Width, size.Height), cornerradius, margin, roundedcorners);
         }
         public static GraphicsPath RoundedRect(PointF location, SizeF size, int cornerradius = 10, int margin = 0, Corner roundedcorners = (Corner.TopLeft | Corner.TopRight | Corner.BottomLeft | Corner.BottomRight))
         {
@@ -40,7 +40,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         }
         public static GraphicsPath RoundedRect(int x, int y, int width, int height, int cornerradius = 10, int margin = 0, Corner roundedcorners = (Corner.TopLeft | Corner.TopRight | Corner.BottomLeft | Corner.BottomRight))
         {
-            return Paths.RoundedRect(new RectangleF((float)x, (float)y, (float)width, (float)height), cornerradius, margin, roundedcorners);
+            return Paths.RoundedRect(new RectangleF(x, y, width, height), cornerradius, margin, roundedcorners);
         }
         /// <summary>
         /// Traces the outline clockwise from the top-left, inset by margin on every side. Each edge

@@ -210,9 +210,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 if (SelectedItem.Nodes.Count > 0)  // highlight all the kids
                 {
-                    TreeNode hti = SelectedItem as TreeNode;
                     // The false argument makes this deselect every descendant, at any depth.
-                    SelectAllChildren(hti, false);
+                    SelectAllChildren(SelectedItem, false);
                 }
 
                 TreeNode pNextPrev = null;
@@ -791,7 +790,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 ClearSelectedNodes();
                 mSelectedNodes.Add(mMouseDownNode);
-                SelectedNode = (TreeNode)mMouseDownNode;
+                SelectedNode = mMouseDownNode;
                 this.SelectNodes();
                 if (MultipleSelectionAfterSelect != null)
                 {
