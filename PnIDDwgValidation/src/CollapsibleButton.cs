@@ -141,9 +141,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             titleFormat.FormatFlags = System.Drawing.StringFormatFlags.NoClip;
 
             // set up the shapes for drawing the button
-            RectangleF contentsRec = new RectangleF(0, 40, this.Width, this.Height - 40);
             // The title band spans y 2 to 22.
-            RectangleF borderRec = new RectangleF(0, 0 + 16, this.Width, this.Height - 16);
             RectangleF titleRec = new RectangleF(0, 2, this.Width, 20);
             Brush fillBrush;
 
@@ -170,8 +168,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             RectangleF titleStringRec = new RectangleF(8, 2, this.Width-24, 20);
 
             // grab the correct image based on whether or not the button is expanded or collapsed.
-            Bitmap expIcon;
-            expIcon = m_expanded ? LocalResources.opm_acpi_dblChevUp : LocalResources.opm_acpi_dblChevDn;
+            Bitmap expIcon = m_expanded ? LocalResources.opm_acpi_dblChevUp : LocalResources.opm_acpi_dblChevDn;
             // make the corners transparent appropriately.
             expIcon.MakeTransparent(expIcon.GetPixel(0, 0));
             

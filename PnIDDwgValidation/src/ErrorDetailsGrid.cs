@@ -333,21 +333,15 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             DataGridViewRow rowAction = new DataGridViewRow();
             rowAction.Height = ROW_HEIGHT;
 
-            DataGridViewTextBoxCell cellAction = null;
-            DataGridViewTextBoxCell cellActionType = null;     
-
             m_actionItemComboBox.Items.Clear();      
 
             int flags = error.ActionFlags;
-            int numActions = 0;
             // i takes the values 1, 2, 4, 8 and 16. Each set bit in ActionFlags is one
             // ValidationAction.ActionCode available for this error.
             for (int i = 1; i <= 0x10; i *= 2)
             {
                 if ((flags & i) == i)
                 {
-                    numActions++;
-
                     ValidationAction action = new ValidationAction((ValidationAction.ActionCode)i,
                        error.GetValidationError().FixedActionDisplayString);
 
@@ -362,13 +356,13 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         if (i == (int)ValidationErrorManager.GetCorrespondingActionCode(error.Status ))
                         {
                             // the action cell
-                            cellAction = new DataGridViewTextBoxCell();
+                            DataGridViewTextBoxCell cellAction = new DataGridViewTextBoxCell();
                             cellAction.Value = LocalResources.IDS_ERROR_ACTION;
 
                             rowAction.Cells.Add(cellAction);
 
                             #region the actionType cell           
-                            cellActionType = new DataGridViewTextBoxCell();
+                            DataGridViewTextBoxCell cellActionType = new DataGridViewTextBoxCell();
                             cellActionType.Value = action.DisplayName;
 
                             // Associate the Cell to the Combobox:
@@ -806,13 +800,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             BaseValidationError error = m_validationMgr.Errors[m_validationErrorGuid] as BaseValidationError;
        
             int flags = error.ActionFlags;
-            int numActions = 0;
             for (int i = 1; i <= 0x10; i *= 2)
             {
                 if ((flags & i) == i)
                 {
-                    numActions++;
-
                     ValidationAction action = new ValidationAction((ValidationAction.ActionCode)i,
                        error.GetValidationError().FixedActionDisplayString);
 
@@ -902,10 +893,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     DetailItemSelectionChangedEvent(this, new DetailItemSelectionChangedArgs(this,
                         String.Empty));
                 }
-            }
-            else
-            {
-                int selectedCellCount = m_errorDetailsGridView.SelectedCells.Count;
             }
         }
 

@@ -214,7 +214,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     SelectAllChildren(SelectedItem, false);
                 }
 
-                TreeNode pNextPrev = null;
+                TreeNode pNextPrev;
                 TreeNode hti1 = SelectedItem;
                 while ((pNextPrev = hti1.Parent) != null)
                 {
@@ -720,8 +720,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             // show context menu if available
             if (e.Button == MouseButtons.Right)
             {
-                Point tpoint = new Point(e.X, e.Y);
-                Point p = this.PointToScreen(tpoint);
+                Point p = this.PointToScreen(new Point(e.X, e.Y));
                 // The result is not used, and no context menu is shown here. The right button just
                 // ends processing.
                 PointToClient(p);

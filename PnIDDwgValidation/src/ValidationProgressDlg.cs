@@ -89,18 +89,15 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             if (!m_invokeAllowed)
                 return;
 
-            PnPProjectDrawing dwg;
-            dwg = ValidationUtils.GetProjectDrawingFromDrawingGuid(
+            PnPProjectDrawing dwg = ValidationUtils.GetProjectDrawingFromDrawingGuid(
                 e.Drawing.FingerprintGuid
             );
-            string drawingName;
-            drawingName = ValidationUtils.GetDrawingNameForDisplay(dwg);
+            string drawingName = ValidationUtils.GetDrawingNameForDisplay(dwg);
 
             string title = string.Format(
                 LocalResources.IDS_PROCESS_FILENAME_PROMPT, drawingName
             );
-            SetTextInvoker of_si;
-            of_si = new SetTextInvoker((string val) =>
+            SetTextInvoker of_si = new SetTextInvoker((string val) =>
             {
                 m_curDwgFileName.Text = val;
             }
