@@ -15,7 +15,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// </summary>
         private Boolean m_expanded = true;      // current state of the button (collapsed or opened up).
 
-        private string[] m_tooptipStrings;      // all of the items inside of the button have tooltips.
+        private string[] m_tooltipStrings;      // all of the items inside of the button have tooltips.
 
 
         private int m_minHeight;                // minimum height enforced when the control is resized.
@@ -55,8 +55,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         // the set of tooltips to use for the button and any items inside of it
         public string[] ToolTipStrings
         {
-            get { return m_tooptipStrings; }
-            set { m_tooptipStrings = value; }
+            get { return m_tooltipStrings; }
+            set { m_tooltipStrings = value; }
         }
 
         // if the button collapses, enforce a minimum height

@@ -199,12 +199,12 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         #region public method
         public void DisplayGlobalDetails(AcPpValidationErrorCollection errors)
         {
-            ValidationSummary valiedationSummary = new ValidationSummary(errors, null);
-            int errorNumber = valiedationSummary.nErrors;
-            int fixedNumber = valiedationSummary.nFixed;
-            int erasedNumber = valiedationSummary.nErased;
-            int classifiedNumber = valiedationSummary.nClassified;
-            int ignoredNumber = valiedationSummary.nIgnored;
+            ValidationSummary validationSummary = new ValidationSummary(errors, null);
+            int errorNumber = validationSummary.nErrors;
+            int fixedNumber = validationSummary.nFixed;
+            int erasedNumber = validationSummary.nErased;
+            int classifiedNumber = validationSummary.nClassified;
+            int ignoredNumber = validationSummary.nIgnored;
 
             // Show Summary:
             ShowSummary(errorNumber, fixedNumber, classifiedNumber, erasedNumber, ignoredNumber);
@@ -367,7 +367,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
                             // Associate the Cell to the Combobox:
                             cellActionType.Tag = m_actionItemComboBox;
-                            // SelectedIndexChanged and ResetComboxPosition work only through this
+                            // SelectedIndexChanged and ResetComboBoxPosition work only through this
                             // cell, and only while its Tag is the combo box.
                             m_actionItemComboBox.AssociatedCell = cellActionType;
                             rowAction.Cells.Add(cellActionType);
@@ -470,7 +470,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         {
             m_actionItemComboBox.Items.Clear();
             // Without an associated cell, SelectedIndexChanged ignores the combo box, and
-            // ResetComboxPosition leaves it where it is.
+            // ResetComboBoxPosition leaves it where it is.
             m_actionItemComboBox.AssociatedCell = null;
             m_actionItemComboBox.Visible = false;
         }
@@ -582,9 +582,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 this.sender = sender;
                 this.removeOperation = removeOperation;
                 this.ErrorGuids = new StringCollection();
-                foreach(object guid in removedErrors)
+                foreach(object error in removedErrors)
                 {
-                    ErrorGuids.Add((guid as BaseValidationError).Guid);
+                    ErrorGuids.Add((error as BaseValidationError).Guid);
                 }                
             }
         }
@@ -602,9 +602,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 this.sender = sender;
                 this.ErrorGuids = new StringCollection();;
-                foreach(object guid in ignoredErrors)
+                foreach(object error in ignoredErrors)
                 {
-                    ErrorGuids.Add((guid as BaseValidationError).Guid);
+                    ErrorGuids.Add((error as BaseValidationError).Guid);
                 }                
             }
         }       
@@ -904,7 +904,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         {
             if (m_actionItemComboBox.Visible)
             {
-                ResetComboxPosition();
+                ResetComboBoxPosition();
             }
         }
 
@@ -912,11 +912,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         {
             if (m_actionItemComboBox.Visible)
             {
-                ResetComboxPosition();
+                ResetComboBoxPosition();
             }
         }
 
-       private void ResetComboxPosition()
+       private void ResetComboBoxPosition()
         {
             if (!m_actionItemComboBox.Visible)
             {
