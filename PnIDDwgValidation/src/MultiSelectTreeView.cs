@@ -214,16 +214,16 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     SelectAllChildren(SelectedItem, false);
                 }
 
-                TreeNode pNextPrev;
-                TreeNode hti1 = SelectedItem;
-                while ((pNextPrev = hti1.Parent) != null)
+                TreeNode pParent;
+                TreeNode hti = SelectedItem;
+                while ((pParent = hti.Parent) != null)
                 {
-                    DeselectNode(pNextPrev);
-                    if (mTempSelectedNodes.Contains(pNextPrev))
+                    DeselectNode(pParent);
+                    if (mTempSelectedNodes.Contains(pParent))
                     {
-                        mTempSelectedNodes.Remove(pNextPrev);
+                        mTempSelectedNodes.Remove(pParent);
                     }
-                    hti1 = pNextPrev;
+                    hti = pParent;
                 }
             }
         }

@@ -97,13 +97,13 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             string title = string.Format(
                 LocalResources.IDS_PROCESS_FILENAME_PROMPT, drawingName
             );
-            SetTextInvoker of_si = new SetTextInvoker((string val) =>
+            SetTextInvoker setFileName = new SetTextInvoker((string val) =>
             {
                 m_curDwgFileName.Text = val;
             }
             );
             // Invoke runs on the thread that owns the form and blocks until the text is set.
-            this.Invoke(of_si, new object[] { title });
+            this.Invoke(setFileName, new object[] { title });
 
             // The index is zero-based but shown one-based. The third of 5 drawings shows 3 and 5.
             string progress = string.Format(
@@ -111,14 +111,14 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 (m_drawingIndex + 1),
                 m_drawingCount
             );
-            SetTextInvoker oc_si = new SetTextInvoker((string val) =>
+            SetTextInvoker setDrawingNumber = new SetTextInvoker((string val) =>
             {
                 m_curDwgNumber.Text = val;
             }
             );
-            this.Invoke(oc_si, new object[] { progress });
+            this.Invoke(setDrawingNumber, new object[] { progress });
 
-            RangeInvoker ad_ri = new RangeInvoker((
+            RangeInvoker setProgressRange = new RangeInvoker((
                 int minimum, int maximum
             ) =>
             {
@@ -129,7 +129,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             );
 
             // The bar works in percent; OnEndDrawingRule advances it.
-            this.Invoke(ad_ri, new object[] { 0, 100 });
+            this.Invoke(setProgressRange, new object[] { 0, 100 });
             this.Update();
         }
 
@@ -147,7 +147,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
             if (m_invokeAllowed)
             {
-                RangeInvoker oev_ri = new RangeInvoker((
+                RangeInvoker setOverallRange = new RangeInvoker((
                     int minimum, int maximum
                 ) =>
                 {
@@ -157,7 +157,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 }
                 );
 
-                this.Invoke(oev_ri, new object[] { 0, 100 });
+                this.Invoke(setOverallRange, new object[] { 0, 100 });
                 this.Update();
             }
         }
@@ -188,13 +188,13 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             if (e.Text.Length == 0)
                 return;
 
-            SetTextInvoker odri_si = new SetTextInvoker((string val) =>
+            SetTextInvoker setStatus = new SetTextInvoker((string val) =>
             {
                 m_curStatus.Text = val;
             }
             );
             
-            this.Invoke(odri_si, new object[] { e.Text });
+            this.Invoke(setStatus, new object[] { e.Text });
             this.Update();
         }
 
@@ -211,13 +211,13 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
                 if (m_invokeAllowed)
                 {
-                   StepToInvoker oed_st = new StepToInvoker((int val) =>
+                   StepToInvoker stepOverall = new StepToInvoker((int val) =>
                     {
                         m_overallProgress.Value = val;
                     }
                     );
                     
-                    this.Invoke(oed_st, new object[] { percentage });
+                    this.Invoke(stepOverall, new object[] { percentage });
                     this.Update();
                 }
             }
@@ -230,7 +230,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             int total = m_drawingRuleCount;
             if (total > 0 && m_invokeAllowed)
             {
-                StepToInvoker odr_st = new StepToInvoker((int val) =>
+                StepToInvoker stepProgress = new StepToInvoker((int val) =>
                 {
                     m_progress.Value = val;
                 }
@@ -240,7 +240,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 // m_drawingRuleCount rule ends arrive per drawing. With 8 rules, the third end
                 // gives 37. Here the index advances only while invoking is allowed.
                 int percentage = (++m_drawingRuleIndex) * 100 / total;
-                this.Invoke(odr_st, new object[] { percentage });
+                this.Invoke(stepProgress, new object[] { percentage });
                 this.Update();
             }
         }
@@ -265,13 +265,13 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     e.Manager.Errors.Count
                 ); 
 
-                SetTextInvoker oec_si = new SetTextInvoker((string val) =>
+                SetTextInvoker setErrorCount = new SetTextInvoker((string val) =>
                 {
                     m_totalErrorNum.Text = val;
                 }
                 ); 
                 
-                this.Invoke(oec_si, new object[] { total });
+                this.Invoke(setErrorCount, new object[] { total });
                 this.Update();
             }
         }

@@ -523,7 +523,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
         private void HistoryRead(TreeView tv)
         {
-            StringCollection expanded = new StringCollection();
+            StringCollection history = new StringCollection();
 
             UserConfigurationManager mgr = Autodesk.AutoCAD.ApplicationServices.Core.Application.UserConfigurationManager;
 
@@ -539,21 +539,21 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
                         if (historyData.Length > 0)
                         {
-                            expanded.AddRange(historyData.Split(';'));
+                            history.AddRange(historyData.Split(';'));
                         }
                     }
                 }
             }
 
-            if (expanded.Count == 0)
+            if (history.Count == 0)
             {
-                expanded.Add(s_prefixProject + m_projectXmlFile);
-                expanded.Add(s_prefixExpanded + RuleGroups.PnIDObjects.Guid);
+                history.Add(s_prefixProject + m_projectXmlFile);
+                history.Add(s_prefixExpanded + RuleGroups.PnIDObjects.Guid);
             }
 
             // One history slot is shared by all projects, so it is applied only if it was written
             // for this project XML file.
-            if (!expanded.Contains(s_prefixProject + m_projectXmlFile))
+            if (!history.Contains(s_prefixProject + m_projectXmlFile))
             {
                 return;
             }
@@ -562,7 +562,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 string name = node.Name;
 
-                if (expanded.Contains(s_prefixExpanded + name))
+                if (history.Contains(s_prefixExpanded + name))
                 {
                     // Only top-level expansion is stored. Restoring a group expands all of its
                     // descendants.
@@ -573,7 +573,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     node.Collapse();
                 }
 
-                if (expanded.Contains(s_prefixSelected + name))
+                if (history.Contains(s_prefixSelected + name))
                 {
                     tv.SelectedNode = node;
                 }
@@ -581,7 +581,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 // If several entries match, the last matching node becomes the selection.
                 foreach (TreeNode child in node.Nodes)
                 {
-                    if (expanded.Contains(s_prefixSelected + child.Name))
+                    if (history.Contains(s_prefixSelected + child.Name))
                     {
                         tv.SelectedNode = child;
                     }
@@ -591,15 +591,15 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
         public void HistoryWrite(TreeView tv)
         {
-            StringCollection expanded = new StringCollection();
+            StringCollection history = new StringCollection();
 
-            expanded.Add(s_prefixProject + m_projectXmlFile);
+            history.Add(s_prefixProject + m_projectXmlFile);
             
             foreach (TreeNode node in tv.Nodes)
             {
                 if (node.IsExpanded)
                 {
-                    expanded.Add(s_prefixExpanded + node.Name);
+                    history.Add(s_prefixExpanded + node.Name);
                 }
             }
 
@@ -607,12 +607,12 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
 
             if (selectedNode != null)
             {
-                expanded.Add(s_prefixSelected + selectedNode.Name);
+                history.Add(s_prefixSelected + selectedNode.Name);
             }
 
-            string[] arrayHistory = new string[expanded.Count];
+            string[] arrayHistory = new string[history.Count];
 
-            expanded.CopyTo(arrayHistory, 0);
+            history.CopyTo(arrayHistory, 0);
 
             string historyData = string.Empty;
 
