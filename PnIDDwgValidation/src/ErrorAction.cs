@@ -84,7 +84,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         break;
                     case Keys.Return:
                         // The grid is the parent's parent because the combo box sits inside the
-                        // grid's editing panel.
+                        // grid's DataGridView.
                         if (this.Parent.Parent is ErrorDetailsGrid)
                             (this.Parent.Parent as ErrorDetailsGrid).m_actionItemComboBox_EnterInDropDownList();
                             break;
