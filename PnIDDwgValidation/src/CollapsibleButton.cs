@@ -150,8 +150,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 fillBrush = new SolidBrush(SystemColors.ButtonShadow);
             else
                 fillBrush = new SolidBrush(SystemColors.Highlight);
-            
-            Pen borderPen = new Pen(Color.White, 1);
 
             // draw the title rounded rectangle. round on all 4 corners if it is collapsed, otherwise just leave the top corners rounded.
             GraphicsPath p;
@@ -193,7 +191,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             drawFont.Dispose();
             expIcon.Dispose();
             p.Dispose();
-            borderPen.Dispose();
             fillBrush.Dispose();
             titleFormat.Dispose();
         }
