@@ -15,7 +15,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// </summary>
         private Boolean m_expanded = true;      // current state of the button (collapsed or opened up).
 
-        private string[] m_tooptipStrings;      // all of the items inside of the button have tooltips.
+        private string[] m_tooltipStrings;      // all of the items inside of the button have tooltips.
 
 
         private int m_minHeight;                // minimum height enforced when the control is resized.
@@ -55,8 +55,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         // the set of tooltips to use for the button and any items inside of it
         public string[] ToolTipStrings
         {
-            get { return m_tooptipStrings; }
-            set { m_tooptipStrings = value; }
+            get { return m_tooltipStrings; }
+            set { m_tooltipStrings = value; }
         }
 
         // if the button collapses, enforce a minimum height
@@ -141,9 +141,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             titleFormat.FormatFlags = System.Drawing.StringFormatFlags.NoClip;
 
             // set up the shapes for drawing the button
-            RectangleF contentsRec = new RectangleF(0, 40, this.Width, this.Height - 40);
             // The title band spans y 2 to 22.
-            RectangleF borderRec = new RectangleF(0, 0 + 16, this.Width, this.Height - 16);
             RectangleF titleRec = new RectangleF(0, 2, this.Width, 20);
             Brush fillBrush;
 
@@ -152,8 +150,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 fillBrush = new SolidBrush(SystemColors.ButtonShadow);
             else
                 fillBrush = new SolidBrush(SystemColors.Highlight);
-            
-            Pen borderPen = new Pen(Color.White, 1);
 
             // draw the title rounded rectangle. round on all 4 corners if it is collapsed, otherwise just leave the top corners rounded.
             GraphicsPath p;
@@ -170,8 +166,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             RectangleF titleStringRec = new RectangleF(8, 2, this.Width-24, 20);
 
             // grab the correct image based on whether or not the button is expanded or collapsed.
-            Bitmap expIcon;
-            expIcon = m_expanded ? LocalResources.opm_acpi_dblChevUp : LocalResources.opm_acpi_dblChevDn;
+            Bitmap expIcon = m_expanded ? LocalResources.opm_acpi_dblChevUp : LocalResources.opm_acpi_dblChevDn;
             // make the corners transparent appropriately.
             expIcon.MakeTransparent(expIcon.GetPixel(0, 0));
             
@@ -196,7 +191,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             drawFont.Dispose();
             expIcon.Dispose();
             p.Dispose();
-            borderPen.Dispose();
             fillBrush.Dispose();
             titleFormat.Dispose();
         }

@@ -199,12 +199,12 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         #region public method
         public void DisplayGlobalDetails(AcPpValidationErrorCollection errors)
         {
-            ValidationSummary valiedationSummary = new ValidationSummary(errors, null);
-            int errorNumber = valiedationSummary.nErrors;
-            int fixedNumber = valiedationSummary.nFixed;
-            int erasedNumber = valiedationSummary.nErased;
-            int classifiedNumber = valiedationSummary.nClassified;
-            int ignoredNumber = valiedationSummary.nIgnored;
+            ValidationSummary validationSummary = new ValidationSummary(errors, null);
+            int errorNumber = validationSummary.nErrors;
+            int fixedNumber = validationSummary.nFixed;
+            int erasedNumber = validationSummary.nErased;
+            int classifiedNumber = validationSummary.nClassified;
+            int ignoredNumber = validationSummary.nIgnored;
 
             // Show Summary:
             ShowSummary(errorNumber, fixedNumber, classifiedNumber, erasedNumber, ignoredNumber);
@@ -333,21 +333,15 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             DataGridViewRow rowAction = new DataGridViewRow();
             rowAction.Height = ROW_HEIGHT;
 
-            DataGridViewTextBoxCell cellAction = null;
-            DataGridViewTextBoxCell cellActionType = null;     
-
             m_actionItemComboBox.Items.Clear();      
 
             int flags = error.ActionFlags;
-            int numActions = 0;
             // i takes the values 1, 2, 4, 8 and 16. Each set bit in ActionFlags is one
             // ValidationAction.ActionCode available for this error.
             for (int i = 1; i <= 0x10; i *= 2)
             {
                 if ((flags & i) == i)
                 {
-                    numActions++;
-
                     ValidationAction action = new ValidationAction((ValidationAction.ActionCode)i,
                        error.GetValidationError().FixedActionDisplayString);
 
@@ -362,18 +356,18 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         if (i == (int)ValidationErrorManager.GetCorrespondingActionCode(error.Status ))
                         {
                             // the action cell
-                            cellAction = new DataGridViewTextBoxCell();
+                            DataGridViewTextBoxCell cellAction = new DataGridViewTextBoxCell();
                             cellAction.Value = LocalResources.IDS_ERROR_ACTION;
 
                             rowAction.Cells.Add(cellAction);
 
                             #region the actionType cell           
-                            cellActionType = new DataGridViewTextBoxCell();
+                            DataGridViewTextBoxCell cellActionType = new DataGridViewTextBoxCell();
                             cellActionType.Value = action.DisplayName;
 
                             // Associate the Cell to the Combobox:
                             cellActionType.Tag = m_actionItemComboBox;
-                            // SelectedIndexChanged and ResetComboxPosition work only through this
+                            // SelectedIndexChanged and ResetComboBoxPosition work only through this
                             // cell, and only while its Tag is the combo box.
                             m_actionItemComboBox.AssociatedCell = cellActionType;
                             rowAction.Cells.Add(cellActionType);
@@ -476,7 +470,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         {
             m_actionItemComboBox.Items.Clear();
             // Without an associated cell, SelectedIndexChanged ignores the combo box, and
-            // ResetComboxPosition leaves it where it is.
+            // ResetComboBoxPosition leaves it where it is.
             m_actionItemComboBox.AssociatedCell = null;
             m_actionItemComboBox.Visible = false;
         }
@@ -588,9 +582,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 this.sender = sender;
                 this.removeOperation = removeOperation;
                 this.ErrorGuids = new StringCollection();
-                foreach(object guid in removedErrors)
+                foreach(object error in removedErrors)
                 {
-                    ErrorGuids.Add((guid as BaseValidationError).Guid);
+                    ErrorGuids.Add((error as BaseValidationError).Guid);
                 }                
             }
         }
@@ -608,9 +602,9 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 this.sender = sender;
                 this.ErrorGuids = new StringCollection();;
-                foreach(object guid in ignoredErrors)
+                foreach(object error in ignoredErrors)
                 {
-                    ErrorGuids.Add((guid as BaseValidationError).Guid);
+                    ErrorGuids.Add((error as BaseValidationError).Guid);
                 }                
             }
         }       
@@ -806,13 +800,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             BaseValidationError error = m_validationMgr.Errors[m_validationErrorGuid] as BaseValidationError;
        
             int flags = error.ActionFlags;
-            int numActions = 0;
             for (int i = 1; i <= 0x10; i *= 2)
             {
                 if ((flags & i) == i)
                 {
-                    numActions++;
-
                     ValidationAction action = new ValidationAction((ValidationAction.ActionCode)i,
                        error.GetValidationError().FixedActionDisplayString);
 
@@ -903,10 +894,6 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                         String.Empty));
                 }
             }
-            else
-            {
-                int selectedCellCount = m_errorDetailsGridView.SelectedCells.Count;
-            }
         }
 
         /// <summary>
@@ -917,7 +904,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         {
             if (m_actionItemComboBox.Visible)
             {
-                ResetComboxPosition();
+                ResetComboBoxPosition();
             }
         }
 
@@ -925,11 +912,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         {
             if (m_actionItemComboBox.Visible)
             {
-                ResetComboxPosition();
+                ResetComboBoxPosition();
             }
         }
 
-       private void ResetComboxPosition()
+       private void ResetComboBoxPosition()
         {
             if (!m_actionItemComboBox.Visible)
             {

@@ -210,21 +210,20 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 if (SelectedItem.Nodes.Count > 0)  // highlight all the kids
                 {
-                    TreeNode hti = SelectedItem as TreeNode;
                     // The false argument makes this deselect every descendant, at any depth.
-                    SelectAllChildren(hti, false);
+                    SelectAllChildren(SelectedItem, false);
                 }
 
-                TreeNode pNextPrev = null;
-                TreeNode hti1 = SelectedItem;
-                while ((pNextPrev = hti1.Parent) != null)
+                TreeNode pParent;
+                TreeNode hti = SelectedItem;
+                while ((pParent = hti.Parent) != null)
                 {
-                    DeselectNode(pNextPrev);
-                    if (mTempSelectedNodes.Contains(pNextPrev))
+                    DeselectNode(pParent);
+                    if (mTempSelectedNodes.Contains(pParent))
                     {
-                        mTempSelectedNodes.Remove(pNextPrev);
+                        mTempSelectedNodes.Remove(pParent);
                     }
-                    hti1 = pNextPrev;
+                    hti = pParent;
                 }
             }
         }
@@ -721,8 +720,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             // show context menu if available
             if (e.Button == MouseButtons.Right)
             {
-                Point tpoint = new Point(e.X, e.Y);
-                Point p = this.PointToScreen(tpoint);
+                Point p = this.PointToScreen(new Point(e.X, e.Y));
                 // The result is not used, and no context menu is shown here. The right button just
                 // ends processing.
                 PointToClient(p);
@@ -791,7 +789,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             {
                 ClearSelectedNodes();
                 mSelectedNodes.Add(mMouseDownNode);
-                SelectedNode = (TreeNode)mMouseDownNode;
+                SelectedNode = mMouseDownNode;
                 this.SelectNodes();
                 if (MultipleSelectionAfterSelect != null)
                 {
