@@ -84,8 +84,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                                     oIdList.Add(objId);
                                 }
                             }
-                            Autodesk.AutoCAD.DatabaseServices.ObjectId[] oArrObjIds  = new Autodesk.AutoCAD.DatabaseServices.ObjectId[oIdList.Count];
-                            oArrObjIds = oIdList.ToArray();
+                            Autodesk.AutoCAD.DatabaseServices.ObjectId[] oArrObjIds = oIdList.ToArray();
                             // If the target was the only selected entity, an empty array is passed
                             // and the selection ends up empty.
                             oCurrEditor.SetImpliedSelection(oArrObjIds);
@@ -121,7 +120,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     return (false);
                 }
 
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     return (false);
                 }
@@ -151,12 +150,11 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         private static bool InheritLineProperty(DataLinksManager oDataLinksManager, ValidationError oError, string strProperty)
         {
             StringCollection strCollPropertyName = new StringCollection();
-            StringCollection strCollProperties = null;
 
             strCollPropertyName.Add(strProperty);
             // The same name collection is used for the reads and the writes, so the values line up
             // by index.
-            strCollProperties = oDataLinksManager.GetProperties(oError.ObjectId, strCollPropertyName,true);
+            StringCollection strCollProperties = oDataLinksManager.GetProperties(oError.ObjectId, strCollPropertyName,true);
             foreach (PpObjectId PpId in oError.IssueObjectIds)
             {
                 oDataLinksManager.SetProperties (PpId, strCollPropertyName, strCollProperties);

@@ -142,7 +142,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 Document dd = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
                 if (dd != null)
                 {
-                    Editor ed = dd.Editor as Editor;
+                    Editor ed = dd.Editor;
                     ed.WriteMessage(message);
                 }
             }

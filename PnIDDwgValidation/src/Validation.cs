@@ -241,9 +241,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                     "PnP3dInterop.dll", null, FindFileHint.Default
                 );
             }
-            catch (Autodesk.AutoCAD.Runtime.Exception ex)
+            catch (Autodesk.AutoCAD.Runtime.Exception)
             {
-                ErrorStatus result = ex.ErrorStatus;
             }
 
             if (path.Length > 0)

@@ -30,9 +30,8 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 {
                     return false;
                 }
-                string tempStr = GetCurrentProjectFileName();
                 // File names are compared case-insensitively.
-                return StringComparer.InvariantCultureIgnoreCase.Equals(m_pfn, tempStr);
+                return StringComparer.InvariantCultureIgnoreCase.Equals(m_pfn, GetCurrentProjectFileName());
             }
         }
 
