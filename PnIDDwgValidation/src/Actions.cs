@@ -132,12 +132,12 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         {
             bool bRet = false;
 
-            string strInheritProperties = oError.FixErrorInheritProperty;
+            string strInheritProperty = oError.FixErrorInheritProperty;
             // An empty property name means there is no fix, so false is returned and nothing
             // changes.
-            if (strInheritProperties.Length > 0)
+            if (strInheritProperty.Length > 0)
             {
-                bRet = InheritLineProperty (dlm, oError, strInheritProperties);
+                bRet = InheritLineProperty (dlm, oError, strInheritProperty);
             }
 
             return bRet;
@@ -154,10 +154,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             strCollPropertyName.Add(strProperty);
             // The same name collection is used for the reads and the writes, so the values line up
             // by index.
-            StringCollection strCollProperties = oDataLinksManager.GetProperties(oError.ObjectId, strCollPropertyName,true);
+            StringCollection strCollPropertyValues = oDataLinksManager.GetProperties(oError.ObjectId, strCollPropertyName,true);
             foreach (PpObjectId PpId in oError.IssueObjectIds)
             {
-                oDataLinksManager.SetProperties (PpId, strCollPropertyName, strCollProperties);
+                oDataLinksManager.SetProperties (PpId, strCollPropertyName, strCollPropertyValues);
             }
 
             return true;

@@ -139,10 +139,10 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
             // Failures are swallowed and nothing is printed when there is no active document.
             try
             {
-                Document dd = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-                if (dd != null)
+                Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+                if (doc != null)
                 {
-                    Editor ed = dd.Editor;
+                    Editor ed = doc.Editor;
                     ed.WriteMessage(message);
                 }
             }

@@ -94,44 +94,44 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// </summary>
         public static bool GetTargetRuleGuidsHasSameErrors(string guid, AcPpValidationErrorCollection previous, AcPpValidationErrorCollection current)
         {
-            AcPpValidationErrorCollection coll1 = previous.GetDrawingErrors(guid);
-            AcPpValidationErrorCollection coll2 = current.GetDrawingErrors(guid);
+            AcPpValidationErrorCollection previousDwgErrors = previous.GetDrawingErrors(guid);
+            AcPpValidationErrorCollection currentDwgErrors = current.GetDrawingErrors(guid);
 
             // check if the same # of errors
-            if (coll1.Count != coll2.Count)
+            if (previousDwgErrors.Count != currentDwgErrors.Count)
             {
                     return false;
             }
 
             // for each error
-            bool found2 = true;
-            foreach (IAcPpValidationError error1 in coll1)
+            bool allFound = true;
+            foreach (IAcPpValidationError error1 in previousDwgErrors)
             {
-                bool found1 = false;
+                bool found = false;
 
                 // An error that is not a BaseValidationError yields null here and throws on use.
                 ValidationError err1 = (error1 as BaseValidationError).GetValidationError();
 
-                foreach (IAcPpValidationError error2 in coll2)
+                foreach (IAcPpValidationError error2 in currentDwgErrors)
                 {
                     // if the error codes and the persistant strings match call it the same error
                     ValidationError err2 = (error2 as BaseValidationError).GetValidationError();
 
                     if (err1.Equals(err2))
                     {
-                        found1 = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (found1 == false)
+                if (found == false)
                 {
-                    found2 = false;
+                    allFound = false;
                     break;
                 }
             }
 
-            return found2;
+            return allFound;
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ public sealed class DrawingRuleAcadPrimitives : DrawingRule, IAcPpDrawingValidat
     // just take all that are enabled or if its a parent
     // rule, all that are currently unenabled that are
     // declared default enabled
-    bool freeHandRuleEnabled = processedRules.Contains(fpGuid,
+    bool parentRuleEnabled = processedRules.Contains(fpGuid,
       Rules.AcadPrimitives.Guid);
     // A child runs if it was picked for this drawing; if not, it still runs when the parent was
     // picked and the child is enabled in the settings.
@@ -77,7 +77,7 @@ public sealed class DrawingRuleAcadPrimitives : DrawingRule, IAcPpDrawingValidat
       bool ruleEnabled = processedRules.Contains(fpGuid, ruleGuid);
       if (!ruleEnabled)
       {
-        ruleEnabled = freeHandRuleEnabled &&
+        ruleEnabled = parentRuleEnabled &&
           enabledGuids.Contains(ruleGuid);
       }
       if (ruleEnabled)
