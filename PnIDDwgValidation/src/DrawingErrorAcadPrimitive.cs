@@ -26,7 +26,7 @@ public class DrawingErrorAcadPrimitive : DrawingError
     ActionHelperString = LocalResources.IDS_AcadPrimitive_ACTION_HELPER;
     // Reports from this error group under the parent primitives rule, whichever child rule found
     // it.
-    GroupRuleGuid = Autodesk.ProcessPower.PnIDDwgValidation.Rules.AcadPrimitives.Guid;
+    GroupRuleGuid = Rules.AcadPrimitives.Guid;
   }
 
   /// <summary>

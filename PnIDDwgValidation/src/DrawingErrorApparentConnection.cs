@@ -18,7 +18,7 @@ public class DrawingErrorApparentConnection : DrawingError
       string drawingGuid)
     : base(LocalResources.IDS_CHILDREN_PID_APPARENTCONNECTIONS,
       LocalResources.IDS_APPARENTCONNECTIONS_HELPER,
-      Autodesk.ProcessPower.PnIDDwgValidation.Rules.AssetsFullyConnected.Guid,
+      Rules.AssetsFullyConnected.Guid,
       drawingGuid)
   {
     ActionHelperString = LocalResources.IDS_ApparentConnection_ACTION_HELPER;

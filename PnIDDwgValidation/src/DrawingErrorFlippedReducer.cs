@@ -17,7 +17,7 @@ public class DrawingErrorFlippedReducer : DrawingError
       string drawingGuid)
     : base(LocalResources.IDS_CHILDREN_PID_FLIPPEDREDUCER,
       LocalResources.IDS_FLIPPED_REDUCER_HELPER,
-      Autodesk.ProcessPower.PnIDDwgValidation.Rules.FlippedReducers.Guid,
+      Rules.FlippedReducers.Guid,
       drawingGuid)
   {
     ActionHelperString = LocalResources.IDS_FlippedReducer_ACTION_HELPER;

@@ -18,7 +18,7 @@ public class DrawingErrorFlowDirectionConflict : DrawingError
       string drawingGuid)
     : base(LocalResources.IDS_CHILDREN_PID_FLOWDIRECTIONCONFLICTS,
       LocalResources.IDS_CONFLICTS_FLOW_DIRECTION_HELPER,
-      Autodesk.ProcessPower.PnIDDwgValidation.Rules.ValidFlowDirection.Guid,
+      Rules.ValidFlowDirection.Guid,
       drawingGuid)
   {
     ActionHelperString = LocalResources.IDS_FlowDirectionConflict_ACTION_HELPER;

@@ -16,7 +16,7 @@ public class DrawingErrorLineNotTerminated : DrawingError
       string drawingGuid)
     : base(LocalResources.IDS_CHILDREN_PID_NONTERMINATINGLINES,
       LocalResources.IDS_NONTERMINATINGLINES_HELPER,
-      Autodesk.ProcessPower.PnIDDwgValidation.Rules.LinesTerminated.Guid,
+      Rules.LinesTerminated.Guid,
       drawingGuid)
   {
     ActionHelperString = LocalResources.IDS_LineNotTerminated_ACTION_HELPER;

@@ -17,7 +17,7 @@ public class DrawingErrorOrphanedAnnotation : DrawingError
       string drawingGuid)
     : base(LocalResources.IDS_CHILDREN_PID_ORPHANEDANNOTATIONS,
       LocalResources.IDS_ORPHANEDANNOTATIONS_HELPER,
-      Autodesk.ProcessPower.PnIDDwgValidation.Rules.ValidAnnotations.Guid,
+      Rules.ValidAnnotations.Guid,
       drawingGuid)
   {
     // No DisplayName is set here, unlike the other P&ID errors.

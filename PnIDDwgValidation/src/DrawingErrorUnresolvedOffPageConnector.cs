@@ -18,7 +18,7 @@ public class DrawingErrorUnresolvedOffPageConnector : DrawingError
       string drawingGuid)
     : base(LocalResources.IDS_CHILDREN_PID_UnresolvedOffPageConnectors,
       LocalResources.IDS_UnresolvedOffPageConnectors_HELPER,
-      Autodesk.ProcessPower.PnIDDwgValidation.Rules.OffPageResolved.Guid,
+      Rules.OffPageResolved.Guid,
       drawingGuid)
   {
     ActionHelperString = LocalResources.IDS_UnresolvedOffPageConnector_ACTION_HELPER;
