@@ -20,7 +20,7 @@ public class DrawingErrorOrphanedAnnotation : DrawingError
       Rules.ValidAnnotations.Guid,
       drawingGuid)
   {
-    // No DisplayName is set here, unlike the other P&ID errors.
+    // No DisplayName is set here.
     ActionHelperString = LocalResources.IDS_OrphanedAnnotation_ACTION_HELPER;
     FixedActionDisplayString = LocalResources.IDS_Fix_ACTION_DISPLAYNAME;
   }
