@@ -61,20 +61,20 @@ public sealed class DrawingRuleAcadPrimitives : DrawingRule, IAcPpDrawingValidat
       ValidationSingleton.Manager.Settings;
     StringCollection enabledGuids = settings.EnabledRuleGuids;
 
-    AcPpValidationRuleGroup groupRule = settings.RuleGroups[
+    AcPpValidationRuleGroup ruleGroup = settings.RuleGroups[
       RuleGroups.BaseAutoCADObjects.Guid];
     DrawingRuleSet ruleSet = new DrawingRuleSet();
-    DrawingRuleSet processedRules = ValidationSingleton.RuleSet;
+    DrawingRuleSet selectedRules = ValidationSingleton.RuleSet;
     // just take all that are enabled or if its a parent
     // rule, all that are currently unenabled that are
     // declared default enabled
-    bool parentRuleEnabled = processedRules.Contains(fpGuid,
+    bool parentRuleEnabled = selectedRules.Contains(fpGuid,
       Rules.AcadPrimitives.Guid);
     // A child runs if it was picked for this drawing; if not, it still runs when the parent was
     // picked and the child is enabled in the settings.
-    foreach (string ruleGuid in groupRule.RuleGuids)
+    foreach (string ruleGuid in ruleGroup.RuleGuids)
     {
-      bool ruleEnabled = processedRules.Contains(fpGuid, ruleGuid);
+      bool ruleEnabled = selectedRules.Contains(fpGuid, ruleGuid);
       if (!ruleEnabled)
       {
         ruleEnabled = parentRuleEnabled &&
