@@ -17,10 +17,10 @@ public class DrawingErrorOrphanedAnnotation : DrawingError
       string drawingGuid)
     : base(LocalResources.IDS_CHILDREN_PID_ORPHANEDANNOTATIONS,
       LocalResources.IDS_ORPHANEDANNOTATIONS_HELPER,
-      Autodesk.ProcessPower.PnIDDwgValidation.Rules.ValidAnnotations.Guid,
+      Rules.ValidAnnotations.Guid,
       drawingGuid)
   {
-    // No DisplayName is set here, unlike the other P&ID errors.
+    // No DisplayName is set here.
     ActionHelperString = LocalResources.IDS_OrphanedAnnotation_ACTION_HELPER;
     FixedActionDisplayString = LocalResources.IDS_Fix_ACTION_DISPLAYNAME;
   }
