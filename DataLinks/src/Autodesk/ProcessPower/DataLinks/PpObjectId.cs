@@ -1,38 +1,105 @@
 using System;
+using System.Collections.Generic;
 
 namespace Autodesk.ProcessPower.DataLinks
 {
-    public partial struct PpObjectId
+    [Serializable()]
+    public partial struct PpObjectId : IComparable<Autodesk.ProcessPower.DataLinks.PpObjectId>
     {
         /// <summary>
-        /// True for the empty id: drawing 0, handle 0, sub-index 0.
+        /// Shared empty id, built by the static constructor as DwgId 0, handle 0 and SubIndex 0.
+        /// Equals treats any id with those three values as equal to it.
         /// </summary>
-        public bool IsNull
+        public static Autodesk.ProcessPower.DataLinks.PpObjectId Null;
+        private int m_dwgId;
+        private long m_handle;
+        private int m_subindex;
+
+        public PpObjectId(int dbid, long handle, int sindex)
         {
-            get { return m_dwgId == 0 && m_handle == 0 && m_subindex == 0; }
+            m_dwgId = dbid;
+            m_handle = handle;
+            m_subindex = sindex;
         }
 
+        public PpObjectId(int dbid, long handle)
+        {
+            m_dwgId = dbid;
+            m_handle = handle;
+            m_subindex = 0;
+        }
+    
         /// <summary>
-        /// Orders by drawing id, then handle, then sub-index.
+        /// Only a boxed PpObjectId with the exact same runtime type can match. Any other type, or
+        /// null, gives false. Matching depends on CompareTo returning 0.
         /// </summary>
-        public int CompareTo(PpObjectId other)
+        public override bool Equals(object other) 
         {
-            int c = m_dwgId.CompareTo(other.m_dwgId);
-            if (c == 0)
-                c = m_handle.CompareTo(other.m_handle);
-            if (c == 0)
-                c = m_subindex.CompareTo(other.m_subindex);
-            return c;
+            Autodesk.ProcessPower.DataLinks.PpObjectId otherId = default(Autodesk.ProcessPower.DataLinks.PpObjectId);
+            if (other != null)
+            {
+                if (typeof(Autodesk.ProcessPower.DataLinks.PpObjectId) == other.GetType())
+                {
+                    otherId = (Autodesk.ProcessPower.DataLinks.PpObjectId) other;
+                    return (0 == this.CompareTo(otherId));
+                }
+            }
+            return false;
+        }
+        
+        public int DwgId 
+        {
+            get 
+            {
+                return m_dwgId;
+            }
+        }
+        
+        public long dbHandle 
+        {
+            get 
+            {
+                return m_handle;
+            }
+        }
+        
+        public int SubIndex 
+        {
+            get 
+            {
+                return m_subindex;
+            }
+        }
+        /// <summary>
+        /// Runs before any static member is first used, so Null is always assigned by the time
+        /// callers read it.
+        /// </summary>
+        static PpObjectId()
+        {
+            Autodesk.ProcessPower.DataLinks.PpObjectId nullId = new Autodesk.ProcessPower.DataLinks.PpObjectId(0, 0L);
+            Autodesk.ProcessPower.DataLinks.PpObjectId.Null = nullId;
+        }
+    }
+
+    /// <summary>
+    /// Ids are kept in insertion order. Dispose releases nothing itself; it exists so the type can
+    /// be used in a using block.
+    /// </summary>
+    public class PpObjectIdArray : LinkedList<Autodesk.ProcessPower.DataLinks.PpObjectId>, IDisposable
+    {
+        public PpObjectIdArray () : base()
+        {
+        }
+        
+        protected virtual void Dispose(bool disposing) 
+        {
+        }
+        
+        public void Dispose() 
+        {
+            this.Dispose(true);
+            System.GC.SuppressFinalize(this);
         }
 
-        public override int GetHashCode()
-        {
-            return m_dwgId ^ m_handle.GetHashCode() ^ (m_subindex << 16);
-        }
-
-        public override string ToString()
-        {
-            return string.Format("({0},{1:X},{2})", m_dwgId, m_handle, m_subindex);
-        }
     }
 }
