@@ -841,7 +841,7 @@ namespace Autodesk.ProcessPower.DataLinks
         #region DataLink and TagRegistry events
         //The events
         //Notifies the caller fo this table of a new data-link operation
-        public event Autodesk.ProcessPower.DataLinks.DataLinkEventHandler DataLinkOperationOccurred
+        public event DataLinkEventHandler DataLinkOperationOccurred
         {
             // Handlers are combined into one multicast delegate; adding the same handler twice
             // makes it run twice per event.
@@ -850,7 +850,7 @@ namespace Autodesk.ProcessPower.DataLinks
         }
         
         //Raised on Tag Registry event occurring
-        public event Autodesk.ProcessPower.DataLinks.TagRegistryEventHandler TagRegistryEventOccurred
+        public event TagRegistryEventHandler TagRegistryEventOccurred
         {
             add { m_OnTagRegistryEventOccurred = (TagRegistryEventHandler)Delegate.Combine(m_OnTagRegistryEventOccurred, value); }
             remove { m_OnTagRegistryEventOccurred = (TagRegistryEventHandler)Delegate.Remove(m_OnTagRegistryEventOccurred, value); }
@@ -858,28 +858,28 @@ namespace Autodesk.ProcessPower.DataLinks
         #endregion
 
         //Raised on audition event occurred
-        public event Autodesk.ProcessPower.DataLinks.AuditionEventHandler AuditionEventOccurred
+        public event AuditionEventHandler AuditionEventOccurred
         {
             add { m_onAuditionEventOccurred = (AuditionEventHandler)Delegate.Combine(m_onAuditionEventOccurred, value); }
             remove { m_onAuditionEventOccurred = (AuditionEventHandler)Delegate.Remove(m_onAuditionEventOccurred, value); }
         }
 
         //Raised on a drawing event occuring
-        public event Autodesk.ProcessPower.DataLinks.DrawingEventHandler DrawingEventOccurred
+        public event DrawingEventHandler DrawingEventOccurred
         {
             add { m_onDrawingEventOccurred = (DrawingEventHandler)Delegate.Combine(m_onDrawingEventOccurred, value); }
             remove { m_onDrawingEventOccurred = (DrawingEventHandler)Delegate.Remove(m_onDrawingEventOccurred, value); }
         }
 
         //Raised when drawing blobs are merged
-        public event Autodesk.ProcessPower.DataLinks.BlobMergingEventHandler BlobMerging
+        public event BlobMergingEventHandler BlobMerging
         {
             add { m_onBlobMergingEvent = (BlobMergingEventHandler)Delegate.Combine(m_onBlobMergingEvent, value); }
             remove { m_onBlobMergingEvent = (BlobMergingEventHandler)Delegate.Remove(m_onBlobMergingEvent, value); }
         }
 
         //Raised on any error in the dlm
-        public event Autodesk.ProcessPower.DataLinks.ErrorOccurredEventHandler ErrorOccurred
+        public event ErrorOccurredEventHandler ErrorOccurred
         {
             add { m_onErrorOccurredEvent = (ErrorOccurredEventHandler)Delegate.Combine(m_onErrorOccurredEvent, value); }
             remove { m_onErrorOccurredEvent = (ErrorOccurredEventHandler)Delegate.Remove(m_onErrorOccurredEvent, value); }

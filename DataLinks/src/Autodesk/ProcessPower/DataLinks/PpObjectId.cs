@@ -4,27 +4,27 @@ using System.Collections.Generic;
 namespace Autodesk.ProcessPower.DataLinks
 {
     [Serializable()]
-    public partial struct PpObjectId : IComparable<Autodesk.ProcessPower.DataLinks.PpObjectId>
+    public partial struct PpObjectId : IComparable<PpObjectId>
     {
         /// <summary>
         /// Shared empty id, built by the static constructor as DwgId 0, handle 0 and SubIndex 0.
         /// Equals treats any id with those three values as equal to it.
         /// </summary>
-        public static Autodesk.ProcessPower.DataLinks.PpObjectId Null;
+        public static PpObjectId Null;
         private int m_dwgId;
         private long m_handle;
         private int m_subindex;
 
-        public PpObjectId(int dbid, long handle, int sindex)
+        public PpObjectId(int dwgId, long handle, int sindex)
         {
-            m_dwgId = dbid;
+            m_dwgId = dwgId;
             m_handle = handle;
             m_subindex = sindex;
         }
 
-        public PpObjectId(int dbid, long handle)
+        public PpObjectId(int dwgId, long handle)
         {
-            m_dwgId = dbid;
+            m_dwgId = dwgId;
             m_handle = handle;
             m_subindex = 0;
         }
@@ -35,13 +35,11 @@ namespace Autodesk.ProcessPower.DataLinks
         /// </summary>
         public override bool Equals(object other) 
         {
-            Autodesk.ProcessPower.DataLinks.PpObjectId otherId = default(Autodesk.ProcessPower.DataLinks.PpObjectId);
             if (other != null)
             {
-                if (typeof(Autodesk.ProcessPower.DataLinks.PpObjectId) == other.GetType())
+                if (typeof(PpObjectId) == other.GetType())
                 {
-                    otherId = (Autodesk.ProcessPower.DataLinks.PpObjectId) other;
-                    return (0 == this.CompareTo(otherId));
+                    return (0 == this.CompareTo((PpObjectId) other));
                 }
             }
             return false;
@@ -76,8 +74,7 @@ namespace Autodesk.ProcessPower.DataLinks
         /// </summary>
         static PpObjectId()
         {
-            Autodesk.ProcessPower.DataLinks.PpObjectId nullId = new Autodesk.ProcessPower.DataLinks.PpObjectId(0, 0L);
-            Autodesk.ProcessPower.DataLinks.PpObjectId.Null = nullId;
+            Null = new PpObjectId(0, 0L);
         }
     }
 
@@ -85,7 +82,7 @@ namespace Autodesk.ProcessPower.DataLinks
     /// Ids are kept in insertion order. Dispose releases nothing itself; it exists so the type can
     /// be used in a using block.
     /// </summary>
-    public class PpObjectIdArray : LinkedList<Autodesk.ProcessPower.DataLinks.PpObjectId>, IDisposable
+    public class PpObjectIdArray : LinkedList<PpObjectId>, IDisposable
     {
         public PpObjectIdArray () : base()
         {
