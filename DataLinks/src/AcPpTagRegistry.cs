@@ -80,7 +80,7 @@ unsafe partial class AcPpTagRegistry : IDisposable
     }
     internal bool IsColumnEnlistedCheck(string tabname, string colname)
     {
-        string savedColName = null;
+        string savedColName;
         if (m_tagsWatched.TryGetValue(tabname, out savedColName))
         {
             return 0 == PnPDatabase.CompareIdentifiers(savedColName, colname);

@@ -173,8 +173,8 @@ namespace Autodesk.ProcessPower.DataLinks
         public StringCollection GetRoleNames()
         {
             StringCollection results = new StringCollection();
-            string r2 = null;
-            string r1 = null;
+            string r2;
+            string r1;
             if (m_rel == null)
             {
                 r1 = m_role1;
@@ -201,14 +201,13 @@ namespace Autodesk.ProcessPower.DataLinks
         /// </summary>
         public StringCollection GetPropertyNames()
         {
-            PnPRelationshipProperty prop = default(PnPRelationshipProperty);
+            PnPRelationshipProperty prop;
             StringCollection results = new StringCollection();
             if (m_properties != null)
             {
                 if (m_rel == null)
                 {
-                    Dictionary<string, Object> .Enumerator pi = default(Dictionary<string, Object> .Enumerator);
-                    pi = m_properties.GetEnumerator();
+                    Dictionary<string, Object>.Enumerator pi = m_properties.GetEnumerator();
                     if (pi.MoveNext())
                     {
                         do
@@ -313,8 +312,8 @@ namespace Autodesk.ProcessPower.DataLinks
         /// </summary>
         private void InitPropertyValues()
         {
-            IEnumerator<PnPRelationshipProperty> enumProps = null;
-            PnPRelationshipProperty aprop = default(PnPRelationshipProperty);
+            IEnumerator<PnPRelationshipProperty> enumProps;
+            PnPRelationshipProperty aprop;
             if (m_rel != null)
             {
                 enumProps = m_rel.RelationshipType.Properties.GetEnumerator();
@@ -350,24 +349,23 @@ namespace Autodesk.ProcessPower.DataLinks
     public class MergeTarget
     {
         private int m_rowid;
-        Dictionary<string, Object> m_valoveride;
+        Dictionary<string, Object> m_valoverride;
         public MergeTarget(int rowid)
         {
             m_rowid = rowid;
-            m_valoveride = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+            m_valoverride = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
         }
         public void AddValueOverride(string name, Object val)
         {
-            m_valoveride[name] = val;
+            m_valoverride[name] = val;
         }
         public StringCollection OverridenProperties
         {
             get
             {
                 StringCollection results = new StringCollection();
-                string name = null;
-                Dictionary<string, Object> .KeyCollection .Enumerator koEnum = default(Dictionary<string, Object> .KeyCollection .Enumerator);
-                koEnum = m_valoveride.Keys.GetEnumerator();
+                string name;
+                Dictionary<string, Object>.KeyCollection.Enumerator koEnum = m_valoverride.Keys.GetEnumerator();
                 if (koEnum.MoveNext())
                 {
                     do
@@ -382,7 +380,7 @@ namespace Autodesk.ProcessPower.DataLinks
         }
         public bool TryGetOverrideValue(string name, ref Object val)
         {
-            return m_valoveride.TryGetValue(name, out val);
+            return m_valoverride.TryGetValue(name, out val);
         }
 
         public int RowId
@@ -440,16 +438,15 @@ namespace Autodesk.ProcessPower.DataLinks
         {
             get
             {
-                int pi = default(int);
+                int rowid;
                 PnPRowIdArray results = new PnPRowIdArray();
-                Dictionary<int, MergeTarget> .KeyCollection .Enumerator kvEnum = default(Dictionary<int, MergeTarget> .KeyCollection .Enumerator);
-                kvEnum = m_map.Keys.GetEnumerator();
+                Dictionary<int, MergeTarget>.KeyCollection.Enumerator kvEnum = m_map.Keys.GetEnumerator();
                 if (kvEnum.MoveNext())
                 {
                     do
                     {
-                        pi = kvEnum.Current;
-                        results.AddLast(pi);
+                        rowid = kvEnum.Current;
+                        results.AddLast(rowid);
                     }
                     while (kvEnum.MoveNext());
                 }
@@ -534,10 +531,9 @@ namespace Autodesk.ProcessPower.DataLinks
         /// </summary>
         public bool TryGetRowMapping(int blobid, ref int prjid)
         {
-            bool found = false;
-            DrawingBlobMergeEventArgs overrides = null;
-            MergeTarget target = null;
-            overrides = m_overrides;
+            bool found;
+            DrawingBlobMergeEventArgs overrides = m_overrides;
+            MergeTarget target;
             if (overrides != null)
             {
                 target = null;
