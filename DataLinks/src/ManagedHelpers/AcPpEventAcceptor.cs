@@ -10,23 +10,23 @@ namespace ManagedHelpers
     partial class AcPpEventAcceptor : IDisposable
     {
         protected unsafe AcPpDataLinksManagerImp* m_lman;
-        protected int m_supressedDepth;
-        protected int m_cachingSupressedDepth;
-        protected int m_surpressDeleting;
+        protected int m_suppressedDepth;
+        protected int m_cachingSuppressedDepth;
+        protected int m_suppressDeleting;
         /// <summary>
         /// Notifications are forwarded only when both general and caching suppression are at depth
         /// 0; row-deleting ones also need row-deleting suppression at depth 0.
         /// </summary>
         unsafe public void RowCacheStatusChanged(object sender, PnPRowCacheStatusChangedEventArgs e)
         {
-            if (m_supressedDepth == 0 && m_cachingSupressedDepth == 0 && (m_surpressDeleting == 0 || e.Status < PnPRowCacheStatus.Deleting))
+            if (m_suppressedDepth == 0 && m_cachingSuppressedDepth == 0 && (m_suppressDeleting == 0 || e.Status < PnPRowCacheStatus.Deleting))
             {
                DataLinksNative.NotifyRowCacheStatusChanged(m_lman, e); 
             }
         }
         unsafe public void DataLinkRowCacheStatusChanged(object sender, PnPRowCacheStatusChangedEventArgs e)
         {
-            if (m_supressedDepth == 0 && m_cachingSupressedDepth == 0)
+            if (m_suppressedDepth == 0 && m_cachingSuppressedDepth == 0)
             {
                DataLinksNative.NotifyDataLinkRowCacheStatusChanged(m_lman, e); 
             } 
@@ -44,14 +44,13 @@ namespace ManagedHelpers
         /// </summary>
         public void StopHandlingEvents()
         {
-            ++m_supressedDepth;
+            ++m_suppressedDepth;
         }
         public void StartHandlingEvents()
         {
-            int val = m_supressedDepth;
-            if (val > 0)
+            if (m_suppressedDepth > 0)
             {
-                -- m_supressedDepth;
+                --m_suppressedDepth;
             }
         }
         /// <summary>
@@ -60,7 +59,7 @@ namespace ManagedHelpers
         /// </summary>
         public bool HandlingSupressed()
         {
-            if (m_supressedDepth <= 0)
+            if (m_suppressedDepth <= 0)
             {
                 return false;
             }
@@ -68,26 +67,24 @@ namespace ManagedHelpers
         }
         public void StopHandlingRowDeletingEvents()
         {
-            ++m_surpressDeleting;
+            ++m_suppressDeleting;
         }
         public void StartHandlingRowDeletingEvents()
         {
-            int val = m_surpressDeleting;
-            if (val > 0)
+            if (m_suppressDeleting > 0)
             {
-                -- m_surpressDeleting;
+                --m_suppressDeleting;
             }
         }
         public void StopHandlingCachingEvents()
         {
-            ++m_cachingSupressedDepth;
+            ++m_cachingSuppressedDepth;
         }
         public void StartHandlingCachingEvents()
         {
-            int val = m_cachingSupressedDepth;
-            if (val > 0)
+            if (m_cachingSuppressedDepth > 0)
             {
-                -- m_cachingSupressedDepth;
+                --m_cachingSuppressedDepth;
             }
         }
         protected virtual void Dispose(bool disposing)
