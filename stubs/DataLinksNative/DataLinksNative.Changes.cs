@@ -383,7 +383,7 @@ internal static unsafe partial class DataLinksNative
                 St st = AssignTag(s, row, c.Name, ref tag);
                 if (st != St.ePpDataLinksStatus_Success)
                     throw new DLException((DLStatus)st, "tag " + tag + " of row " + row.RowId + " is not registered");
-                v = string.IsNullOrEmpty(tag) ? (object)DBNull.Value : tag;
+                v = string.IsNullOrEmpty(tag) ? DBNull.Value : tag;
             }
             row[c.Name] = v;
         }

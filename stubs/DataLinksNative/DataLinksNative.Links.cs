@@ -261,7 +261,7 @@ internal static unsafe partial class DataLinksNative
                 return st;
             try
             {
-                row[col.Name] = string.IsNullOrEmpty(value) ? (object)DBNull.Value : Convert.ChangeType(value, col.DataType, System.Globalization.CultureInfo.InvariantCulture);
+                row[col.Name] = string.IsNullOrEmpty(value) ? DBNull.Value : Convert.ChangeType(value, col.DataType, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
             {

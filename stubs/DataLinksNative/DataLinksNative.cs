@@ -111,14 +111,14 @@ internal static unsafe partial class DataLinksNative
     internal static void SetEnableCaching(AcPpDataLinksManagerImp* imp, bool value) { S(imp).EnableCaching = value; if (!value) S(imp).LinkMaps.Clear(); }
     internal static AcDbDatabase* GetDatabaseToForceSaveComplete() { return s_forceSaveComplete; }
 
-    internal static DataLinksOpetationListener* AddListener(AcPpDataLinksManagerImp* imp, DataLinksManager dlm)
+    internal static DataLinksOperationListener* AddListener(AcPpDataLinksManagerImp* imp, DataLinksManager dlm)
     {
         DataLinksState s = S(imp);
         s.Listener = dlm;
-        return (DataLinksOpetationListener*)NativeHandles.Alloc(new ListenerState { State = s, Manager = dlm });
+        return (DataLinksOperationListener*)NativeHandles.Alloc(new ListenerState { State = s, Manager = dlm });
     }
 
-    internal static void RemoveListener(DataLinksOpetationListener* listener)
+    internal static void RemoveListener(DataLinksOperationListener* listener)
     {
         ListenerState l = NativeHandles.Get(listener) as ListenerState;
         if (l != null && l.State.Listener == l.Manager)
@@ -194,8 +194,7 @@ internal static unsafe partial class DataLinksNative
 
     private static PnPRow FindDrawingRow(DataLinksState s, int dwgId)
     {
-        PnPRow r = s.Db.Tables[DrawingsTable].Find(dwgId);
-        return r;
+        return s.Db.Tables[DrawingsTable].Find(dwgId);
     }
 
     private static PnPRow FindDrawingRow(DataLinksState s, Database db)
@@ -319,14 +318,14 @@ internal static unsafe partial class DataLinksNative
     internal static ValueType GetDwgSaveTimestampGuidFromDrawing(AcDbDatabase* p)
     {
         PnPDataLinksBlob blob = PnPDataLinksBlob.Find(ToDatabase(p));
-        return blob == null ? null : (ValueType)blob.SaveStamp;
+        return blob == null ? null : blob.SaveStamp;
     }
 
     internal static ValueType GetDwgSaveTimestampGuidFromCache(AcPpDataLinksManagerImp* imp, int dwgId)
     {
         PnPRow row = FindDrawingRow(S(imp), dwgId);
         string stamp = row == null ? null : row["SaveStamp"] as string;
-        return string.IsNullOrEmpty(stamp) ? null : (ValueType)new Guid(stamp);
+        return string.IsNullOrEmpty(stamp) ? null : new Guid(stamp);
     }
 
     internal static string GetTitleFromDrawing(AcDbDatabase* p)

@@ -18,7 +18,7 @@ internal struct AcPpDataLinksManager { internal int Id; }
 internal struct AcDbDatabase { }
 
 /// <summary>The native listener that calls back into a managed DataLinksManager.</summary>
-internal struct DataLinksOpetationListener { internal int Id; }
+internal struct DataLinksOperationListener { internal int Id; }
 
 internal enum _EPpDataLinksStatus
 {

@@ -21,7 +21,7 @@ namespace Autodesk.ProcessPower.DataLinks
         #region Member Objects
         //The member pointer
         protected unsafe AcPpDataLinksManagerImp* m_imp;
-        unsafe private DataLinksOpetationListener* m_listener;
+        unsafe private DataLinksOperationListener* m_listener;
 
         //The event handlers
         internal DataLinkEventHandler m_OnDataLinkOperationOccurred;
