@@ -164,12 +164,12 @@ unsafe partial class AcPpTagRegistry : IDisposable
     internal string GetCandidateTagValue(string tab, string col, string tag, int rowid)
     {
         bool foundValue = false;
-        string candidtag = null;
+        string candidateTag = null;
         bool bcancel = false;
-        DataLinksNative.RaiseTagRegistryEvent(m_dlman, _EPpTagRegistryAction.ePpTagRegistryAction_AssignButCandidateTag, m_name, tab, col, rowid, tag, ref candidtag, ref foundValue, ref bcancel);
+        DataLinksNative.RaiseTagRegistryEvent(m_dlman, _EPpTagRegistryAction.ePpTagRegistryAction_AssignButCandidateTag, m_name, tab, col, rowid, tag, ref candidateTag, ref foundValue, ref bcancel);
         if (foundValue)
         {
-            return candidtag;
+            return candidateTag;
         }
         return tag;
     }

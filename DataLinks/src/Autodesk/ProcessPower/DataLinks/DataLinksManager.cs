@@ -436,8 +436,8 @@ namespace Autodesk.ProcessPower.DataLinks
         //Only current database
         public PpObjectId MakeAcPpObjectId(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {
-            // Drawing id 0 means the current database, so this overload cannot address an object
-            // in another enlisted drawing.
+            // Drawing id 0 means the drawing the object belongs to, so the id gets that drawing's
+            // id (0 while the drawing is not enlisted).
             return MakeAcPpObjectId(id, 0);
         }
 
@@ -486,7 +486,7 @@ namespace Autodesk.ProcessPower.DataLinks
         //Links this objectied to an existing rowid
         public void Link(Autodesk.AutoCAD.DatabaseServices.ObjectId oid, int rowid)
         {
-            // The object id is always bound to drawing id 0, the current database.
+            // Drawing id 0: the object id is bound to the drawing the object belongs to.
             PpObjectId pOid = MakeAcPpObjectId(oid, 0);
             Link(pOid, rowid);
         }
@@ -616,11 +616,11 @@ namespace Autodesk.ProcessPower.DataLinks
         }
 
         //Gets the class name of the object specified
-        public unsafe string GetObjectClassname(int oid)
+        public unsafe string GetObjectClassname(int rowid)
         {
             AcPpDataLinksManagerImp* imp = m_imp; if (imp == null) { throw new ObjectDisposedException(typeof(DataLinksManager).Name); }
             string pname = null;
-            DLException.ThrowError(DataLinksNative.GetObjectClassname(imp, oid, ref pname));
+            DLException.ThrowError(DataLinksNative.GetObjectClassname(imp, rowid, ref pname));
             return (pname);
         }
 
