@@ -32,27 +32,27 @@ namespace Autodesk.ProcessPower.DataLinks
             m_rowid2 = -1;
             m_properties = null;
         }
-        public PpCommonRelationship(string rt, string r1, int obj1, string r2, int obj2)
+        public PpCommonRelationship(string rt, string r1, int rowid1, string r2, int rowid2)
         {
             m_rel = null;
             m_relId = -1;
             m_rtype = rt;
             m_role1 = r1;
-            m_rowid1 = obj1;
+            m_rowid1 = rowid1;
             m_role2 = r2;
-            m_rowid2 = obj2;
+            m_rowid2 = rowid2;
             m_properties = null;
         }
 
-        public PpCommonRelationship(int relId, string rt, string r1, int obj1, string r2, int obj2)
+        public PpCommonRelationship(int relId, string rt, string r1, int rowid1, string r2, int rowid2)
         {
             m_rel = null;
             m_relId = relId;
             m_rtype = rt;
             m_role1 = r1;
-            m_rowid1 = obj1;
+            m_rowid1 = rowid1;
             m_role2 = r2;
-            m_rowid2 = obj2;
+            m_rowid2 = rowid2;
             m_properties = null;
         }
 
