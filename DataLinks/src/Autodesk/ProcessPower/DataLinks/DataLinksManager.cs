@@ -21,7 +21,7 @@ namespace Autodesk.ProcessPower.DataLinks
         #region Member Objects
         //The member pointer
         protected unsafe AcPpDataLinksManagerImp* m_imp;
-        unsafe private DataLinksOpetationListener* m_listener;
+        unsafe private DataLinksOperationListener* m_listener;
 
         //The event handlers
         internal DataLinkEventHandler m_OnDataLinkOperationOccurred;
@@ -436,8 +436,8 @@ namespace Autodesk.ProcessPower.DataLinks
         //Only current database
         public PpObjectId MakeAcPpObjectId(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {
-            // Drawing id 0 means the current database, so this overload cannot address an object
-            // in another enlisted drawing.
+            // Drawing id 0 means the drawing the object belongs to, so the id gets that drawing's
+            // id (0 while the drawing is not enlisted).
             return MakeAcPpObjectId(id, 0);
         }
 
@@ -486,7 +486,7 @@ namespace Autodesk.ProcessPower.DataLinks
         //Links this objectied to an existing rowid
         public void Link(Autodesk.AutoCAD.DatabaseServices.ObjectId oid, int rowid)
         {
-            // The object id is always bound to drawing id 0, the current database.
+            // Drawing id 0: the object id is bound to the drawing the object belongs to.
             PpObjectId pOid = MakeAcPpObjectId(oid, 0);
             Link(pOid, rowid);
         }
@@ -616,11 +616,11 @@ namespace Autodesk.ProcessPower.DataLinks
         }
 
         //Gets the class name of the object specified
-        public unsafe string GetObjectClassname(int oid)
+        public unsafe string GetObjectClassname(int rowid)
         {
             AcPpDataLinksManagerImp* imp = m_imp; if (imp == null) { throw new ObjectDisposedException(typeof(DataLinksManager).Name); }
             string pname = null;
-            DLException.ThrowError(DataLinksNative.GetObjectClassname(imp, oid, ref pname));
+            DLException.ThrowError(DataLinksNative.GetObjectClassname(imp, rowid, ref pname));
             return (pname);
         }
 
@@ -841,7 +841,7 @@ namespace Autodesk.ProcessPower.DataLinks
         #region DataLink and TagRegistry events
         //The events
         //Notifies the caller fo this table of a new data-link operation
-        public event Autodesk.ProcessPower.DataLinks.DataLinkEventHandler DataLinkOperationOccurred
+        public event DataLinkEventHandler DataLinkOperationOccurred
         {
             // Handlers are combined into one multicast delegate; adding the same handler twice
             // makes it run twice per event.
@@ -850,7 +850,7 @@ namespace Autodesk.ProcessPower.DataLinks
         }
         
         //Raised on Tag Registry event occurring
-        public event Autodesk.ProcessPower.DataLinks.TagRegistryEventHandler TagRegistryEventOccurred
+        public event TagRegistryEventHandler TagRegistryEventOccurred
         {
             add { m_OnTagRegistryEventOccurred = (TagRegistryEventHandler)Delegate.Combine(m_OnTagRegistryEventOccurred, value); }
             remove { m_OnTagRegistryEventOccurred = (TagRegistryEventHandler)Delegate.Remove(m_OnTagRegistryEventOccurred, value); }
@@ -858,28 +858,28 @@ namespace Autodesk.ProcessPower.DataLinks
         #endregion
 
         //Raised on audition event occurred
-        public event Autodesk.ProcessPower.DataLinks.AuditionEventHandler AuditionEventOccurred
+        public event AuditionEventHandler AuditionEventOccurred
         {
             add { m_onAuditionEventOccurred = (AuditionEventHandler)Delegate.Combine(m_onAuditionEventOccurred, value); }
             remove { m_onAuditionEventOccurred = (AuditionEventHandler)Delegate.Remove(m_onAuditionEventOccurred, value); }
         }
 
         //Raised on a drawing event occuring
-        public event Autodesk.ProcessPower.DataLinks.DrawingEventHandler DrawingEventOccurred
+        public event DrawingEventHandler DrawingEventOccurred
         {
             add { m_onDrawingEventOccurred = (DrawingEventHandler)Delegate.Combine(m_onDrawingEventOccurred, value); }
             remove { m_onDrawingEventOccurred = (DrawingEventHandler)Delegate.Remove(m_onDrawingEventOccurred, value); }
         }
 
         //Raised when drawing blobs are merged
-        public event Autodesk.ProcessPower.DataLinks.BlobMergingEventHandler BlobMerging
+        public event BlobMergingEventHandler BlobMerging
         {
             add { m_onBlobMergingEvent = (BlobMergingEventHandler)Delegate.Combine(m_onBlobMergingEvent, value); }
             remove { m_onBlobMergingEvent = (BlobMergingEventHandler)Delegate.Remove(m_onBlobMergingEvent, value); }
         }
 
         //Raised on any error in the dlm
-        public event Autodesk.ProcessPower.DataLinks.ErrorOccurredEventHandler ErrorOccurred
+        public event ErrorOccurredEventHandler ErrorOccurred
         {
             add { m_onErrorOccurredEvent = (ErrorOccurredEventHandler)Delegate.Combine(m_onErrorOccurredEvent, value); }
             remove { m_onErrorOccurredEvent = (ErrorOccurredEventHandler)Delegate.Remove(m_onErrorOccurredEvent, value); }
