@@ -87,7 +87,7 @@ namespace PnPDataGrid.ImportUI
         // Clearing both bits removes the minimize and maximize boxes. This runs at
         // SourceInitialized because the handle exists by then, and failures are ignored so the
         // dialog still opens.
-        SetWindowLong(hwnd, GWL_STYLE, (int)(value & ~WS_MAXIMIZEBOX & ~WS_MINIMIZEBOX));
+        SetWindowLong(hwnd, GWL_STYLE, value & ~WS_MAXIMIZEBOX & ~WS_MINIMIZEBOX);
       } catch { }
     }
     /// <summary>
@@ -349,7 +349,7 @@ namespace PnPDataGrid.ImportUI
 
       //Send esc to the command line to terminate the current Datagrid command
       Document mdidoc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
-      if (mdidoc != (Document)null) {
+      if (mdidoc != null) {
         // Two Ctrl+C characters end the running command in the active document.
         mdidoc.SendStringToExecute("\x003" + "\x003", true, false, false);
       }

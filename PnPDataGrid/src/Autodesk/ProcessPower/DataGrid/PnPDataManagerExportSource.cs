@@ -569,7 +569,7 @@ namespace Autodesk.ProcessPower.DataGrid
      
                 for (int r = 0; r < nRow; r++)
                 {
-                    PnPRowView rv = (PnPRowView)view[r];
+                    PnPRowView rv = view[r];
                     string rowId = rv.RowId.ToString();
 
                     DataRow nr = table.Rows.Find(rowId);
