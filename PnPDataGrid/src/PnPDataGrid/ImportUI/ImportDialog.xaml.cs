@@ -45,10 +45,10 @@ namespace PnPDataGrid.ImportUI
     /// Keyed by the DwgCells key, with the drawing's display name as value, so every key here also
     /// exists in DwgCells.
     /// </summary>
-    private Dictionary<string, string> AccesibleDrawings { get; set; } = new Dictionary<string, string>();
-    private Dictionary<string, string> InaccesibleDrawings { get; set; } = new Dictionary<string, string>();
+    private Dictionary<string, string> AccessibleDrawings { get; set; } = new Dictionary<string, string>();
+    private Dictionary<string, string> InaccessibleDrawings { get; set; } = new Dictionary<string, string>();
     /// <summary>
-    /// Checked-in drawings under document control; each one is also in AccesibleDrawings.
+    /// Checked-in drawings under document control; each one is also in AccessibleDrawings.
     /// </summary>
     private List<PnPProjectDrawing> ToCheckout { get; set; } = new List<PnPProjectDrawing>();
     private bool HandleTags { get; set; } = false;
@@ -113,29 +113,29 @@ namespace PnPDataGrid.ImportUI
           AutoCheckin = (((short)oValue) != 0);  
         } catch {}
       }
-      foreach (string rfn in DwgCells.Keys) {
-        PnPProjectDrawing oFile = prj.GetDwgFile(rfn);
+      foreach (string dwgGuid in DwgCells.Keys) {
+        PnPProjectDrawing oFile = prj.GetDwgFile(dwgGuid);
         if (oFile != null) {
           if (bLoggedIn && ds.IsUnderDocumentControl(oFile)) {
             DocFile docFile = ds.GetDocFile(oFile);
             if (docFile != null && docFile.CheckedOut) {
               // Checked out by someone else: the drawing is listed as locked and never updated.
               if (!ds.CheckedOutByMe(oFile))
-                InaccesibleDrawings[rfn] = oFile.Name;
+                InaccessibleDrawings[dwgGuid] = oFile.Name;
               else
-                AccesibleDrawings[rfn] = oFile.Name;
+                AccessibleDrawings[dwgGuid] = oFile.Name;
             }
             else {//Checked in drawing. We will need to check it out before updating
               ToCheckout.Add(oFile);
-              AccesibleDrawings[rfn] = oFile.Name;
+              AccessibleDrawings[dwgGuid] = oFile.Name;
             }
           }
           else {//Drawing not under Document control
-            AccesibleDrawings[rfn] = oFile.Name;
+            AccessibleDrawings[dwgGuid] = oFile.Name;
           }
         }
       }
-      (CurrentControl as ImportStartControl).SetupDwgs(AccesibleDrawings.Values, InaccesibleDrawings.Values);
+      (CurrentControl as ImportStartControl).SetupDwgs(AccessibleDrawings.Values, InaccessibleDrawings.Values);
     }
     public void OnClose()
     {
@@ -147,8 +147,8 @@ namespace PnPDataGrid.ImportUI
     /// </summary>
     public void OnUpdate()
     {
-      PnPSyncConflicts conflicts = null;
-      PnPSyncConflicts conflicts2 = null;
+      PnPSyncConflicts checkoutConflicts = null;
+      PnPSyncConflicts checkinConflicts = null;
 
       StreamWriter logFile = null;
       LogFileName = ParentControl.CreateLogFile(true, out logFile);
@@ -158,7 +158,7 @@ namespace PnPDataGrid.ImportUI
         } catch { }
       }
 
-      int accCount = AccesibleDrawings.Count;
+      int accCount = AccessibleDrawings.Count;
       // One step per checkout and three per drawing (open, update, save). For example, 4 drawings
       // with 2 to check out give 14.
       int progressMax = accCount * 3 + ToCheckout.Count;
@@ -200,7 +200,7 @@ namespace PnPDataGrid.ImportUI
                 logFile.WriteLine(sDwg);
               } catch { }
             }
-            ds.CheckOut(oFile, string.Empty, false, null, ref conflicts);
+            ds.CheckOut(oFile, string.Empty, false, null, ref checkoutConflicts);
             checkedOutDrawings.Add(oFile.Guid);
 
             // A drawing already open read-only is reloaded read-write after checkout; one open
@@ -221,12 +221,12 @@ namespace PnPDataGrid.ImportUI
           }
         }
         int accCurrent = 0;
-        foreach (KeyValuePair<string, string> kv in AccesibleDrawings) {
+        foreach (KeyValuePair<string, string> kv in AccessibleDrawings) {
           if (Cancelled)
             break;
-          string rfn = kv.Key;
+          string dwgGuid = kv.Key;
           string dwgName = kv.Value;
-          List<MapCellKey> cells = DwgCells[rfn];
+          List<MapCellKey> cells = DwgCells[dwgGuid];
           accCurrent++;
           // Advances three steps up front: open shows ProgressValue - 2, update shows - 1 and save
           // shows the full value.
@@ -241,7 +241,7 @@ namespace PnPDataGrid.ImportUI
             } catch { }
           }
           bool bIsCurDoc;
-          DocumentLock doclock = ParentControl.OpenLockDoc(rfn, out bIsCurDoc);
+          DocumentLock doclock = ParentControl.OpenLockDoc(dwgGuid, out bIsCurDoc);
           // A drawing that cannot be opened has all its cells counted as skipped, and the loop
           // moves on.
           if (doclock == null) {
@@ -274,7 +274,7 @@ namespace PnPDataGrid.ImportUI
             break;
 
           //Save document
-          if (!string.IsNullOrEmpty(rfn) && !bIsCurDoc) {
+          if (!string.IsNullOrEmpty(dwgGuid) && !bIsCurDoc) {
             progressControl.UpdateProgress(null, PnPDataGrid.Properties.Resources.IDS_IMPORT_UI_SAVING_MSG, ProgressValue);
             if (logFile != null) {
               try {
@@ -282,10 +282,10 @@ namespace PnPDataGrid.ImportUI
               } catch { }
             }
             ParentControl.CloseAndSaveDoc(Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument);
-            if (AutoCheckin && checkedOutDrawings.Contains(prj.GetDwgFile(rfn)?.Guid))
+            if (AutoCheckin && checkedOutDrawings.Contains(prj.GetDwgFile(dwgGuid)?.Guid))
             {
               //Do automatic check in
-              PnPProjectDrawing oFile = prj.GetDwgFile(rfn);
+              PnPProjectDrawing oFile = prj.GetDwgFile(dwgGuid);
               if (oFile != null) {
                 List<ProjectFileAssociation> xrefs = null;
                 // Related files go with the check-in as associations, keeping their xref attach
@@ -301,7 +301,7 @@ namespace PnPDataGrid.ImportUI
 
                 // A failed check-in is only logged and does not cancel the run.
                 try {
-                  ds.CheckIn(oFile, string.Empty, false, null, xrefs, ref conflicts2);
+                  ds.CheckIn(oFile, string.Empty, false, null, xrefs, ref checkinConflicts);
                 } catch (System.Exception ex) {
                   if (logFile != null) {
                     try {
