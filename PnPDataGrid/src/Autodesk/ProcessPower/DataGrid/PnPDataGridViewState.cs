@@ -19,7 +19,7 @@ namespace Autodesk.ProcessPower.DataGrid
     {
         private Hashtable m_columnStatus = new Hashtable();
         /// <summary>
-        /// Cells changed by an import that is still in progress; HasImportedCellsInProgess is true
+        /// Cells changed by an import that is still in progress; HasImportedCellsInProgress is true
         /// only while this is non-null and non-empty.
         /// </summary>
         private Hashtable m_changeCells = new System.Collections.Hashtable();
@@ -106,7 +106,7 @@ namespace Autodesk.ProcessPower.DataGrid
             }
         }
 
-        public bool HasImportedCellsInProgess
+        public bool HasImportedCellsInProgress
         {
             get
             {
@@ -123,12 +123,12 @@ namespace Autodesk.ProcessPower.DataGrid
             try
             {
                 IBindingListView pnpview = null;
-                object s = dataGridView.DataSource;
+                object dataSource = dataGridView.DataSource;
                 // Only a PnPDataView source carries a filter; any other source records an empty
                 // filter so a later load does not apply a stale one.
-                if (s is PnPDataView)
+                if (dataSource is PnPDataView)
                 {
-                    pnpview = s as PnPDataView;
+                    pnpview = dataSource as PnPDataView;
                 }
 
                 if (pnpview != null)
@@ -178,10 +178,10 @@ namespace Autodesk.ProcessPower.DataGrid
             try
             {
                 IBindingListView pnpview = null;
-                object s = dataGridView.DataSource;
-                if (s is PnPDataView)
+                object dataSource = dataGridView.DataSource;
+                if (dataSource is PnPDataView)
                 {
-                    pnpview = s as PnPDataView;
+                    pnpview = dataSource as PnPDataView;
                 }
 
                 if (pnpview == null)
@@ -342,7 +342,7 @@ namespace Autodesk.ProcessPower.DataGrid
         {
             try
             {
-                string filename = GetPersisiFileName();
+                string filename = GetPersistFileName();
                 m_ColumnPersist = PnPDataGridColumnPersist.FromXmlFile(filename);
             }
             catch
@@ -364,7 +364,7 @@ namespace Autodesk.ProcessPower.DataGrid
             {
                 if (m_ColumnPersist != null)
                 {
-                    string fileName = GetPersisiFileName();
+                    string fileName = GetPersistFileName();
                     string fileDir = Path.GetDirectoryName(fileName);
                     if (!Directory.Exists(fileDir))
                     {
@@ -378,7 +378,7 @@ namespace Autodesk.ProcessPower.DataGrid
             }
         }
 
-        private string GetPersisiFileName()
+        private string GetPersistFileName()
         {
             string fileName = string.Empty;
             if (HostApplicationServices.Current != null)
