@@ -672,11 +672,11 @@ namespace Autodesk.ProcessPower.DataGrid
                 // the final column order. The row id column stays at ordinal 0 because ordering
                 // starts at 1.
                 LoadColumnOrder(table, m_ds.ObjectName, classMap);
-                foreach (DataColumn colName in table.Columns)
+                foreach (DataColumn column in table.Columns)
                 {
-                    if (m_propertyDsc.ContainsKey(colName.ColumnName))
+                    if (m_propertyDsc.ContainsKey(column.ColumnName))
                     {
-                        m_propertyNames.Add(colName.ColumnName);
+                        m_propertyNames.Add(column.ColumnName);
                     }
                 }
 

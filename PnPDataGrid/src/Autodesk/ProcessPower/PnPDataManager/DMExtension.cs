@@ -25,10 +25,10 @@ namespace Autodesk.ProcessPower.PnPDataManager
       m_assembly = String.Empty;
       m_classname = String.Empty;
     }
-    public DMExtension(string n, string ass, string clsname)
-      : base(n)
+    public DMExtension(string name, string assembly, string clsname)
+      : base(name)
     {
-      m_assembly = ass;
+      m_assembly = assembly;
       m_classname = clsname;
     }
     public string AssemblyFile

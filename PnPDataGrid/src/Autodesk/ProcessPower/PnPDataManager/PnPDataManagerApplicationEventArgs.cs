@@ -7,13 +7,13 @@ namespace Autodesk.ProcessPower.PnPDataManager
   /// </summary>
   public class PnPDataManagerApplicationEventArgs
   {
-    private PnPDMOperationType m_DMOperatationType;
+    private PnPDMOperationType m_DMOperationType;
     private PnPDataManager m_dm;
     private IConfigurationSection m_confsection;
 
     public PnPDMOperationType OperationType
     {
-      get { return m_DMOperatationType; }
+      get { return m_DMOperationType; }
     }
     /// <summary>
     /// Leaves OperationType at the enum's default value.
@@ -26,13 +26,13 @@ namespace Autodesk.ProcessPower.PnPDataManager
     public PnPDataManagerApplicationEventArgs(PnPDataManager dm, PnPDMOperationType type)
     {
       m_dm = dm;
-      m_DMOperatationType = type;
+      m_DMOperationType = type;
       m_confsection = null;
     }
     public PnPDataManagerApplicationEventArgs(PnPDataManager dm, PnPDMOperationType type, IConfigurationSection confsection)
     {
       m_dm = dm;
-      m_DMOperatationType = type;
+      m_DMOperationType = type;
       m_confsection = confsection;
     }
     public PnPDataManager DataManager
