@@ -55,7 +55,7 @@ namespace Tests.DataGrid
                 StreamWriter log;
                 string logName = ctl.CreateLogFile(false, out log);
                 bool isCur;
-                Assert.Null(ctl.OpenLockDoc("{00000000-0000-0000-0000-000000000000}", out isCur));
+                Assert.Null(ctl.OpenLockDoc("{00000000-0000-0000-0000-000000000000}", out _));
                 DocumentLock dl = ctl.OpenLockDoc(DataGridProject.DwgGuid, out isCur);
                 Assert.NotNull(dl);
                 Assert.False(isCur);

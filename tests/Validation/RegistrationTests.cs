@@ -64,7 +64,6 @@ namespace Tests.Validation
 
         private void Primitives()
         {
-            int r;
             f.Db.AddDBObject(new Line(P(0, 0), P(1, 0)));
             f.Db.AddDBObject(new Circle(P(0, 0), new Autodesk.AutoCAD.Geometry.Vector3d(0, 0, 1), 2));
             Polyline2d pl = new Polyline2d();
@@ -74,8 +73,8 @@ namespace Tests.Validation
             f.Db.AddDBObject(new RotatedDimension());
             f.Db.AddDBObject(new BlockReference { Position = P(7, 8) });
             f.Db.AddDBObject(new Ray { BasePoint = P(3, 3) });
-            ObjectId valve = f.Asset("HandValves", out r, "", P(0, 0), P(0, 0));
-            f.Line("PipeLines", out r, "", P(0, 0), P(5, 0));
+            ObjectId valve = f.Asset("HandValves", out _, "", P(0, 0), P(0, 0));
+            f.Line("PipeLines", out _, "", P(0, 0), P(5, 0));
             DBText tag = new DBText { TextString = "V-1" };
             PnIDAnnotation.Attach(tag, valve, false);
             f.Db.AddDBObject(tag);
@@ -109,9 +108,9 @@ namespace Tests.Validation
         [Fact]
         public void DisplayNameFallsBackToTheUnlabeledLocalizedClass_KindsHaveTheirOwnCodes()
         {
-            int a, b, v;
+            int b, v;
             f.Dlm.GetPnPDatabase().Tables["HandValves"].SetTableAttributeValue("DisplayName", "Hand valve");
-            f.Line("PipeLines", out a, "Size=4;Spec=CS", P(0, 0), P(10, 0));
+            f.Line("PipeLines", out _, "Size=4;Spec=CS", P(0, 0), P(10, 0));
             f.Line("PipeLines", out b, "Size=3;Spec=SS", P(12, 0), P(20, 0));
             f.Asset("HandValves", out v, "Size=4;Spec=CS;Tag=?-?;PnPClassName=HandValves", P(11, 0), P(10, 0), P(12, 0));
             f.Relate("LineStartAsset", "Line", b, "Asset", v);
@@ -130,8 +129,7 @@ namespace Tests.Validation
         [Fact]
         public void ARuleThatFailsOnADrawingWritesItsMessageAndTheOthersGoOn()
         {
-            int r;
-            ObjectId valve = f.Asset("CheckValves", out r, "", P(0, 0), P(0, 0), P(5, 0), P(10, 0));
+            ObjectId valve = f.Asset("CheckValves", out _, "", P(0, 0), P(0, 0), P(5, 0), P(10, 0));
             StringWriter console = new StringWriter();
             TextWriter old = Console.Out;
             Console.SetOut(console);

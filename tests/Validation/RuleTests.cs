@@ -22,11 +22,10 @@ namespace Tests.Validation
         [Fact]
         public void LinesTerminated_OpenEndsGiveOneErrorEach_EndlinesCloseThem()
         {
-            int r, v1, v2;
-            ObjectId open = f.Line("PipeLines", out r, "Tag=L-1", P(0, 0), P(10, 0));
-            ObjectId closed = f.Line("PipeLines", out r, "", P(0, 10), P(10, 10));
-            ObjectId a = f.Asset("HandValves", out v1, "", P(0, 10), P(0, 10));
-            ObjectId b = f.Asset("HandValves", out v2, "", P(10, 10), P(10, 10));
+            ObjectId open = f.Line("PipeLines", out _, "Tag=L-1", P(0, 0), P(10, 0));
+            ObjectId closed = f.Line("PipeLines", out _, "", P(0, 10), P(10, 10));
+            ObjectId a = f.Asset("HandValves", out _, "", P(0, 10), P(0, 10));
+            ObjectId b = f.Asset("HandValves", out _, "", P(10, 10), P(10, 10));
             f.Get<LineSegment>(closed).AddEndline(b, P(10, 10));
             f.Get<LineSegment>(closed).AddEndline(a, P(0, 10));
 
@@ -41,9 +40,8 @@ namespace Tests.Validation
         [Fact]
         public void LinesTerminated_OneEndlineOnAnAssetPointClosesThatEndOnly()
         {
-            int r, v;
-            ObjectId line = f.Line("PipeLines", out r, "", P(0, 0), P(10, 0));
-            ObjectId valve = f.Asset("HandValves", out v, "", P(12, 0), P(10, 0), P(14, 0));
+            ObjectId line = f.Line("PipeLines", out _, "", P(0, 0), P(10, 0));
+            ObjectId valve = f.Asset("HandValves", out _, "", P(12, 0), P(10, 0), P(14, 0));
             f.Get<LineSegment>(line).AddEndline(valve, P(10, 0));
 
             List<DrawingError> errors = f.Run(Rules.LinesTerminated.Guid);
@@ -84,8 +82,7 @@ namespace Tests.Validation
         [Fact]
         public void SizeMismatch_ReducerInletSideReadsSize2()
         {
-            ObjectId lineB;
-            ObjectId reducer = Joint("Reducers", "Size=4;Size2=3;Spec=CS", "Size=2;Spec=CS", out lineB);
+            ObjectId reducer = Joint("Reducers", "Size=4;Size2=3;Spec=CS", "Size=2;Spec=CS", out _);
 
             List<DrawingError> errors = f.Run(Rules.SizeMismatch.Guid);
 
@@ -98,18 +95,16 @@ namespace Tests.Validation
         [Fact]
         public void SizeMismatch_MatchingReducerGivesNoError()
         {
-            ObjectId lineB;
-            Joint("Reducers", "Size=4;Size2=3;Spec=CS", "Size=3;Spec=CS", out lineB);
+            Joint("Reducers", "Size=4;Size2=3;Spec=CS", "Size=3;Spec=CS", out _);
             Assert.Empty(f.Run(Rules.SizeMismatch.Guid, Rules.SpecMismatch.Guid));
         }
 
         [Fact]
         public void SpecMismatch_PlainAndBreak()
         {
-            ObjectId lineB;
-            ObjectId valve = Joint("HandValves", "Size=4;Spec=SS", "Size=4;Spec=CS", out lineB);
+            ObjectId valve = Joint("HandValves", "Size=4;Spec=SS", "Size=4;Spec=CS", out _);
             int c, r;
-            ObjectId lineC = f.Line("PipeLines", out c, "Size=4;Spec=CS", P(0, 50), P(10, 50));
+            f.Line("PipeLines", out c, "Size=4;Spec=CS", P(0, 50), P(10, 50));
             ObjectId reducer = f.Asset("Reducers", out r, "Size=4;Size2=4;Spec=LT", P(10, 50), P(10, 50));
             f.Relate("LineEndAsset", "Line", c, "Asset", r);
 
@@ -125,12 +120,12 @@ namespace Tests.Validation
         [Fact]
         public void AssetsFullyConnected_PointsOffTheirLinesAndLoneBlindFlanges()
         {
-            int r, open, joined, lone, capped, line;
-            ObjectId valveOpen = f.Asset("HandValves", out open, "", P(5, 20), P(0, 20), P(10, 20));
-            ObjectId valveOn = f.Asset("HandValves", out joined, "", P(5, 0), P(0, 0), P(10, 0));
+            int capped, line;
+            ObjectId valveOpen = f.Asset("HandValves", out _, "", P(5, 20), P(0, 20), P(10, 20));
+            ObjectId valveOn = f.Asset("HandValves", out _, "", P(5, 0), P(0, 0), P(10, 0));
             ObjectId seg = f.Line("PipeLines", out line, "", P(-10, 0), P(20, 0));
             f.Get<Asset>(valveOn).AddLineSegment(seg);
-            ObjectId flangeLone = f.Asset("BlindFlange", out lone, "", P(50, 50), P(50, 50));
+            ObjectId flangeLone = f.Asset("BlindFlange", out _, "", P(50, 50), P(50, 50));
             f.Asset("BlindFlange", out capped, "", P(20, 0), P(20, 0));
             f.Relate("LineEndAsset", "Line", line, "Asset", capped);
 
@@ -143,12 +138,11 @@ namespace Tests.Validation
         [Fact]
         public void AssetsFullyConnected_AssetsWithoutPointsNeedAPipeline_JoinTypeNoneIsSkipped()
         {
-            int r, a, b, c, line;
-            ObjectId seg = f.Line("PipeLines", out line, "", P(0, 0), P(20, 0));
-            ObjectId pump = f.Asset("Equipment", out a, "", P(5, 5));
-            ObjectId fed = f.Asset("Equipment", out b, "", P(5, 0));
+            ObjectId seg = f.Line("PipeLines", out _, "", P(0, 0), P(20, 0));
+            ObjectId pump = f.Asset("Equipment", out _, "", P(5, 5));
+            ObjectId fed = f.Asset("Equipment", out _, "", P(5, 0));
             f.Get<Asset>(fed).AddLineSegment(seg);
-            ObjectId loose = f.Asset("Equipment", out c, "", P(5, 9));
+            ObjectId loose = f.Asset("Equipment", out _, "", P(5, 9));
             ObjectId none = f.Db.AddDBObject(new AssetStyle { JoinType = JoinType.None });
             f.Get<Asset>(loose).StyleId = none;
 
@@ -160,9 +154,9 @@ namespace Tests.Validation
         [Fact]
         public void AssetsFullyConnected_BreakersConnectorsInstrumentsAndGaps()
         {
-            int l1, sig, pin, brk, con, conOff, tx, lonely, g1, g2, g3, ii, iiPipe;
+            int l1, pin, brk, con, conOff;
             ObjectId line = f.Line("PipeLines", out l1, "", P(0, 0), P(20, 0));
-            ObjectId signal = f.Line("SignalLines", out sig, "", P(0, 20), P(20, 20));
+            ObjectId signal = f.Line("SignalLines", out _, "", P(0, 20), P(20, 20));
             f.Asset("Pins", out pin, "", P(10, 0), P(10, 0));
             f.Relate("SegmentBreak", "Break", pin, "Line", l1);
             ObjectId breaker = f.Asset("LineBreakers", out brk, "", P(5, 0), P(5, 0));
@@ -171,13 +165,13 @@ namespace Tests.Validation
             f.Relate("LineOffPageConnector", "OffPageConnector", con, "Line", l1);
             ObjectId off = f.Asset("Connectors", out conOff, "", P(0, 5), P(0, 5));
             f.Relate("LineOffPageConnector", "OffPageConnector", conOff, "Line", l1);
-            f.Get<Asset>(f.Asset("Instrumentation", out tx, "", P(20, 20), P(20, 20))).AddLineSegment(signal);
-            ObjectId loose = f.Asset("Instrumentation", out lonely, "", P(50, 50), P(50, 50));
-            f.Get<Asset>(f.Asset("Gap", out g1, "", P(5, 20))).AddLineSegment(signal);
-            f.Get<LineSegment>(line).AddInlineGap(P(15, 0), f.Asset("Gap", out g2, "", P(70, 70)), ObjectId.Null);
-            ObjectId gap = f.Asset("Gap", out g3, "", P(90, 90));
-            f.Get<Asset>(f.Asset("InlineInstruments", out ii, "", P(10, 20))).AddLineSegment(signal);
-            ObjectId onPipe = f.Asset("InlineInstruments", out iiPipe, "", P(12, 0));
+            f.Get<Asset>(f.Asset("Instrumentation", out _, "", P(20, 20), P(20, 20))).AddLineSegment(signal);
+            ObjectId loose = f.Asset("Instrumentation", out _, "", P(50, 50), P(50, 50));
+            f.Get<Asset>(f.Asset("Gap", out _, "", P(5, 20))).AddLineSegment(signal);
+            f.Get<LineSegment>(line).AddInlineGap(P(15, 0), f.Asset("Gap", out _, "", P(70, 70)), ObjectId.Null);
+            ObjectId gap = f.Asset("Gap", out _, "", P(90, 90));
+            f.Get<Asset>(f.Asset("InlineInstruments", out _, "", P(10, 20))).AddLineSegment(signal);
+            ObjectId onPipe = f.Asset("InlineInstruments", out _, "", P(12, 0));
             f.Get<Asset>(onPipe).AddLineSegment(line);
 
             List<DrawingError> errors = f.Run(Rules.AssetsFullyConnected.Guid);
@@ -188,12 +182,11 @@ namespace Tests.Validation
         [Fact]
         public void ValidFlowDirection_LinesMeetingHeadOnAndCorrectChains()
         {
-            int r;
-            ObjectId a = f.Line("PipeLines", out r, "", P(0, 0), P(10, 0));
-            ObjectId b = f.Line("PipeLines", out r, "", P(20, 0), P(10, 0));
-            f.Line("PipeLines", out r, "", P(0, 30), P(10, 30));
-            f.Line("PipeLines", out r, "", P(10, 30), P(20, 30));
-            f.Line("SignalLines", out r, "", P(20, 0), P(30, 0));
+            ObjectId a = f.Line("PipeLines", out _, "", P(0, 0), P(10, 0));
+            ObjectId b = f.Line("PipeLines", out _, "", P(20, 0), P(10, 0));
+            f.Line("PipeLines", out _, "", P(0, 30), P(10, 30));
+            f.Line("PipeLines", out _, "", P(10, 30), P(20, 30));
+            f.Line("SignalLines", out _, "", P(20, 0), P(30, 0));
 
             DrawingErrorFlowDirectionConflict e = Assert.IsType<DrawingErrorFlowDirectionConflict>(Assert.Single(f.Run(Rules.ValidFlowDirection.Guid)));
             Assert.Equal(P(10, 0), e.Point);
@@ -203,12 +196,11 @@ namespace Tests.Validation
         [Fact]
         public void ValidFlowDirection_AnEndlineOnAnAssetDoesNotStopTheRule()
         {
-            int r, v;
-            ObjectId valve = f.Asset("HandValves", out v, "", P(12, 50), P(10, 50), P(14, 50));
-            ObjectId feed = f.Line("PipeLines", out r, "", P(0, 50), P(10, 50));
+            ObjectId valve = f.Asset("HandValves", out _, "", P(12, 50), P(10, 50), P(14, 50));
+            ObjectId feed = f.Line("PipeLines", out _, "", P(0, 50), P(10, 50));
             f.Get<LineSegment>(feed).AddEndline(valve, P(10, 50));
-            f.Line("PipeLines", out r, "", P(0, 0), P(10, 0));
-            f.Line("PipeLines", out r, "", P(20, 0), P(10, 0));
+            f.Line("PipeLines", out _, "", P(0, 0), P(10, 0));
+            f.Line("PipeLines", out _, "", P(20, 0), P(10, 0));
 
             Assert.Equal(P(10, 0), Assert.Single(f.Run(Rules.ValidFlowDirection.Guid)).Point);
         }
@@ -216,10 +208,9 @@ namespace Tests.Validation
         /// <summary>An asset between two pipelines: in at its first attachment point, out at its second, or both reversed.</summary>
         private ObjectId Inline(string cls, double y, bool reversed)
         {
-            int r, v;
-            ObjectId valve = f.Asset(cls, out v, "", P(5, y), P(0, y), P(10, y));
-            ObjectId a = reversed ? f.Line("PipeLines", out r, "", P(0, y), P(-10, y)) : f.Line("PipeLines", out r, "", P(-10, y), P(0, y));
-            ObjectId b = reversed ? f.Line("PipeLines", out r, "", P(20, y), P(10, y)) : f.Line("PipeLines", out r, "", P(10, y), P(20, y));
+            ObjectId valve = f.Asset(cls, out _, "", P(5, y), P(0, y), P(10, y));
+            ObjectId a = reversed ? f.Line("PipeLines", out _, "", P(0, y), P(-10, y)) : f.Line("PipeLines", out _, "", P(-10, y), P(0, y));
+            ObjectId b = reversed ? f.Line("PipeLines", out _, "", P(20, y), P(10, y)) : f.Line("PipeLines", out _, "", P(10, y), P(20, y));
             f.Get<Asset>(valve).AddLineSegment(a);
             f.Get<Asset>(valve).AddLineSegment(b);
             return valve;
@@ -231,10 +222,9 @@ namespace Tests.Validation
             Inline("CheckValves", 0, false);
             ObjectId backwards = Inline("CheckValves", 20, true);
             Inline("HandValves", 40, true);
-            int r, v;
-            ObjectId bothIn = f.Asset("HandValves", out v, "", P(5, 60), P(0, 60), P(10, 60));
-            ObjectId a = f.Line("PipeLines", out r, "", P(-10, 60), P(0, 60));
-            ObjectId b = f.Line("PipeLines", out r, "", P(20, 60), P(10, 60));
+            ObjectId bothIn = f.Asset("HandValves", out _, "", P(5, 60), P(0, 60), P(10, 60));
+            ObjectId a = f.Line("PipeLines", out _, "", P(-10, 60), P(0, 60));
+            ObjectId b = f.Line("PipeLines", out _, "", P(20, 60), P(10, 60));
             f.Get<Asset>(bothIn).AddLineSegment(a);
             f.Get<Asset>(bothIn).AddLineSegment(b);
 
@@ -247,9 +237,8 @@ namespace Tests.Validation
         [Fact]
         public void ValidAnnotations_FarTagAndErasedTarget_NearCrossingLineTagAndFreeStandingPass()
         {
-            int v, w;
-            ObjectId valve = f.Asset("HandValves", out v, "", P(0, 0), P(-5, 0), P(5, 0));
-            ObjectId gone = f.Asset("HandValves", out w, "", P(0, 50), P(-5, 50), P(5, 50));
+            ObjectId valve = f.Asset("HandValves", out _, "", P(0, 0), P(-5, 0), P(5, 0));
+            ObjectId gone = f.Asset("HandValves", out _, "", P(0, 50), P(-5, 50), P(5, 50));
             DBText far = new DBText { Position = P(100, 0), TextString = "V-1" };
             DBText near = new DBText { Position = P(3, 2), TextString = "V-1" };
             DBText orphan = new DBText { Position = P(0, 52), TextString = "V-2" };
@@ -261,8 +250,7 @@ namespace Tests.Validation
             DBText crossing = new DBText { Position = new Autodesk.AutoCAD.Geometry.Point3d(6, -0.5, 0), TextString = new string('X', 50) };
             PnIDAnnotation.Attach(crossing, valve, false);
             f.Db.AddDBObject(crossing);
-            int l;
-            ObjectId pipe = f.Line("PipeLines", out l, "", P(0, 100), P(200, 100));
+            ObjectId pipe = f.Line("PipeLines", out _, "", P(0, 100), P(200, 100));
             DBText lineTag = new DBText { Position = P(150, 102), TextString = "L-1" };
             PnIDAnnotation.Attach(lineTag, pipe, false);
             f.Db.AddDBObject(lineTag);
@@ -297,9 +285,9 @@ namespace Tests.Validation
         [Fact]
         public void OffPageResolved_UnpairedAndDifferentLineNumbers()
         {
-            ObjectId lone, a, b, c, d;
+            ObjectId lone, c, d;
             Connector(0, "100", out lone);
-            f.Relate("ConnectorsRelationship", "Connector1", Connector(10, "200", out a), "Connector2", Connector(20, "200", out b));
+            f.Relate("ConnectorsRelationship", "Connector1", Connector(10, "200", out _), "Connector2", Connector(20, "200", out _));
             f.Relate("ConnectorsRelationship", "Connector1", Connector(30, "300", out c), "Connector2", Connector(40, "301", out d));
 
             List<DrawingError> errors = f.Run(Rules.OffPageResolved.Guid);
@@ -324,8 +312,8 @@ namespace Tests.Validation
                 f.Relate("PipeLineGroupRelationship", "PipeLineGroup", group, "PipeLine", line);
                 return c;
             }
-            ObjectId same, differs;
-            f.Relate("ConnectorsRelationship", "Connector1", Connector(0, "200", out same), "Connector2", Partner("200"));
+            ObjectId differs;
+            f.Relate("ConnectorsRelationship", "Connector1", Connector(0, "200", out _), "Connector2", Partner("200"));
             f.Relate("ConnectorsRelationship", "Connector1", Connector(10, "300", out differs), "Connector2", Partner("301"));
             f.Dlm.UnenlistDrawing(other);
 
