@@ -51,8 +51,7 @@ namespace Tests.Palette
                 PlainLine = db.AddDBObject(new Line(P(100, 0), P(110, 0)));
                 LockedCircle = db.AddDBObject(new Circle(P(100, 50), new Vector3d(0, 0, 1), 2) { Layer = "Locked" });
                 L1 = Pipe(db, "L-1", P(0, 0), P(20, 0));
-                Asset pump = new Asset { ClassName = "Equipment", Position = P(50, 50), StyleId = db.AddDBObject(new AssetStyle { Name = "Default" }) };
-                Pump = db.AddDBObject(pump);
+                Pump = db.AddDBObject(new Asset { ClassName = "Equipment", Position = P(50, 50), StyleId = db.AddDBObject(new AssetStyle { Name = "Default" }) });
                 Part.DataLinksManager.CreateLink(Pump, "Equipment");
             });
             Files[1] = Drawing(1, db => Pipe(db, "L-2", P(0, 0), P(30, 0)));

@@ -65,12 +65,12 @@ namespace Tests.Palette
             return Dialogs(() => combo.SelectedItem = action);
         }
 
-        private static string Console(Action action)
+        private static string Printed(Action action)
         {
-            TextWriter old = System.Console.Out;
+            TextWriter old = Console.Out;
             StringWriter w = new StringWriter();
-            System.Console.SetOut(w);
-            try { action(); } finally { System.Console.SetOut(old); }
+            Console.SetOut(w);
+            try { action(); } finally { Console.SetOut(old); }
             return w.ToString();
         }
 
@@ -168,7 +168,7 @@ namespace Tests.Palette
             Mouse(Node("Valid", "A.dwg", "Plain", "Circle"), MouseButtons.Right);
             Assert.False(Item("m_eraseMenuItem").Enabled);
             Menu.Close();
-            Assert.Contains(LocalResources.IDS_WARNING_LOCKEDLAYER, Console(() => ActionCell("Erase")));
+            Assert.Contains(LocalResources.IDS_WARNING_LOCKEDLAYER, Printed(() => ActionCell("Erase")));
             Assert.False(f.InA(f.LockedCircle).IsErased);
             Assert.Equal(6, Errors.Count);
             f.DocA.SendStringToExecute("QSAVE\n", true, false, false);

@@ -95,7 +95,7 @@ namespace Tests.Validation
 
         public static Point3d P(double x, double y) { return new Point3d(x, y, 0); }
 
-        /// <summary>Saves the drawing, opens it as the active document and runs the rules on it for the given (drawing, rule) pairs.</summary>
+        /// <summary>Saves the drawing, opens it as the active document and runs the given rules on it.</summary>
         public List<DrawingError> Run(params string[] ruleGuids)
         {
             Db.SaveAs(DwgFile, DwgVersion.Current);
