@@ -1,7 +1,6 @@
 // Stand-in for the CAD host's editor (Autodesk.AutoCAD.EditorInput): a document's command-line messages
 // (written to the console), its pickfirst selection, and the mapping of its view to the screen.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;

@@ -1,7 +1,5 @@
 // Stand-in for the CAD host's application services (Autodesk.AutoCAD.DatabaseServices.HostApplicationServices):
 // the working drawing database, support-file search and the user's roaming folder.
-using System;
-using System.IO;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {

@@ -73,7 +73,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (!Objects.OfType<LayerTableRecord>().Any(l => string.Equals(l.Name, name, System.StringComparison.OrdinalIgnoreCase)))
                     AddDBObject(new LayerTableRecord { Name = name });
             // Every drawing has its block table and model space: made here, reading them later leaves the drawing unchanged.
-            ObjectId modelSpace = ((BlockTable)FindObject(BlockTableId.Handle))[BlockTableRecord.ModelSpace];
+            _ = ((BlockTable)FindObject(BlockTableId.Handle))[BlockTableRecord.ModelSpace];
         }
 
         /// <summary>An entity on a locked layer cannot be opened for write.</summary>

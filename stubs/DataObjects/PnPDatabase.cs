@@ -5,9 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 
 namespace Autodesk.ProcessPower.DataObjects
 {
@@ -133,7 +131,7 @@ namespace Autodesk.ProcessPower.DataObjects
             get { return DataTable.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted && r.RowState != DataRowState.Detached).Select(r => new PnPRow(this, r)); }
         }
 
-        /// <summary>Makes a new row with the next project-wide id; it is added by PnPDatabase.AddRow or Database.Tables.</summary>
+        /// <summary>Makes a new row with the next project-wide id; it is added by PnPDatabase.AddRow.</summary>
         public PnPRow NewRow()
         {
             DataRow r = DataTable.NewRow();

@@ -1,7 +1,6 @@
 // Stand-in for the host's project database (Autodesk.ProcessPower.DataObjects): the database itself,
 // its relationships and its file.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using Autodesk.ProcessPower.DataGrid;
 using Autodesk.ProcessPower.DataObjects;
-using Autodesk.ProcessPower.PnPDataManager;
 using Xunit;
 using DM = Autodesk.ProcessPower.PnPDataManager.PnPDataManager;
 
