@@ -1520,7 +1520,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 {
                     PnPProjectDrawing dwg = nmgr.NodeGetProjectDrawing(node);
                     string drawingGuid = dwg.DrawingGuid;
-                    hasSameErrors = ValidationErrorHistory.GetTargetRuleGuidsHasSameErrors(drawingGuid, targetErrors, errors);
+                    hasSameErrors = ValidationErrorHistory.DrawingHasSameErrors(drawingGuid, targetErrors, errors);
                     if (!hasSameErrors)
                         break;
                 }

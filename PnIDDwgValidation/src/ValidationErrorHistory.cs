@@ -79,7 +79,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
                 }
 
                 // does it have the same number of errors
-                if (ValidationErrorHistory.GetTargetRuleGuidsHasSameErrors(strguid, previousErrors, currentErrors) == false)
+                if (ValidationErrorHistory.DrawingHasSameErrors(strguid, previousErrors, currentErrors) == false)
                 {
                     return false;
                 }
@@ -92,7 +92,7 @@ namespace Autodesk.ProcessPower.PnIDDwgValidation
         /// Needs equal counts, and every previous error must have an equal current error.
         /// Duplicates are not paired, so [a, a] against [a, b] counts as the same.
         /// </summary>
-        public static bool GetTargetRuleGuidsHasSameErrors(string guid, AcPpValidationErrorCollection previous, AcPpValidationErrorCollection current)
+        public static bool DrawingHasSameErrors(string guid, AcPpValidationErrorCollection previous, AcPpValidationErrorCollection current)
         {
             AcPpValidationErrorCollection previousDwgErrors = previous.GetDrawingErrors(guid);
             AcPpValidationErrorCollection currentDwgErrors = current.GetDrawingErrors(guid);

@@ -216,7 +216,7 @@ namespace Tests.DataLinks
             Assert.True(f.Dlm.HasLinks(line));
             state.Acceptor.StartHandlingRowDeletingEvents();
             state.Acceptor.StopHandlingEvents();
-            Assert.True(state.Acceptor.HandlingSupressed());
+            Assert.True(state.Acceptor.HandlingSuppressed());
             state.Acceptor.StartHandlingEvents();
             int valve = f.Row(f.B, "HandValves");
             List<DataLinkEventArgs> removed = new List<DataLinkEventArgs>();

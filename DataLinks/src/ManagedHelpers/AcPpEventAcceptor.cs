@@ -57,7 +57,7 @@ namespace ManagedHelpers
         /// True only while general suppression is active. Caching and row-deleting suppression are
         /// not considered.
         /// </summary>
-        public bool HandlingSupressed()
+        public bool HandlingSuppressed()
         {
             if (m_suppressedDepth <= 0)
             {
